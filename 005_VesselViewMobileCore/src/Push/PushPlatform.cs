@@ -1,0 +1,11 @@
+namespace VesselViewMobile.Core.Push
+{
+  /// <summary>
+  /// Lowercase names give the platform identifier text directly through ToString.
+  /// </summary>
+  public enum PushPlatform
+  {
+    fcm,
+    apns
+  }
+}

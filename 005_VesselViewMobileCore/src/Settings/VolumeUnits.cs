@@ -1,0 +1,12 @@
+namespace VesselViewMobile.Core.Settings
+{
+  /// <summary>
+  /// GAL and ImpGal are separate members for two different gallons.
+  /// </summary>
+  public enum VolumeUnits
+  {
+    GAL,
+    ImpGal,
+    L
+  }
+}

@@ -1,0 +1,16 @@
+using VesselViewMobile.UI.Controls.Web;
+
+namespace VesselViewMobile.Droid.Web
+{
+    /// <summary>
+    /// Supplies the base URL that web content resolves relative paths against, pointing at the APK
+    /// asset folder.
+    /// </summary>
+    public class BaseURL_Android : IBaseUrl
+    {
+        public string Get()
+        {
+            return "file:///android_asset/";
+        }
+    }
+}

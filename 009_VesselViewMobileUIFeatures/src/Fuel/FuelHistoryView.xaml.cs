@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace VesselViewMobile.UI.Features.Fuel
+{
+
+    [XamlFilePath( "Features/Fuel/FuelHistoryView.xaml" )]
+    public partial class FuelHistoryView : ContentView
+    {
+        /// <summary>
+        /// Layout and bindings come from the XAML file named in the attribute.
+        /// </summary>
+        public FuelHistoryView( )
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Rg.Plugins.Popup.Services;
+using System;
+using VesselViewMobile.Core.Bluetooth.Models;
+using VesselViewMobile.Core.DeviceInfo;
+using VesselViewMobile.Globalization.Resx;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+
+namespace VesselViewMobile.UI.Features.Module
+{
+    public class ConnectedModulesListPage : ContentPage
+    {
+        ConnectedModulesListViewModel _vm;
+
+        public ConnectedModulesListPage()
+        {
+            _vm = new ConnectedModulesListViewModel();
+            BindingContext = _vm;
+
+            BuildUI();
+
+            this.BackgroundColor = Color.Black;
+
+            //iOS SafeArea at bottom
+            this.On<iOS>().SetUseSafeArea(true);
+        }
+
+        private void BuildUI()
+        {
+            ConnectedModulesListView connectedModulesView = new ConnectedModulesListView(_vm);
+            connectedModulesView.BindingContext = this.BindingContext;
+            connectedModulesView.BackgroundColor = Color.Black;
+            Content = connectedModulesView;
+           
+        }
+
+        /// <summary>
+        /// The scan starts on every appearance, because OnDisappearing stops it and unsubscribes
+        /// the view model each time the page leaves.
+        /// </summary>
+        protected async override void OnAppearing()
+        {
+            base.OnAppearing();
+            await _vm.StartScan();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _vm.StopScan();
+            _vm.UnsubscribeFromMessages();
+            // The content is dropped when the page disappears, but BuildUI runs only in the
+            // constructor, so returning to this same page instance shows it empty.
+            Content = null;
+            GC.Collect();
+        }
+    }
+}
