@@ -1,0 +1,7 @@
+namespace VesselViewMobile.Shared.Data.Models
+{
+    public class GATTServiceCharacteristic
+    {
+        public string Uuid { get; set; }
+    }
+}
