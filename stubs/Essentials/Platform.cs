@@ -1,0 +1,34 @@
+// Stand-in for Xamarin.Essentials' Platform, DeviceInfo and DisplayOrientation.
+using System;
+using Android.Content;
+using Android.OS;
+
+namespace Xamarin.Essentials
+{
+    public enum DisplayOrientation
+    {
+        Portrait,
+        Landscape
+    }
+
+    public static class Platform
+    {
+        static Context _activity;
+
+        /// <summary>
+        /// Keeps the activity, as the platform does for calls that need it.
+        /// </summary>
+        public static void Init(Context activity, Bundle bundle)
+        {
+            _activity = activity;
+        }
+    }
+
+    public static class DeviceInfo
+    {
+        /// <summary>
+        /// The Android version of the phone the stand-ins make of this machine.
+        /// </summary>
+        public static Version Version { get; } = new Version(13, 0);
+    }
+}
