@@ -3,7 +3,6 @@ using VesselViewMobile.Cloud.Models;
 using System.Linq;
 using Xamarin.Forms;
 using GenericDataAccess;
-using Xamarin.Essentials;
 
 namespace RealmDAL
 {

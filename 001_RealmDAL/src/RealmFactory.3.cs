@@ -10,7 +10,7 @@ using GenericDataAccess;
 
 namespace RealmDAL
 {
-    public class RealmFactory
+    public partial class RealmFactory
     {
         public static RealmConfiguration MigrateOldSilencedFaults()
         {

@@ -1,12 +1,8 @@
 using GenericDataAccess;
 using GenericDataAccess.Faults;
-using GenericDataAccess.Interfaces;
-using GenericDataAccess.Models;
-using GenericDataAccess.Repositories;
 using Newtonsoft.Json.Linq;
 using Realms;
 using System;
-using Xamarin.Essentials;
 
 namespace RealmDAL
 {

@@ -11,7 +11,7 @@ using Xamarin.Forms;
 
 namespace RealmDAL
 {
-    public class RealmFactory
+    public partial class RealmFactory
     {
         public static RealmConfiguration MigrateOldSavedFaults()
         {

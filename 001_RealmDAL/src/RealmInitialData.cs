@@ -5,6 +5,8 @@ using RealmDAL.Models.Checklist;
 using RealmDAL.Models.Profile.Maintenance;
 using RealmDAL.Repository;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RealmDAL.RealmInitialData))]
+
 namespace RealmDAL
 {
     /// <summary>

@@ -19,6 +19,8 @@ using RealmDAL.Models.Profile;
 using RealmDAL.Models.Profile.Maintenance;
 using RealmDAL.Repository;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RealmDAL.RealmObjectFactory))]
+
 namespace RealmDAL
 {
 

@@ -24,6 +24,8 @@ using RealmDAL.Models.ConnectedModules;
 using System.Linq.Expressions;
 using RealmDAL.Models.Dealer;
 
+[assembly: Dependency(typeof(RealmDAL.RealmRepositoryHelper))]
+
 namespace RealmDAL
 {
     /// <summary>
@@ -319,6 +321,17 @@ namespace RealmDAL
         public IMasterChecklist GetChecklistByName(string checklistName)
         {
             return new RealmRepository<RealmMasterChecklist>().FindBy(n => n.Name == checklistName && !n.IsDeleted).FirstOrDefault() as IMasterChecklist;
+        }
+
+        /// <summary>
+        /// Fills a fault's texts without marking it as changed.
+        /// </summary>
+        public void UpdateFaultTranslationsNoLastModifiedDate(IRealmFault fault, string baseFaultJson, int faultTypeId, int failureTypeId,
+            int actionId, int shortId, int longId, string faultTypeText, string failureTypeText, string actionText,
+            string shortText, string longText, bool isTranslationComplete)
+        {
+            (fault as RealmFault).UpdateFaultTranslationsNoLastModifiedDate(baseFaultJson, faultTypeId, failureTypeId, actionId, shortId, longId,
+                faultTypeText, failureTypeText, actionText, shortText, longText, isTranslationComplete);
         }
 
         /// <summary>

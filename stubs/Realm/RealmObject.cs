@@ -6,10 +6,17 @@ using System.Runtime.CompilerServices;
 namespace Realms
 {
     /// <summary>
+    /// What every stored class is; repositories take only such classes.
+    /// </summary>
+    public interface IRealmObject
+    {
+    }
+
+    /// <summary>
     /// Base of every stored class. An object is unmanaged until it is added to a realm or read from
     /// one; a managed object keeps its realm in Realm and belongs to one stored row.
     /// </summary>
-    public class RealmObject : INotifyPropertyChanged
+    public class RealmObject : IRealmObject, INotifyPropertyChanged
     {
         internal Realm _realm;
         internal Entry _entry;

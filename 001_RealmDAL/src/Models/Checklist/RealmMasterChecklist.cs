@@ -7,8 +7,6 @@ using VesselViewMobile.Cloud.Models.V1.Models.Checklist;
 using RealmDAL.Repository;
 using Realms;
 using VesselViewMobile.Globalization.Resx;
-using VesselViewMobile.Shared.Interfaces.DAL.Checklist;
-using VesselViewMobile.Shared.Interfaces.DAL;
 
 namespace RealmDAL.Models.Checklist
 {

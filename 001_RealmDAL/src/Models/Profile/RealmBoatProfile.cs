@@ -1,8 +1,6 @@
 using GenericDataAccess;
 using GenericDataAccess.Faults;
 using GenericDataAccess.Profile;
-using GenericDataAccess.Repository;
-using GenericDataAccess.Service.Cloud;
 using RealmDAL.Models.Faults;
 using RealmDAL.Models.Moments;
 using RealmDAL.Models.Performance;

@@ -163,7 +163,7 @@ namespace RealmDAL.Models.Profile
                     CalibrationId = data.CalibrationId;
                     SerialNumber = data.SerialNumber;
                     IsVerifiedSerialNumber = data.IsVerifiedSerialNumber;
-                    Runtime = data.Runtime;
+                    Runtime = (double)data.Runtime;
                     EngineId = data.EngineId;
                     LastModifiedDate = data.LastModifiedDate;
                     // Marked synced and given the cloud's own LastModifiedDate rather than the
@@ -198,7 +198,7 @@ namespace RealmDAL.Models.Profile
                 CalibrationId = data.CalibrationId;
                 SerialNumber = data.SerialNumber;
                 IsVerifiedSerialNumber = data.IsVerifiedSerialNumber;
-                Runtime = data.Runtime;
+                Runtime = (double)data.Runtime;
                 EngineId = data.EngineId;
                 LastModifiedDate = data.LastModifiedDate;
                 IsSynced = true;

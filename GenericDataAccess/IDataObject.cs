@@ -1,0 +1,11 @@
+namespace GenericDataAccess
+{
+    /// <summary>
+    /// A record of the local store.
+    /// </summary>
+    public interface IDataObject
+    {
+        void Save();
+        void Remove();
+    }
+}

@@ -1,0 +1,9 @@
+namespace GenericDataAccess
+{
+    /// <summary>
+    /// The store of one record type.
+    /// </summary>
+    public interface IRealmRepository<T>
+    {
+    }
+}

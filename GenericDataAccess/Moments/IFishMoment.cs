@@ -1,0 +1,8 @@
+namespace GenericDataAccess.Moments
+{
+    public interface IFishMoment : IMoment
+    {
+        string FishType { get; }
+        float FishSize { get; }
+    }
+}

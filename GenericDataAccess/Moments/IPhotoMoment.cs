@@ -1,0 +1,7 @@
+namespace GenericDataAccess.Moments
+{
+    public interface IPhotoMoment : IMoment
+    {
+        string Tags { get; }
+    }
+}
