@@ -6,5 +6,6 @@ public enum BulletinData
     GPH,
     MPH,
     MPG,
-    RPM
+    RPM,
+    FL_LPH = GPH
 }

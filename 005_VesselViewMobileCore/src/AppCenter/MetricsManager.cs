@@ -22,7 +22,7 @@ namespace VesselViewMobile.Core.AppCenter
       (
          eEventCategory category,
          string eventName,
-         Dictionary<string, string> properties
+         Dictionary<string, string> properties = null
       )
       {
          // When the caller passes a dictionary, it is changed in place.

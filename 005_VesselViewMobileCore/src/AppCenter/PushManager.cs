@@ -7,6 +7,8 @@ namespace VesselViewMobile.Core.AppCenter
 {
     public static class PushManager
     {
+        private static readonly string PUSH_RESULTS_URL = System.Environment.GetEnvironmentVariable("VVM_PUSH_RESULTS_URL") ?? "https://push-service.example";
+
         /// <summary>
         /// Reports what the user did with a push message, both to analytics and to the push result
         /// service.
@@ -42,7 +44,7 @@ namespace VesselViewMobile.Core.AppCenter
 
                 // Exceptions other than Flurl's propagate to the caller. A null apiKey throws
                 // here.
-                await "https://push-service.example/PushNotificationService/v1/Results"
+                await (PUSH_RESULTS_URL + "/PushNotificationService/v1/Results")
                     .WithOAuthBearerToken(apiKey.Trim())
                     .PostJsonAsync(test);
             }

@@ -33,6 +33,10 @@ namespace VesselViewMobile.Core.AppCenter
       PreferredDealer,
       UserProfile,
       Other,
-      Social
+      Social,
+      Data, Device, Display, ExternalLink, FuelCalculations, General, LinkUsage, MainNavigation, MapPage, Media, MenuNav,
+      ModuleConnection, MomentTracking, POIPin, PageView, Report, UiInteractions, User, UserAction, UserEvent, UserNavigation, View, Workflow,
+      Action = Actions, Moments = Moment, NAVIGATION = Navigation, navigation = Navigation, PageViewed = PageView,
+      UserActions = UserAction, User_Action = UserAction, userAction = UserAction, externalLink = ExternalLink
    }
 }

@@ -29,6 +29,8 @@ namespace VesselViewMobile.Core.Audio
       Cheer,
       Loser,
       Horn,
+      eStart, eStart20, eLipMenu, eAlert, eAmericanBandit, ePunchOut, eRemoteOnLip, eRemoteOffLip,
+      Alert = eAlert, Success = Cheer, YouDidIt = Applause
 
    }
 }

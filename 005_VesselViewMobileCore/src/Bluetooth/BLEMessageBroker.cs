@@ -8,6 +8,8 @@ using VesselViewMobile.Shared.BLE.Models;
 using VesselViewMobile.Shared.Data.Models;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.Bluetooth.BLEMessageBroker))]
+
 namespace VesselViewMobile.Core.Bluetooth
 {
     /// <summary>

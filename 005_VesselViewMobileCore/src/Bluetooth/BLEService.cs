@@ -15,6 +15,8 @@ using GenericDataAccess;
 using GenericDataAccess.Profile;
 using VesselViewMobile.Core.Profile;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.Bluetooth.BLEService))]
+
 namespace VesselViewMobile.Core.Bluetooth
 {
     /// <summary>
@@ -396,7 +398,7 @@ namespace VesselViewMobile.Core.Bluetooth
             SystemLog.Instance.Info("BLEService: Setting module application type to [Marine]");
             // Sends INTERNAL_SET_APPLICATION with argument 0, which is the marine type according
             // to the log line above.
-            _moduleService.ExecuteModuleCommand(ModuleCommands.INTERNAL_SET_APPLICATION, 0);
+            _moduleService.ExecuteModuleCommand(ModuleCommands.SetApplicationType, 0, null);
             await Task.Delay(100);
         }
         #endregion  Module Management Functions

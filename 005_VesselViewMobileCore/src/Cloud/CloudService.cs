@@ -66,7 +66,6 @@ using VesselViewMobile.Core.DeviceInfo;
 using VesselViewMobile.Core.Engine.Models;
 using VesselViewMobile.Core.Faults.Models;
 using VesselViewMobile.Core.Location;
-using VesselViewMobile.Core.Models;
 using VesselViewMobile.Core.Profile;
 using VesselViewMobile.Core.Push;
 using VesselViewMobile.Core.Settings;
@@ -76,6 +75,8 @@ using VesselViewMobile.Shared.Device;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+
+[assembly: Dependency(typeof(VesselViewMobile.Core.Cloud.CloudService))]
 
 namespace VesselViewMobile.Core.Cloud
 {
@@ -101,13 +102,13 @@ namespace VesselViewMobile.Core.Cloud
         private string _deviceId;
         private UserContext _userContext;
         private const string ZERO_RESULTS = "ZERO_RESULTS";
-        private const string GOOGLE_API_URL = "https://maps.googleapis.com/maps/api/geocode/json?address=";
+        private static readonly string GOOGLE_API_URL = (Environment.GetEnvironmentVariable("VVM_GOOGLE_API_URL") ?? "https://maps.googleapis.com") + "/maps/api/geocode/json?address=";
         private const string GOOGLE_API_KEY_ANDROID = "&key=YOUR_GOOGLE_API_KEY_ANDROID";
         private const string GOOGLE_API_KEY_IOS = "&key=YOUR_GOOGLE_API_KEY_IOS";
         private const string GOOGLE_API_KEY_DEBUG = "&key=YOUR_GOOGLE_API_KEY_DEBUG";
-        private const string MERCURY_CLOUD_URL = "https://api.cloud.example";
+        private static readonly string MERCURY_CLOUD_URL = Environment.GetEnvironmentVariable("VVM_CLOUD_URL") ?? "https://api.cloud.example";
         private const string MERCURY_PUSH_REG_TOKEN = "YOUR_PUSH_REGISTRATION_SECRET";
-        private const string MERCURY_PUSH_REG_URL = "https://push-api.example";
+        private static readonly string MERCURY_PUSH_REG_URL = Environment.GetEnvironmentVariable("VVM_PUSH_REG_URL") ?? "https://push-api.example";
         /// <summary>
         /// The radius is passed to the dealer locator as a bare number. Its unit is set by that
         /// service.
@@ -171,7 +172,7 @@ namespace VesselViewMobile.Core.Cloud
         /// The second element is one of "success", "cancel" or "error". The offline and top-level
         /// cancel paths return without tracking a login metric.
         /// </summary>
-        public async Task<(bool success, string cancel)> LoginAsync(bool silent = false)
+        public async Task<(bool successful, string errorMessage)> LoginAsync(bool silent = false)
         {
             try
             {
@@ -369,7 +370,7 @@ namespace VesselViewMobile.Core.Cloud
             {
                 // The true argument makes Flurl encode spaces as '+', which suits a query-string
                 // value.
-                queryString = Url.EncodeQueryParamValue(queryString, true);
+                queryString = Url.Encode(queryString, true);
                 var result = await (GOOGLE_API_URL + queryString + GoogleApiKey).GetJsonAsync<GoogleMapsApiResponse>();
                 // The status is compared in upper case. A ZERO_RESULTS status or any exception
                 // returns null. A non-zero status with an empty results array returns the default
@@ -404,8 +405,8 @@ namespace VesselViewMobile.Core.Cloud
                     return dealerList;
                 }
 
-                string lon = Url.EncodeQueryParamValue(longitude, true);
-                string lat = Url.EncodeQueryParamValue(latitude, true);
+                string lon = Url.Encode(longitude.ToString(CultureInfo.InvariantCulture), true);
+                string lat = Url.Encode(latitude.ToString(CultureInfo.InvariantCulture), true);
                 // The page is fixed at the first 20 dealers within MAPPING_RADIUS. Only latitude
                 // and longitude vary.
                 cloudUrl = $"{MERCURY_CLOUD_URL}/DealerLocatorService/v1/Dealers?lat={lat}&long={lon}&limit={20}&offset={0}&radius={MAPPING_RADIUS}";
@@ -426,9 +427,9 @@ namespace VesselViewMobile.Core.Cloud
                     // The error body is parsed as ErrorResponse only for the log line. A parse
                     // failure falls back to the exception message, so logging cannot throw out of
                     // the handler.
-                    message = fEx.Call?.ErrorResponseBody == null ?
+                    message = await fEx.GetResponseStringAsync() == null ?
                     fEx.Message :
-                    ((ErrorResponse)JsonConvert.DeserializeObject(fEx.Call.ErrorResponseBody, typeof(ErrorResponse)))?.Message;
+                    ((ErrorResponse)JsonConvert.DeserializeObject(await fEx.GetResponseStringAsync(), typeof(ErrorResponse)))?.Message;
                 }
                 catch (Exception)
                 {
@@ -496,9 +497,9 @@ namespace VesselViewMobile.Core.Cloud
                 string message;
                 try
                 {
-                    message = fEx.Call?.ErrorResponseBody == null ?
+                    message = await fEx.GetResponseStringAsync() == null ?
                     fEx.Message :
-                    ((ErrorResponse)JsonConvert.DeserializeObject(fEx.Call.ErrorResponseBody, typeof(ErrorResponse)))?.Message;
+                    ((ErrorResponse)JsonConvert.DeserializeObject(await fEx.GetResponseStringAsync(), typeof(ErrorResponse)))?.Message;
                 }
                 catch (Exception)
                 {
@@ -549,7 +550,7 @@ namespace VesselViewMobile.Core.Cloud
                     return dealerinfo;
                 }
 
-                string encodedDealerId = Url.EncodeQueryParamValue(dealerId, true);
+                string encodedDealerId = Url.Encode(dealerId, true);
                 cloudUrl = $"{MERCURY_CLOUD_URL}/DealerLocatorService/v1/Dealers/{encodedDealerId}";
                 dealerinfo = await cloudUrl.GetJsonAsync<DealerInfo>();
             }
@@ -566,9 +567,9 @@ namespace VesselViewMobile.Core.Cloud
                 string message;
                 try
                 {
-                    message = fEx.Call?.ErrorResponseBody == null ?
+                    message = await fEx.GetResponseStringAsync() == null ?
                     fEx.Message :
-                    ((ErrorResponse)JsonConvert.DeserializeObject(fEx.Call.ErrorResponseBody, typeof(ErrorResponse)))?.Message;
+                    ((ErrorResponse)JsonConvert.DeserializeObject(await fEx.GetResponseStringAsync(), typeof(ErrorResponse)))?.Message;
                 }
                 catch (Exception)
                 {
@@ -1945,7 +1946,7 @@ namespace VesselViewMobile.Core.Cloud
 
                 // Both operands are constants, so the concatenation is evaluated at compile time.
                 // The token is appended to the query without encoding.
-                const string url = MERCURY_PUSH_REG_URL + "/api/MobileApp/read-receipt?token=";
+                string url = MERCURY_PUSH_REG_URL + "/api/MobileApp/read-receipt?token=";
                 var response = await (url + token).PostJsonAsync(request);
                 var result = response.StatusCode;
 

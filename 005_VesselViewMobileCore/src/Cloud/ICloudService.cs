@@ -23,7 +23,6 @@ using GenericDataAccess.Performance;
 using VesselViewMobile.Core.Faults.Models;
 using VesselViewMobile.Core.Settings;
 using GenericDataAccess.Profile;
-using GenericDataAccess.Profile.Engine;
 using GenericDataAccess.Profile.Maintenance;
 using VesselViewMobile.Core.DeviceInfo;
 using VesselViewMobile.Core.Engine.Models;

@@ -5,13 +5,18 @@ using GenericDataAccess.Moments;
 
 namespace VesselViewMobile.Core.Cloud
 {
+   /// <summary>
+   /// Callers pass only the leading flags, or the follow-up syncs one by one.
+   /// </summary>
+   public delegate Task SyncBoatProfilesHandler(bool forceSync = false, bool isSilent = false, bool[] silenceCallbacks = null, params Func<bool, bool, Task>[] callback);
+
    public interface ISyncService
    {
       #region Properties
       /// <summary>
       /// The delegate takes two flags, a flag array and an array of follow-up sync delegates.
       /// </summary>
-      Func<bool, bool, bool[], Func<bool, bool, Task>[], Task> SyncBoatProfiles { get; }
+      SyncBoatProfilesHandler SyncBoatProfiles { get; }
       #endregion
 
       #region Methods

@@ -13,7 +13,6 @@ using GenericDataAccess.Checklist;
 using GenericDataAccess.Faults;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using VesselViewMobile.Cloud.Models.V1.Models.AccountProfile;
 using VesselViewMobile.Cloud.Models.V1.Models.BoatProfile;
 using VesselViewMobile.Cloud.Models.V1.Models.Configuration;
 using VesselViewMobile.Cloud.Models.V1.Models.Engine;
@@ -23,15 +22,11 @@ using VesselViewMobile.Cloud.Models.V1.Models.DayChecklist;
 using VesselViewMobile.Cloud.Models.V1.Models.PreferredDealer;
 using VesselViewMobile.Cloud.Models.V1.Models.PerformanceRun;
 using VesselViewMobile.Cloud.Models.V1.Models.Faults;
-using VesselViewMobile.Cloud.Models.V1.Responses;
-using VesselViewMobile.Core.Assets;
 using VesselViewMobile.Core.Cloud.Models;
 using VesselViewMobile.Core.DeviceInfo;
-using VesselViewMobile.Core.Models.Messages;
 using VesselViewMobile.Core.Settings;
 using Plugin.Connectivity;
 using VesselViewMobile.Core.AppCenter;
-using VesselViewMobile.Core.FaultInfo;
 using VesselViewMobile.Core.Media;
 using VesselViewMobile.Cloud.Models.V1.Models.Moment;
 using GenericDataAccess.Moments;
@@ -40,6 +35,8 @@ using VesselViewMobile.Cloud.Models.V1.Models.Moment.Responses;
 using VesselViewMobile.Globalization.Resx;
 using System.Globalization;
 using Xamarin.Essentials;
+
+[assembly: Dependency(typeof(VesselViewMobile.Core.Cloud.SyncService))]
 
 namespace VesselViewMobile.Core.Cloud
 {
@@ -323,7 +320,7 @@ namespace VesselViewMobile.Core.Cloud
                         else if (!cdealer.IsDeleted)
                         {
                             var newList = DependencyService.Get<IDataObjectFactory>().CreatePreferredDealer(cdealer.DealerId, cdealer.Name, cdealer.Address, cdealer.City
-                                , cdealer.State, cdealer.Postal, cdealer.Country, cdealer.Phone, cdealer.Url, cdealer.Latitude, cdealer.Longitude, cdealer.LastModifiedDate
+                                , cdealer.State, cdealer.Postal, cdealer.Country, cdealer.Phone, cdealer.Url, (double)cdealer.Latitude, (double)cdealer.Longitude, cdealer.LastModifiedDate
                                 , _cloudService.UserId);
 
                             // A new dealer is saved before the contact permission and synced flag
@@ -437,7 +434,7 @@ namespace VesselViewMobile.Core.Cloud
         /// run after the boat profile step whether that step succeeded or failed, one at a time and
         /// in array order, so engines and maintenance see the profiles merged just before them.
         /// </summary>
-        public Func<bool, bool, bool[], Func<bool, bool, Task>[], Task> SyncBoatProfiles => async (forceSync, isSilent, silenceCallbacks, callback) =>
+        public SyncBoatProfilesHandler SyncBoatProfiles => async (forceSync, isSilent, silenceCallbacks, callback) =>
         {
             try
             {

@@ -9,6 +9,8 @@ using VesselViewMobile.Shared.Data;
 using VesselViewMobile.Shared.Data.Models;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.DeviceData.DeviceDataService))]
+
 namespace VesselViewMobile.Core.DeviceData
 {
     public class DeviceDataService : IDeviceDataService

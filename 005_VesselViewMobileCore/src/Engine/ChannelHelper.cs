@@ -10,6 +10,7 @@ using VesselViewMobile.Core.Module;
 using VesselViewMobile.Core.Profile;
 using VesselViewMobile.Shared.BLE.Models;
 using Xamarin.Forms;
+using ChannelConfigInfo = VesselViewMobile.Core.Engine.Models.ChannelConfigInfo;
 
 namespace VesselViewMobile.Core.Engine
 {

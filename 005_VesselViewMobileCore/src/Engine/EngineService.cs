@@ -21,6 +21,8 @@ using VesselViewMobile.Shared.BLE.Models;
 using VesselViewMobile.Shared.Data.Models;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.Engine.EngineService))]
+
 namespace VesselViewMobile.Core.Engine
 {
     /// <summary>

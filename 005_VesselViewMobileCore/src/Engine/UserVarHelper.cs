@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using VesselViewMobile.Core.Bluetooth;
 using VesselViewMobile.Core.Bluetooth.Models;
-using VesselViewMobile.Core.DataRecording;
 using VesselViewMobile.Core.DeviceData.Models;
 using VesselViewMobile.Core.DeviceInfo;
 using VesselViewMobile.Core.Engine.Models;

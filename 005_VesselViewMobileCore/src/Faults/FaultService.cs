@@ -20,6 +20,8 @@ using GenericDataAccess.Faults;
 using VesselViewMobile.Shared.BLE.Models;
 using VesselViewMobile.Core.Cloud.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Core.Faults.FaultService))]
+
 namespace VesselViewMobile.Core.Faults
 {
     /// <summary>
@@ -480,7 +482,7 @@ namespace VesselViewMobile.Core.Faults
                     var sync = DependencyService.Get<ISyncService>();
                     // Pushes the fault change to the cloud only when signed in. Errors are logged
                     // and do not stop the alert.
-                    sync.SyncBoatProfiles(false, true, false, sync.SyncFaults);
+                    sync.SyncBoatProfiles(false, true, new[] { false }, sync.SyncFaults);
                 }
             }
             catch (Exception ex)

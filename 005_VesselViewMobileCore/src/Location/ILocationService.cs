@@ -25,7 +25,7 @@ namespace VesselViewMobile.Core.Location
         /// <summary>
         /// Start and stop report their outcome through the returned bool.
         /// </summary>
-        Task<bool> StartLocationService(TimeSpan minimumTime, double distance, bool includeHeading);
+        Task<bool> StartLocationService(TimeSpan minimumTime, double distance, bool includeHeading = true);
         Task<bool> StartLocationServiceWithLastSettings();
         Task<bool> StopLocationService();
         void SetDistanceMonitors(double shortdist, double meddist, double longdist, bool track);

@@ -12,6 +12,8 @@ using VesselViewMobile.Core.Engine.Models;
 using VesselViewMobile.Core.Location.Models;
 using Xamarin.Forms;
 using SystemLog = VesselViewMobile.Core.DeviceInfo.SystemLog;
+[assembly: Dependency(typeof(VesselViewMobile.Core.Location.LocationService))]
+
 namespace VesselViewMobile.Core.Location
 {
     /// <summary>
@@ -86,7 +88,7 @@ namespace VesselViewMobile.Core.Location
             var lati = lat == null ? 43.7572992 : Double.Parse(lat, System.Globalization.CultureInfo.InvariantCulture);
             return new Position(lati, longit);
         }
-        public Task<bool> StartLocationService(TimeSpan minimumTime, double distance, bool includeHeading)
+        public Task<bool> StartLocationService(TimeSpan minimumTime, double distance, bool includeHeading = true)
         {
             // Remembered so the service can be restarted later with the same settings.
             this._lastInterval = minimumTime;

@@ -2,7 +2,6 @@ using GenericDataAccess.Profile.Maintenance;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VesselViewMobile.Core.Maintenance.Messages;
 using VesselViewMobile.Core.Profile;
 using Xamarin.Forms;
 

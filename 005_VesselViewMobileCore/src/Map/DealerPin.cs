@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using VesselViewMobile.Core.Cloud;
 
 using VesselViewMobile.Core.DeviceInfo;
-using VesselViewMobile.Core.Media.Models;
 
 namespace VesselViewMobile.Core.Map
 {

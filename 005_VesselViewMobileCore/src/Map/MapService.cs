@@ -15,6 +15,8 @@ using VesselViewMobile.Shared.Device;
 using TK.CustomMap;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.Map.MapService))]
+
 namespace VesselViewMobile.Core.Map
 {
     /// <summary>
@@ -31,6 +33,7 @@ namespace VesselViewMobile.Core.Map
         public const string MAP_CENTER_UPDATED = "MapCenterUpdated";
 
         private const string GOOGLE_API_KEY = "YOUR_GOOGLE_API_KEY";
+        private static readonly string GOOGLE_API_URL = Environment.GetEnvironmentVariable("VVM_GOOGLE_API_URL") ?? "https://maps.googleapis.com";
 
         private List<TKCustomMapPin> _poiDealers;
         private List<TKCustomMapPin> _poiMarinas;
@@ -223,7 +226,7 @@ namespace VesselViewMobile.Core.Map
         {
             var sb = new StringBuilder();
             // State
-            sb.Append("https://maps.googleapis.com/maps/api/place/nearbysearch/json?");
+            sb.Append(GOOGLE_API_URL + "/maps/api/place/nearbysearch/json?");
 
             // Conditionals
             if (String.IsNullOrWhiteSpace(nextPageToken))
@@ -315,8 +318,8 @@ namespace VesselViewMobile.Core.Map
                     // The Message from a JSON error body is used when present. If that body does
                     // not parse, the exception text is used. A body that parses but has no Message
                     // logs an empty message.
-                    message = ex.Call?.ErrorResponseBody != null
-                        ? (JsonConvert.DeserializeObject(ex.Call.ErrorResponseBody, typeof(ErrorResponse)) as
+                    message = await ex.GetResponseStringAsync() != null
+                        ? (JsonConvert.DeserializeObject(await ex.GetResponseStringAsync(), typeof(ErrorResponse)) as
                             ErrorResponse)?.Message
                         : ex.Message;
                 }
@@ -584,7 +587,7 @@ namespace VesselViewMobile.Core.Map
 
             var sb = new StringBuilder();
             // State
-            sb.Append("https://maps.googleapis.com/maps/api/place/details/json?");
+            sb.Append(GOOGLE_API_URL + "/maps/api/place/details/json?");
             sb.Append("placeid=");
             sb.Append(pin.PlaceId);
             sb.Append(DependencyService.Get<Cloud.ICloudService>().GoogleApiKey);
@@ -610,8 +613,8 @@ namespace VesselViewMobile.Core.Map
                 string message;
                 try
                 {
-                    message = ex.Call?.ErrorResponseBody != null
-                        ? (JsonConvert.DeserializeObject(ex.Call.ErrorResponseBody, typeof(ErrorResponse)) as
+                    message = await ex.GetResponseStringAsync() != null
+                        ? (JsonConvert.DeserializeObject(await ex.GetResponseStringAsync(), typeof(ErrorResponse)) as
                             ErrorResponse)?.Message
                         : ex.Message;
                 }

@@ -9,6 +9,8 @@ using Plugin.Media.Abstractions;
 
 using VesselViewMobile.Shared.Media;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.Media.MediaService))]
+
 namespace VesselViewMobile.Core.Media
 {
     /// <summary>

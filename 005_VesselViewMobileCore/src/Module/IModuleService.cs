@@ -70,7 +70,22 @@ namespace VesselViewMobile.Core.Module
     /// <summary>
     /// Uses the top byte value, kept apart from the real command codes.
     /// </summary>
-    Simulator = 0xFF
+    Simulator = 0xFF,
+
+    /// <summary>
+    /// A configure request (the fuel-used reset) goes out as the trip A reset, which clears fuel used.
+    /// </summary>
+    Configure = TripLogAReset
+  }
+
+  public enum ConfigurationType : byte
+  {
+    SendNavigationRequest = 0
+  }
+
+  public enum NavigationTypes : byte
+  {
+    FuelUsedReset = 0
   }
 
   public enum ModuleCommandDownloadFlags : byte

@@ -10,8 +10,6 @@ using Xamarin.Forms.Internals;
 
 using GenericDataAccess;
 
-using VesselViewMobile.Core.Framework;
-using VesselViewMobile.Core.Framework.Processor;
 using VesselViewMobile.Shared;
 using VesselViewMobile.Shared.Data.Models;
 using VesselViewMobile.Core.Profile;
@@ -22,6 +20,8 @@ using VesselViewMobile.Shared.BLE.Models;
 using VesselViewMobile.Core.DeviceData;
 using VesselViewMobile.Core.DeviceData.Models;
 using Microsoft.AppCenter.Crashes;
+
+[assembly: Dependency(typeof(VesselViewMobile.Core.Module.ModuleService))]
 
 namespace VesselViewMobile.Core.Module
 {

@@ -13,5 +13,6 @@ namespace VesselViewMobile.Core.Performance
     int TopSpeedRPM { get; }
     void ResetAverages();
     void SavePerformanceDataForOffline();
+    void OpenPdf(string fileName);
   }
 }

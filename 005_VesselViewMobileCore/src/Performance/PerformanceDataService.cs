@@ -5,6 +5,7 @@ using VesselViewMobile.Core.Engine.Models;
 using VesselViewMobile.Core.Location;
 using VesselViewMobile.Core.Location.Models;
 using VesselViewMobile.Core.Performance.Models;
+using VesselViewMobile.Core.Reports;
 
 using Xamarin.Forms;
 using System;
@@ -17,6 +18,8 @@ using VesselViewMobile.Core.DeviceInfo;
 using VesselViewMobile.Core.Cloud;
 using GenericDataAccess;
 using GenericDataAccess.Profile;
+[assembly: Dependency(typeof(VesselViewMobile.Core.Performance.PerformanceDataService))]
+
 namespace VesselViewMobile.Core.Performance
 {
     /// <summary>
@@ -228,6 +231,14 @@ namespace VesselViewMobile.Core.Performance
             _profileService?.Current?.SetBoatHouseBulletinData("", 0, 0);
             InitializePerformanceData();
             SystemLog.Instance.Debug("PerformanceDataService.Reset executed");
+        }
+
+        /// <summary>
+        /// Opens a generated report; the report service deletes it when the preview ends.
+        /// </summary>
+        public void OpenPdf(string fileName)
+        {
+            DependencyService.Get<IReportService>().OpenPdf(fileName);
         }
 
         void SendNewPerformanceDataAlert(PerformanceData data)

@@ -15,6 +15,8 @@ using Newtonsoft.Json;
 using RealmDAL;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.Profile.ProfileService))]
+
 namespace VesselViewMobile.Core.Profile
 {
 	[Xamarin.Forms.Internals.Preserve(AllMembers = true)]

@@ -6,6 +6,7 @@ namespace VesselViewMobile.Core.Push
   public enum PushPlatform
   {
     fcm,
-    apns
+    apns,
+    Android = fcm
   }
 }

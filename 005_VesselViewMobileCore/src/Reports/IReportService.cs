@@ -14,6 +14,10 @@ namespace VesselViewMobile.Core.Reports
     void OpenPdf(string fileName);
     void OnPdfEndPreview(object sender, EventArgs e);
     Task<string> GenerateReport(List<PerformanceData> data, double topSpeed, int topSpeedRPM);
+    /// <summary>
+    /// Takes top speed and its RPM from the run stored on the current boat.
+    /// </summary>
+    Task<string> GenerateReport(List<PerformanceData> data);
     Task<string> GenerateMaintenanceSpecReport(EngineMaintenance data, string SerialNum);
   }
 }

@@ -14,7 +14,7 @@ using VesselViewMobile.Core.Engine.Models;
 using VesselViewMobile.Core.Performance.Models;
 using VesselViewMobile.Core.Profile;
 using VesselViewMobile.Core.Reports.Helpers;
-using VesselViewMobile.Core.Reports.Helpers.ReportComponents;
+using static VesselViewMobile.Core.Reports.Helpers.ReportComponents;
 using VesselViewMobile.Globalization;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.Shared.Device;
@@ -25,6 +25,8 @@ using Section = MigraDocCore.DocumentObjectModel.Section;
 using Style = MigraDocCore.DocumentObjectModel.Style;
 using Shapes = MigraDocCore.DocumentObjectModel.Shapes;
 using System.Threading.Tasks;
+
+[assembly: Dependency(typeof(VesselViewMobile.Core.Reports.ReportService))]
 
 namespace VesselViewMobile.Core.Reports
 {
@@ -120,6 +122,12 @@ namespace VesselViewMobile.Core.Reports
 
                 currentDoc.LastSection.Add(chart);
             }
+        }
+
+        public Task<string> GenerateReport(List<PerformanceData> data)
+        {
+            var boat = DependencyService.Get<IProfileService>().Current;
+            return GenerateReport(data, boat?.BoatHouseBulletinTopSpeed ?? 0, boat?.BoatHouseBulletinTopSpeedRPM ?? 0);
         }
 
         public async Task<string> GenerateReport(List<PerformanceData> data, double topSpeed, int topSpeedRPM)

@@ -7,6 +7,7 @@ namespace VesselViewMobile.Core.Settings
   {
     Miles,
     Km,
-    Nm
+    Nm,
+    Mi = Miles
   }
 }

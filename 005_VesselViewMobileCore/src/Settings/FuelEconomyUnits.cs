@@ -12,6 +12,7 @@ namespace VesselViewMobile.Core.Settings
     Nmpl,
     Nmpg,
     Lpnm,
-    Lp100Km
+    Lp100Km,
+    MPG = Mpg, Kms_L = Kpl
   }
 }

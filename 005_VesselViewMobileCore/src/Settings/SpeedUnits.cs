@@ -7,6 +7,7 @@ namespace VesselViewMobile.Core.Settings
   {
     Knots,
     Kph,
-    Mph
+    Mph,
+    KNOTS = Knots, KPH = Kph, KilometersPerHour = Kph, MPH = Mph
   }
 }

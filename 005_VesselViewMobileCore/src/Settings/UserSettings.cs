@@ -5,6 +5,8 @@ using GenericDataAccess;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.Settings.UserSettings))]
+
 namespace VesselViewMobile.Core.Settings
 {
         /// <summary>

@@ -7,6 +7,7 @@ namespace VesselViewMobile.Core.Settings
   {
     GAL,
     ImpGal,
-    L
+    L,
+    Gal = GAL, UsGallon = GAL, GAL_IMP = ImpGal, Imperial = ImpGal, UKGallon = ImpGal, Liters = L
   }
 }

@@ -12,6 +12,8 @@ using VesselViewMobile.Core.Settings;
 using VesselViewMobile.Core.Weather.Models;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(VesselViewMobile.Core.Weather.WeatherService))]
+
 namespace VesselViewMobile.Core.Weather
 {
     /// <summary>
@@ -25,6 +27,7 @@ namespace VesselViewMobile.Core.Weather
         /// scheduled refreshes.
         /// </summary>
         static TimeSpan REFRESH_LIMIT = TimeSpan.FromMinutes(20);
+        static readonly string WEATHER_URL = Environment.GetEnvironmentVariable("VVM_WEATHER_URL") ?? "https://api.worldweatheronline.com";
 
         /// <summary>
         /// -10,-10 marks "no position yet"; RequestWeatherUpdate refuses to call the API while both
@@ -152,7 +155,7 @@ namespace VesselViewMobile.Core.Weather
                     return false;
                 }
 
-                string WWOurl = "https://api.worldweatheronline.com/premium/v1/weather.ashx";
+                string WWOurl = WEATHER_URL + "/premium/v1/weather.ashx";
                 try
                 {
                     // Thrown here so the ArgumentException handler stores the "N/A" placeholder,

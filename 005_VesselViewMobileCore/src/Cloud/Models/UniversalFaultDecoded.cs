@@ -1,5 +1,4 @@
 using System;
-using RealmDAL.Faults;
 using Xamarin.Forms;
 
 namespace VesselViewMobile.Core.Cloud.Models

@@ -20,6 +20,8 @@ namespace VesselViewMobile.Core.Engine.Enums
         FuelFlow,
         FuelRemaining,
         EngineHours,
-        TotalFuelFlow
+        TotalFuelFlow,
+        Rpm = RPM, SeaTemperature = SeaTemp, OilTemperature = OilTemp, CurrentFuelFlow = FuelFlow, Fuel = FuelRemaining,
+        EngineHoursMinutes = EngineHours, EngineTripHours = EngineHours, FuelRateGPH = FuelFlow
 	}
 }

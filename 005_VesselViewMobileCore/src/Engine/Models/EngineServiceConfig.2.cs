@@ -3,7 +3,7 @@ namespace VesselViewMobile.Core.Engine.Models
 	/// <summary>
 	/// Model representing a configuration option containing the key to find the DataSources in the embedded json resource, the database entry key name
 	/// </summary>
-	public class EngineServiceConfig
+	public partial class EngineServiceConfig
 	{
 		#region Base Class Override(s)
 		/// <summary>

@@ -6,7 +6,7 @@ namespace VesselViewMobile.Core.Engine.Models
     /// <summary>
     /// Channel and user variable settings read from the bundled engine service file.
     /// </summary>
-    public class EngineServiceConfig
+    public partial class EngineServiceConfig
     {
         public List<ChannelConfigInfo> Channels { get; set; }
 

@@ -6,14 +6,14 @@ using MigraDocCore.Rendering;
 
 namespace VesselViewMobile.Core.Reports.Helpers
 {
-	public class ReportComponents
+	public static class ReportComponents
 	{
-		public static Unit GetRightEdgeTabStop(Section section)
+		public static Unit GetRightEdgeTabStop(this Section section)
 		{
 			return UsablePageWidth(section);
 
 		}
-		public static Unit GetCenterTabStop(Section section)
+		public static Unit GetCenterTabStop(this Section section)
 		{
 			// Half the usable width, e.g. 468 pt of text width gives a centre tab at 234 pt.
 			return new Unit((float)UsablePageWidth(section) / 2);
@@ -23,14 +23,14 @@ namespace VesselViewMobile.Core.Reports.Helpers
 		/// Paper width less left and right margins, in points; orientation is not taken into
 		/// account.
 		/// </summary>
-		public static Unit UsablePageWidth(Section section)
+		public static Unit UsablePageWidth(this Section section)
 		{
 			Unit width, height;
 			PageSetup.GetPageSize(section.PageSetup.PageFormat, out width, out height);
 			return new Unit(width.Point - section.PageSetup.LeftMargin.Point - section.PageSetup.RightMargin.Point);
 		}
 
-		public static Unit UsablePageHeight(Section section)
+		public static Unit UsablePageHeight(this Section section)
 		{
 			Unit width, height;
 			PageSetup.GetPageSize(section.PageSetup.PageFormat, out width, out height);

@@ -1,0 +1,331 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using GenericDataAccess;
+using GenericDataAccess.Profile;
+using Newtonsoft.Json;
+using RealmDAL;
+using VesselViewMobile.Core.Behaviors;
+using VesselViewMobile.Core.Faults;
+using VesselViewMobile.Core.Faults.Models;
+using VesselViewMobile.Core.Fuel;
+using VesselViewMobile.Core.Maintenance;
+using VesselViewMobile.Core.Performance;
+using VesselViewMobile.Core.Performance.Models;
+using VesselViewMobile.Core.Profile;
+using VesselViewMobile.Core.Reports;
+using VesselViewMobile.Core.Settings;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace VesselViewMobile.Tests
+{
+    /// <summary>
+    /// The core's jobs, through the services the app looks up after Forms.Init.
+    /// </summary>
+    [Collection("App")]
+    public class CoreTests
+    {
+        public CoreTests()
+        {
+            CorePhone.Start();
+        }
+
+        IProfileService Profiles => DependencyService.Get<IProfileService>();
+        IUserSettings Settings => DependencyService.Get<IUserSettings>();
+        IDataObjectFactory Factory => DependencyService.Get<IDataObjectFactory>();
+
+        /// <summary>
+        /// A new boat for a module, made current as the app does after the first connection.
+        /// </summary>
+        IBoatProfile NewCurrentBoat(string name, int engines = 2)
+        {
+            var module = string.Join(":", Guid.NewGuid().ToByteArray().Take(6).Select(b => b.ToString("X2")));
+            var boat = Factory.CreateBoatProfile(module, engines, name, "", DateTime.UtcNow.Ticks);
+            Profiles.AddNewProfile(boat);
+            return boat;
+        }
+
+        /// <summary>
+        /// Waits until what was posted to the main thread so far has run.
+        /// </summary>
+        static void DrainMainThread() => MainLooper.Invoke(() => { });
+
+        static byte[] UniversalFaultBytes(Engine engine, ulong faultId, ulong failureType, ulong shortId, ulong longId, ulong actionId, ulong severity)
+        {
+            ulong packed = severity | actionId << 3 | longId << 12 | shortId << 23 | failureType << 35 | faultId << 42;
+            var bytes = new List<byte> { (byte)((byte)engine << 4 | (byte)FaultType.Universal), 0x01 };
+            bytes.AddRange(BitConverter.GetBytes(packed).Take(7));
+            return bytes.ToArray();
+        }
+
+        [Fact]
+        public void FaultBytesFromTheModuleBecomeFaultsPerEngine()
+        {
+            NewCurrentBoat("Fault Finder");
+            var faults = DependencyService.Get<IFaultService>();
+
+            // Legacy: type 2 and engine 2 in byte 0, active in byte 1, fault id 1337 in bytes 2-3.
+            var legacy = FaultFactory.GetFault(new byte[] { 0x22, 0x01, 0x39, 0x05 });
+            Assert.IsType<LegacyFault>(legacy);
+            Assert.Equal(Engine.Engine2, legacy.Position);
+            Assert.True(legacy.IsActive);
+            Assert.Equal(1337, legacy.FaultId);
+
+            var universal = (UniversalFault)FaultFactory.GetFault(UniversalFaultBytes(Engine.Engine3, 4321, 42, 900, 1500, 200, 3));
+            Assert.Equal((4321, 42, 900, 1500, 200, 3), (universal.FaultId, universal.FailureTypeId, universal.ShortId, universal.LongId, universal.ActionId, universal.FaultSeverity));
+
+            Assert.Null(FaultFactory.GetFault(new byte[] { 0x22, 0x01, 0x39, 0x05, 0x00 }));
+
+            var legacyFault = new Fault(legacy);
+            var universalFault = new Fault(universal);
+            Assert.Equal(("1337-Legacy", 2, false), (legacyFault.FaultKey, legacyFault.EnginePosition, legacyFault.IsUniversalFault));
+            Assert.Equal(("4321-42", 3, true), (universalFault.FaultKey, universalFault.EnginePosition, universalFault.IsUniversalFault));
+            Assert.False(faults.HasActiveFaults);
+        }
+
+        [Fact]
+        public void IgnoredAndBlockedFaultsAreKeptPerProfileAndEngine()
+        {
+            var faults = DependencyService.Get<IFaultService>();
+            var boat = NewCurrentBoat("Sea Breeze");
+            var fault = new Fault(FaultFactory.GetFault(UniversalFaultBytes(Engine.Engine1, 77, 5, 10, 20, 30, 1)));
+            Profiles.AddFault(fault);
+            DrainMainThread();
+
+            Assert.True(Profiles.AddIgnoredFault(fault.FaultKey, 1));
+            Assert.False(Profiles.AddIgnoredFault(fault.FaultKey, 2));
+            Assert.True(faults.CheckFaultIgnored(fault.FaultKey, 1));
+            Assert.False(faults.CheckFaultIgnored(fault.FaultKey, 2));
+
+            Assert.True(Profiles.AddBlockedFault(fault.FaultKey, 1));
+            Assert.True(faults.CheckFaultBlocked(fault.FaultKey, 1));
+            Assert.Single(Profiles.Current.BlockedFaults);
+
+            // Clearing the saved faults keeps the blocked one.
+            Profiles.ClearFaults();
+            Assert.True(faults.CheckFaultBlocked(fault.FaultKey, 1));
+
+            // Another boat has its own faults.
+            NewCurrentBoat("Other Boat");
+            Assert.False(faults.CheckFaultIgnored(fault.FaultKey, 1));
+            Assert.False(faults.CheckFaultBlocked(fault.FaultKey, 1));
+
+            Profiles.SetOfflineProfile(boat.Id);
+            Assert.True(faults.CheckFaultIgnored(fault.FaultKey, 1));
+            Profiles.RemoveIgnoredFault(fault.FaultKey, 1);
+            Profiles.ClearBlockedFaults();
+            Assert.False(faults.CheckFaultIgnored(fault.FaultKey, 1));
+            Assert.False(faults.CheckFaultBlocked(fault.FaultKey, 1));
+        }
+
+        [Fact]
+        public void MaintenanceCountsDownHoursAndDaysPerItem()
+        {
+            NewCurrentBoat("Service Due");
+            DependencyService.Get<IInitialData>().CreateInitialMaintenanceData();
+
+            var intervals = MaintenanceIntervalCalculator.GetAllMaintenanceIntervals(40, 1);
+            var belt = intervals.Single(i => i.Item.ShortName == "Belt");
+            Assert.Equal((60, 365, 260, 1095), (belt.InspectEngineHoursRemaining, belt.InspectCalendarDaysRemaining, belt.ReplaceEngineHoursRemaining, belt.ReplaceCalendarDaysRemaining));
+            var oil = intervals.Single(i => i.Item.ShortName == "Oil");
+            Assert.Equal((-1, -1, 60), (oil.InspectEngineHoursRemaining, oil.InspectCalendarDaysRemaining, oil.ReplaceEngineHoursRemaining));
+
+            Assert.False(MaintenanceIntervalCalculator.AreAnyItemsDue(40, 1));
+            Assert.True(MaintenanceIntervalCalculator.AreAnyItemsDue(100, 1));
+        }
+
+        [Fact]
+        public void LoggedServiceRestartsTheCountFromItsHoursAndDate()
+        {
+            var boat = NewCurrentBoat("Logged Boat");
+            var factory = (RealmObjectFactory)Factory;
+            var entry = factory.CreateMaintenanceLogEntry(DateTime.Today.AddDays(-65), "belt checked", 100, 1, boat.Id, "", DateTime.UtcNow.Ticks);
+            entry.Save();
+            factory.CreateItemLogEntry(entry, false, true, "Belt", "", DateTime.UtcNow.Ticks).Save();
+
+            var belt = MaintenanceIntervalCalculator.GetAllMaintenanceIntervals(130, 1).Single(i => i.Item.ShortName == "Belt");
+            var expectedDays = DateTime.Today.AddDays(-65).AddYears(1).Subtract(DateTime.Today).Days;
+            Assert.Equal((70, expectedDays), (belt.InspectEngineHoursRemaining, belt.InspectCalendarDaysRemaining));
+
+            // The other engine has no log, so its belt counts from zero hours.
+            var otherEngine = MaintenanceIntervalCalculator.GetAllMaintenanceIntervals(130, 2).Single(i => i.Item.ShortName == "Belt");
+            Assert.Equal(0, otherEngine.InspectEngineHoursRemaining);
+        }
+
+        [Fact]
+        public void FuelIsShownInTheChosenUnitsAndEnteredBack()
+        {
+            Settings.VolumeUnitsSelection = VolumeUnits.GAL;
+            Assert.Equal(10.0, FuelUnitConverters.ConvertLitersToDisplayDouble(37.85));
+            Assert.Equal(37.854, FuelUnitConverters.ConvertDisplayDoubleToLiters(10), 3);
+            Assert.Equal(("GAL", "gph"), (FuelUnitConverters.GetFuelUOM(), FuelUnitConverters.GetFuelFlowUOM()));
+
+            Settings.VolumeUnitsSelection = VolumeUnits.ImpGal;
+            Assert.Equal(10.0, FuelUnitConverters.ConvertLitersToDisplayDouble(45.46));
+            Assert.Equal(45.461, FuelUnitConverters.ConvertDisplayDoubleToLiters(10), 3);
+
+            Settings.VolumeUnitsSelection = VolumeUnits.L;
+            Assert.Equal(45.5, FuelUnitConverters.ConvertLitersToDisplayDouble(45.46));
+            Assert.Equal(45.46, FuelUnitConverters.ConvertDisplayDoubleToLiters(45.46));
+
+            Settings.FuelEconomyUnitsSelection = FuelEconomyUnits.Mpg;
+            Assert.Equal(23.5, FuelUnitConverters.ConvertKmPerLitersToDisplayUOM(10));
+            Settings.FuelEconomyUnitsSelection = FuelEconomyUnits.Lp100Km;
+            Assert.Equal(12.5, FuelUnitConverters.ConvertKmPerLitersToDisplayUOM(8));
+            Assert.Equal("L/100km", FuelUnitConverters.GetFuelEconomyUOM());
+
+            Settings.DistanceUnitsSelection = DistanceUnits.Miles;
+            Assert.Equal((62.137, "mi"), (Math.Round(FuelUnitConverters.ConvertDTEToDisplayUOM(100), 3), FuelUnitConverters.GetDistanceToEmptyUOM()));
+            Settings.DistanceUnitsSelection = DistanceUnits.Nm;
+            Assert.Equal((53.996, "nm"), (Math.Round(FuelUnitConverters.ConvertDTEToDisplayUOM(100), 3), FuelUnitConverters.GetDistanceToEmptyUOM()));
+            Settings.DistanceUnitsSelection = DistanceUnits.Km;
+            Assert.Equal((100.0, "km"), (FuelUnitConverters.ConvertDTEToDisplayUOM(100), FuelUnitConverters.GetDistanceToEmptyUOM()));
+        }
+
+        [Fact]
+        public void NoEconomyReadsZeroInTheInverseUnits()
+        {
+            Settings.FuelEconomyUnitsSelection = FuelEconomyUnits.Lpnm;
+            Assert.Equal(0.0, FuelUnitConverters.ConvertKmPerLitersToDisplayUOM(0));
+        }
+
+        [Fact]
+        public async Task PerformanceBandsAreStoredReportedAndReset()
+        {
+            Settings.VolumeUnitsSelection = VolumeUnits.L;
+            Settings.SpeedUnitsSelection = SpeedUnits.Kph;
+            Settings.FuelEconomyUnitsSelection = FuelEconomyUnits.Kpl;
+            var boat = NewCurrentBoat("Fast Lane");
+            // The module this boat was last connected with, as BLEService stores it.
+            DependencyService.Get<IRepositoryHelper>().SetProperty("LastConnection", boat.ModuleId);
+            var performance = DependencyService.Get<IPerformanceDataService>();
+
+            var bands = performance.GetPerformanceData();
+            Assert.Equal(Enumerable.Range(0, 11).Select(i => 1500.0 + 500 * i), bands.Select(b => b.Rpm));
+            Assert.All(bands, b => Assert.Equal(0, b.GPH));
+
+            // Averages an earlier run saved on the boat come back while no module is connected.
+            var run = bands.Select(b => new PerformanceData(b.Rpm, b.Rpm / 200, b.Rpm / 100, 1.5) { EngineRunTime = 12.25 }).ToList();
+            boat.SetBoatHouseBulletinData(JsonConvert.SerializeObject(run), 64.5, 5800);
+            var stored = performance.GetPerformanceData();
+            Assert.Equal(run.Select(b => b.GPH), stored.Select(b => b.GPH));
+
+            var file = await DependencyService.Get<IReportService>().GenerateReport(stored);
+            Assert.NotNull(file);
+            Assert.StartsWith(Path.Combine(CorePhone.Documents, "Fast Lane"), file);
+            var text = PdfText.Of(file);
+            Assert.Contains("BoatHouse Bulletin Chart Overview", text);
+            Assert.Contains("Engine hours: 12.25", text);
+            Assert.Contains("64.5@5800", text);
+            Assert.Contains("6500 32.5 65.0 1.5", text);
+            performance.OpenPdf(file);
+            Assert.Contains(file, CorePhone.OpenedPdfs);
+
+            performance.ResetAverages();
+            Assert.True(string.IsNullOrEmpty(Profiles.Current.BoatHouseBulletinData));
+            Assert.All(performance.GetPerformanceData(), b => Assert.Equal(0, b.GPH));
+            Assert.Equal(0, performance.TopSpeed);
+        }
+
+        [Fact]
+        public void ProfilesAreAddedListedMadeCurrentAndRemoved()
+        {
+            var first = NewCurrentBoat("First Mate", 1);
+            Assert.Equal(first.Id, Profiles.Current.Id);
+            Assert.NotNull(Profiles.Current.GetEngineInfo(4));
+            Assert.True(Profiles.HasExistingDeviceProfile(first.ModuleId));
+
+            var second = NewCurrentBoat("Second Wind");
+            Assert.Equal(second.Id, Profiles.Current.Id);
+            Assert.Equal(second.Id, Profiles.GetProfiles().First().Id);
+
+            // With no module connected the user picks a saved boat.
+            Profiles.SetOfflineProfile(first.Id);
+            Assert.Equal(first.Id, Profiles.Current.Id);
+            Profiles.SetOfflineProfile("no such boat");
+            Assert.Equal(first.Id, Profiles.Current.Id);
+
+            Profiles.DeleteProfile(second);
+            Assert.DoesNotContain(Profiles.GetProfiles(), p => p.Id == second.Id);
+
+            Profiles.SetOfflineProfile(null);
+            Assert.Null(Profiles.Current);
+
+            Profiles.RemoveAllProfiles();
+            Assert.Empty(Profiles.GetProfiles());
+        }
+
+        [Fact]
+        public void SettingsAreReadBackAfterARestart()
+        {
+            Settings.LanguageSelection = "de-DE";
+            Settings.SpeedUnitsSelection = SpeedUnits.Knots;
+            Settings.DistanceUnitsSelection = DistanceUnits.Nm;
+            Settings.VolumeUnitsSelection = VolumeUnits.ImpGal;
+            Settings.FuelEconomyUnitsSelection = FuelEconomyUnits.Lp100Km;
+            Settings.UnitsOfMeasureSelection = UnitsOfMeasure.Metric;
+            Settings.AutoSyncSelection = OnOffToggle.Off;
+
+            var restarted = new UserSettings();
+            Assert.Equal("de-DE", restarted.LanguageSelection);
+            Assert.Equal("de-DE", restarted.CultureSelection.Name);
+            Assert.Equal((SpeedUnits.Knots, DistanceUnits.Nm, VolumeUnits.ImpGal, FuelEconomyUnits.Lp100Km),
+                (restarted.SpeedUnitsSelection, restarted.DistanceUnitsSelection, restarted.VolumeUnitsSelection, restarted.FuelEconomyUnitsSelection));
+            Assert.True(restarted.IsMetric);
+            Assert.False(restarted.IsAutoSyncEnabled);
+
+            Settings.AutoSyncSelection = OnOffToggle.On;
+            Settings.LanguageSelection = "en-US";
+        }
+
+        [Fact]
+        public void AStoredUnitTheAppDoesNotKnowReadsAsTheDefault()
+        {
+            var store = DependencyService.Get<IRepositoryHelper>();
+            store.SetProperty("SpeedUnitsKey", "furlongs");
+            store.SetProperty("VolumeUnitsKey", "barrels");
+            var restarted = new UserSettings();
+            Assert.Equal((SpeedUnits.Mph, VolumeUnits.GAL), (restarted.SpeedUnitsSelection, restarted.VolumeUnitsSelection));
+        }
+
+        [Fact]
+        public void SerialNumberRuleMarksBadInput()
+        {
+            var rule = new SerialNumberBehavior();
+            var entry = new Entry();
+            entry.Behaviors.Add(rule);
+            var reported = new List<bool>();
+            MessagingCenter.Subscribe<SerialNumberBehavior, bool>(this, "ENGINE_SERIAL_VALIDATION", (s, ok) => reported.Add(ok));
+            try
+            {
+                entry.Text = "1a123456";
+                Assert.True(rule.IsValid);
+                entry.Text = "0M";
+                Assert.True(rule.IsValid);
+                entry.Text = "2";
+                Assert.True(rule.IsValid);
+
+                entry.Text = "1M12";
+                Assert.False(rule.IsValid);
+                Assert.Equal(Color.Red, entry.TextColor);
+                entry.Text = "0L1234567";
+                Assert.False(rule.IsValid);
+                entry.Text = "3A";
+                Assert.False(rule.IsValid);
+
+                entry.Text = "";
+                Assert.True(rule.IsValid);
+                Assert.Equal(Color.Default, entry.TextColor);
+                Assert.Equal(new[] { true, true, true, false, false, false, true }, reported);
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<SerialNumberBehavior, bool>(this, "ENGINE_SERIAL_VALIDATION");
+            }
+        }
+    }
+}
