@@ -132,6 +132,75 @@ namespace VesselViewMobile.UI.Controls.Common
         /// </summary>
         private void Initialize()
         {
+            _toggleImage = new Image { Aspect = Aspect.AspectFit, InputTransparent = true };
+            _toggleCommand = new Command(OnTapped);
+            Content = _toggleImage;
+            GestureRecognizers.Add(new TapGestureRecognizer { Command = _toggleCommand });
+        }
+
+        /// <summary>
+        /// A tap steps to the next state (empty, good, warning, error, then empty again) and then
+        /// runs Command with CommandParameter. A disabled button ignores the tap.
+        /// </summary>
+        private void OnTapped()
+        {
+            if (!IsEnabled)
+            {
+                return;
+            }
+
+            ChangeState = (ButtonState)(((int)ChangeState + 1) % 4);
+
+            if (Command != null && Command.CanExecute(CommandParameter))
+            {
+                Command.Execute(CommandParameter);
+            }
+        }
+
+        /// <summary>
+        /// Shows the image of the current state whenever the state or an image changes.
+        /// </summary>
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+
+            if (_toggleImage == null)
+            {
+                return;
+            }
+
+            if (propertyName == ChangeStateProperty.PropertyName || propertyName == EmptyImageProperty.PropertyName ||
+                propertyName == GoodImageProperty.PropertyName || propertyName == WarningImageProperty.PropertyName ||
+                propertyName == ErrorImageProperty.PropertyName)
+            {
+                _toggleImage.Source = StateImage(ChangeState);
+
+                if (propertyName == ChangeStateProperty.PropertyName && Animate)
+                {
+                    Pulse();
+                }
+            }
+        }
+
+        private async void Pulse()
+        {
+            await _toggleImage.ScaleTo(0.8, 50);
+            await _toggleImage.ScaleTo(1, 50);
+        }
+
+        private ImageSource StateImage(ButtonState state)
+        {
+            switch (state)
+            {
+                case ButtonState.good:
+                    return GoodImage;
+                case ButtonState.warning:
+                    return WarningImage;
+                case ButtonState.error:
+                    return ErrorImage;
+                default:
+                    return EmptyImage;
+            }
         }
 
         /// <summary>
