@@ -21,6 +21,7 @@ namespace GenericDataAccess
         IDayChecklistItem CreateDayChecklistItem(long lastModifiedDate, IDayChecklist parent = null, IMasterChecklistItem master = null, bool check = false);
 
         IMaintenanceLogEntry CreateMaintenanceLogEntry(DateTime date, string notes, int hours, int engineId, string profileId, string userId, long lastModifiedDate);
+        IItemLogEntry CreateItemLogEntry(IMaintenanceLogEntry parent, bool replaced, bool inspected, string itemName, string userId, long lastModifiedDate);
         IMaintenanceLogEntry CreateDuplicateMaintenanceLogEntry(IMaintenanceLogEntry original, DateTime? date, string notes, int? hours, long lastModifiedDate);
 
         IDeviceInfo CreateDeviceInfo(string name, string address, int rssi = 0);

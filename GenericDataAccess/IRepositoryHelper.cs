@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using GenericDataAccess.Checklist;
 using GenericDataAccess.Faults;
+using GenericDataAccess.Moments;
 using GenericDataAccess.Profile;
 using GenericDataAccess.Profile.Maintenance;
 
@@ -20,6 +22,9 @@ namespace GenericDataAccess
         IRealmFault GetFault(string profileId, string faultKey, int enginePos, bool includeDeleted = false);
         List<IBoatProfile> GetProfilesForModuleId(string module);
         List<IMaintenanceLogEntry> GetMaintenanceForEngine(string profileId, int engineId, bool includeDeleted = false);
+        List<IMoment> GetSpanOfMoments(DateTimeOffset start, DateTimeOffset end, string userId);
+        List<IMaintenanceLogEntry> GetSpanOfMaintenanceLogEntries(DateTimeOffset start, DateTimeOffset end, string userId);
+        List<IDayChecklist> GetSpanOfChecklists(DateTimeOffset start, DateTimeOffset end, string userId);
 
         /// <summary>
         /// Fills the fault's texts without stamping it as changed, for faults carried over from an

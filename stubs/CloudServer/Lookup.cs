@@ -68,6 +68,9 @@ namespace CloudServer
         public double Lat { get; set; }
         public double Lng { get; set; }
         public List<string> Types { get; set; } = new List<string>();
+        /// <summary>State or province, and the two-letter country code (reverse geocoding reads them).</summary>
+        public string AdminArea { get; set; }
+        public string CountryCode { get; set; }
     }
 
     public class WeatherEntry
@@ -113,8 +116,9 @@ namespace CloudServer
         const double KmPerMile = 1.609344;
         const int PlacesPage = 20;
         const double PlacesMaxMeters = 50000;
+        const double AddressMaxMiles = 100;
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        readonly DataFile _data;
+        DataFile _data;
 
         public Lookup(DataFile data)
         {
@@ -194,6 +198,14 @@ namespace CloudServer
 
         // Update check -------------------------------------------------------------------------
 
+        /// <summary>
+        /// A new release of the app: later update checks answer from it.
+        /// </summary>
+        public void Publish(AppRelease release)
+        {
+            _data.AppVersion = release;
+        }
+
         public object Update(int build)
         {
             var newest = _data.AppVersion;
@@ -238,28 +250,49 @@ namespace CloudServer
             return new JsonObject { ["lat"] = lat, ["lng"] = lng };
         }
 
-        /// <summary>
-        /// Every word of the query must occur in the stored address (or place name and vicinity);
-        /// the most specific matches (fewest words) come first.
-        /// </summary>
-        public object Geocode(string address)
+        static JsonArray Components(string adminArea, string countryCode)
         {
-            var words = Words(address);
-            if (words.Length == 0) { return new { status = "INVALID_REQUEST", results = new JsonArray() }; }
-            var candidates = _data.Addresses.Select(a => (text: a.Address, a.Lat, a.Lng, a.Types, id: "addr:" + a.Address))
-                .Concat(_data.Places.Select(p => (text: p.Name + ", " + p.Vicinity, p.Lat, p.Lng, p.Types, id: p.PlaceId)));
-            var results = candidates
-                .Select(c => (c, words: Words(c.text)))
-                .Where(x => words.All(w => x.words.Contains(w)))
-                .OrderBy(x => x.words.Length)
-                .Select(x => (JsonNode)new JsonObject
-                {
-                    ["formatted_address"] = x.c.text,
-                    ["geometry"] = new JsonObject { ["location"] = Location(x.c.Lat, x.c.Lng), ["location_type"] = "APPROXIMATE" },
-                    ["place_id"] = x.c.id,
-                    ["types"] = new JsonArray(x.c.Types.Select(t => (JsonNode)t).ToArray()),
-                    ["address_components"] = new JsonArray()
-                }).ToArray();
+            var list = new JsonArray();
+            if (!string.IsNullOrEmpty(adminArea))
+            {
+                list.Add(new JsonObject { ["long_name"] = adminArea, ["short_name"] = adminArea, ["types"] = new JsonArray("administrative_area_level_1", "political") });
+            }
+            if (!string.IsNullOrEmpty(countryCode))
+            {
+                list.Add(new JsonObject { ["long_name"] = countryCode, ["short_name"] = countryCode, ["types"] = new JsonArray("country", "political") });
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Forward (address): every word of the query must occur in the stored address (or place
+        /// name and vicinity); the most specific matches (fewest words) come first. Reverse (latlng):
+        /// the stored addresses within 100 miles of the point, nearest first.
+        /// </summary>
+        public object Geocode(string address, string latlng)
+        {
+            var addresses = _data.Addresses.Select(a => (text: a.Address, a.Lat, a.Lng, a.Types, id: "addr:" + a.Address, a.AdminArea, a.CountryCode));
+            IEnumerable<(string text, double Lat, double Lng, List<string> Types, string id, string AdminArea, string CountryCode)> found;
+            if (latlng != null)
+            {
+                if (!TryLatLon(latlng, out var lat, out var lng)) { return new { status = "INVALID_REQUEST", results = new JsonArray() }; }
+                found = addresses.Select(c => (c, miles: Miles(lat, lng, c.Lat, c.Lng))).Where(x => x.miles <= AddressMaxMiles).OrderBy(x => x.miles).Select(x => x.c);
+            }
+            else
+            {
+                var words = Words(address);
+                if (words.Length == 0) { return new { status = "INVALID_REQUEST", results = new JsonArray() }; }
+                found = addresses.Concat(_data.Places.Select(p => (text: p.Name + ", " + p.Vicinity, p.Lat, p.Lng, p.Types, id: p.PlaceId, AdminArea: (string)null, CountryCode: (string)null)))
+                    .Select(c => (c, words: Words(c.text))).Where(x => words.All(w => x.words.Contains(w))).OrderBy(x => x.words.Length).Select(x => x.c);
+            }
+            var results = found.Select(c => (JsonNode)new JsonObject
+            {
+                ["formatted_address"] = c.text,
+                ["geometry"] = new JsonObject { ["location"] = Location(c.Lat, c.Lng), ["location_type"] = "APPROXIMATE" },
+                ["place_id"] = c.id,
+                ["types"] = new JsonArray(c.Types.Select(t => (JsonNode)t).ToArray()),
+                ["address_components"] = Components(c.AdminArea, c.CountryCode)
+            }).ToArray();
             return new { status = results.Length == 0 ? "ZERO_RESULTS" : "OK", results = new JsonArray(results) };
         }
 

@@ -197,8 +197,8 @@ app.MapPost("/api/MobileApp/read-receipt", async (HttpContext c, string token) =
 
 // Maps web services ------------------------------------------------------------------------------------
 
-app.MapGet("/maps/api/geocode/json", (string address, string key) =>
-    Results.Json(data.KeyAccepted(key) ? data.Geocode(address) : new { status = "REQUEST_DENIED", results = new JsonArray() }));
+app.MapGet("/maps/api/geocode/json", (string address, string latlng, string key) =>
+    Results.Json(data.KeyAccepted(key) ? data.Geocode(address, latlng) : new { status = "REQUEST_DENIED", results = new JsonArray() }));
 app.MapGet("/maps/api/place/nearbysearch/json", (string location, string type, string keyword, string pagetoken, string key) =>
     Results.Json(data.KeyAccepted(key) ? data.Nearby(location, type, keyword, pagetoken) : new { status = "REQUEST_DENIED", results = new JsonArray() }));
 app.MapGet("/maps/api/place/details/json", (string placeid, string place_id, string fields, string key) =>
@@ -213,6 +213,9 @@ app.MapGet("/premium/v1/weather.ashx", (string key, string q) =>
     if (!Lookup.TryLatLon(q, out var lat, out var lon)) { return Results.Json(Fail("Unable to find any matching weather location to the query submitted!"), statusCode: 400); }
     return Results.Json(data.Weather(lat, lon, DateTime.UtcNow) ?? Fail("No weather data is stored."));
 });
+
+// A new release of the app, as the store publishes it; for tests of the update check.
+app.MapPost("/_stub/release", (AppRelease release) => { data.Publish(release); return Results.Ok(); });
 
 // Read-back of the write-only logs, for tests.
 app.MapGet("/_stub/logs", () => Results.Json(store.Read(s => JsonSerializer.SerializeToNode(new

@@ -443,7 +443,9 @@ namespace VesselViewMobile.Core.Cloud
                 if (!isSilent)
                     MessagingCenter.Send<ISyncService>(this, SyncConstants.BOAT_PROFILE_SYNC_START);
 
-                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IBoatProfile>(_cloudService.UserId);
+                // Deleted boats go up too (DeleteProfile leaves them unsynced for this), so the
+                // deletion reaches the cloud and the user's other phones.
+                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IBoatProfile>(_cloudService.UserId, true);
                 var listsToSync = forceSync ? uploadList : uploadList.Where(x => !x.IsSynced).ToList();
                 var syncedProfiles = await _cloudService.SyncBoatProfiles(listsToSync);
 

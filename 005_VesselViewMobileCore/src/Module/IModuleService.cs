@@ -75,7 +75,12 @@ namespace VesselViewMobile.Core.Module
     /// <summary>
     /// A configure request (the fuel-used reset) goes out as the trip A reset, which clears fuel used.
     /// </summary>
-    Configure = TripLogAReset
+    Configure = TripLogAReset,
+
+    /// <summary>
+    /// The user command of the fuel page's reset goes out the same way.
+    /// </summary>
+    UTIL_USER_COMMAND = TripLogAReset
   }
 
   public enum ConfigurationType : byte

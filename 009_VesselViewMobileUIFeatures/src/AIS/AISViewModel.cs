@@ -7,7 +7,6 @@ using VesselViewMobile.Core.AppCenter;
 using VesselViewMobile.Core.Cloud;
 using VesselViewMobile.UI.Controls.Common;
 using VesselViewMobile.UI.Features.Checklists;
-using VesselViewMobile.UI.Features.Instruments.ViewModels;
 using VesselViewMobile.UI.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

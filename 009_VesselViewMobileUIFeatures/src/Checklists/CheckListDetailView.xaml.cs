@@ -7,7 +7,6 @@ using VesselViewMobile.UI.ViewModels;
 
 namespace VesselViewMobile.UI.Features.Checklists
 {
-    [XamlFilePath("Features/Checklists/CheckListDetailView.xaml")]
 	public partial class CheckListDetailView : ContentView
 	{
         private CheckListDetailViewModel _vm;

@@ -5,7 +5,6 @@ using GenericDataAccess;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using Rg.Plugins.Popup.Services;
-using VesselViewMobile.Core.Services;
 using VesselViewMobile.UI.Controls.Common;
 using VesselViewMobile.Core.AppCenter;
 using System.Linq;

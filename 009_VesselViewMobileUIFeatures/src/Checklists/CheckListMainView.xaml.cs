@@ -1,13 +1,11 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using VesselViewMobile.UI.Overrides;
 using VesselViewMobile.UI.ViewModels;
 using GenericDataAccess.Checklist;
 
 namespace VesselViewMobile.UI.Features.Checklists
 {
-    [XamlFilePath("Features/Checklists/CheckListMainView.xaml")]
 	public partial class CheckListMainView : ContentView
 	{
         private CheckListMainViewModel _vm;

@@ -47,7 +47,6 @@ namespace VesselViewMobile.UI.Features.Engine
         }
     }
 
-    [XamlFilePath("Features/Engine/EngineDetailView.xaml")]
     public partial class EngineDetailView : ContentView
     {
         public EngineDetailView() => InitializeComponent();

@@ -11,7 +11,6 @@ using VesselViewMobile.Core.Profile;
 using VesselViewMobile.UI.ViewModels;
 
 using GenericDataAccess.Profile;
-using VesselViewMobile.UI.Features.Help;
 
 namespace VesselViewMobile.UI.Features.Engine
 

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using VesselViewMobile.UI.Features.Help;
 
 namespace VesselViewMobile.UI.Features.Engine
 {

@@ -4,7 +4,9 @@ using System.Threading.Tasks;
 
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 
 using GenericDataAccess;
 using VesselViewMobile.Core.AppCenter;

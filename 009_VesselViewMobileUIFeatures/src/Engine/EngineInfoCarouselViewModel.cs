@@ -6,7 +6,6 @@ using GenericDataAccess;
 using VesselViewMobile.Core.AppCenter;
 using VesselViewMobile.Core.Profile;
 using VesselViewMobile.Core.DeviceInfo;
-using VesselViewMobile.UI.Models;
 using VesselViewMobile.UI.ViewModels;
 
 

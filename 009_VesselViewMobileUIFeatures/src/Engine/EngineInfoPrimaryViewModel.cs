@@ -6,7 +6,6 @@ using Xamarin.Forms;
 
 using VesselViewMobile.UI.Controls.Carousel;
 using VesselViewMobile.UI.ViewModels;
-using VesselViewMobile.Core.DataMgmt;
 using VesselViewMobile.Core.DeviceInfo;
 using VesselViewMobile.Core.Engine;
 using VesselViewMobile.Core.Engine.Models;

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using VesselViewMobile.UI.Navigation;
-using VesselViewMobile.UI.Features.Vessel;
 
 namespace VesselViewMobile.UI.Features.Engine
 {

@@ -1,9 +1,6 @@
 using System;
-using VesselViewMobile.Models;
 using Plugin.Toasts;
 using Xamarin.Forms;
-using VesselViewMobile.UI.Features.Configuration.Files;
-using VesselViewMobile.Core.Shared;
 
 
 namespace VesselViewMobile.UI.Features.Engine

@@ -1,24 +1,12 @@
 using System.Linq;
 using VesselViewMobile.Core.DeviceInfo;
-using VesselViewMobile.UI.Controls.Policy;
-using VesselViewMobile.UI.Controls.TableView;
-using VesselViewMobile.UI.Controls.Entry;
-using VesselViewMobile.UI.Controls.Layout;
-using VesselViewMobile.UI.Controls.Buttons;
-using VesselViewMobile.UI.Controls.Labels;
-using VesselViewMobile.UI.Controls.Lists;
-using VesselViewMobile.UI.Views.Base;
 using VesselViewMobile.UI.Views;
 using Xamarin.Forms;
-using VesselViewMobile.UI.Controls.Gauges.CircularGauge;
-using VesselViewMobile.UI.Controls.Gauges.MultiRowGauge;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using VesselViewMobile.Core.AppCenter;
 using VesselViewMobile.Core.Cloud;
 using System.Net.Http;
-using VesselViewMobile.Derived.SVGImages;
-using VesselViewMobile.Core.Servicing;
 
 namespace VesselViewMobile.UI.Features.Faults
 {

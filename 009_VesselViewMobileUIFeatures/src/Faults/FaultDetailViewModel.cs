@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Input;
 using VesselViewMobile.Core.Cloud;
-using VesselViewMobile.Core.Cloud.ExceptionHandling;
-using VesselViewMobile.Core.Cloud.Models.Responses;
 using VesselViewMobile.Core.Engine.Helpers;
 using VesselViewMobile.Core.Faults;
 using VesselViewMobile.Core.Faults.Models;

@@ -4,6 +4,7 @@ using Plugin.Toasts;
 using VesselViewMobile.Core.AppCenter;
 using VesselViewMobile.Shared.BLE;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using VesselViewMobile.UI.ViewModels;
 

@@ -1,11 +1,9 @@
 using Newtonsoft.Json;
 using Plugin.Media.Abstractions;
 using VesselViewMobile.Core.AppCenter;
-using VesselViewMobile.Core.BusinessLogic.Managers;
 using VesselViewMobile.Core.Cloud;
 using VesselViewMobile.Core.DeviceInfo;
 using VesselViewMobile.Core.Engine.Helpers;
-using VesselViewMobile.Core.SharedPreferences;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Controls.Popups;
 using VesselViewMobile.UI.ViewModels;

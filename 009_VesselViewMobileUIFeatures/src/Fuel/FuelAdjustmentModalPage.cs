@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
-using VesselViewMobile.UI.Features.Shared;
-using VesselViewMobile.UI.MVVM;
 using Xamarin.Forms;
 using VesselViewMobile.Core.AppCenter;
 

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 namespace VesselViewMobile.UI.Features.Fuel
 {
 
-    [XamlFilePath( "Features/Fuel/FuelHistoryView.xaml" )]
     public partial class FuelHistoryView : ContentView
     {
         /// <summary>

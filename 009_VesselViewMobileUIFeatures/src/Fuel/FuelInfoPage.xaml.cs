@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace VesselViewMobile.UI.Features.Fuel
 {
-    [XamlFilePath( "Features/Fuel/FuelInfoPageOLD.xaml" )]
     public partial class FuelInfoPage : ContentPage
     {
         /// <summary>

@@ -8,7 +8,6 @@ using VesselViewMobile.Core;
 
 namespace VesselViewMobile.UI.Features.Fuel
 {
-    [XamlFilePath("Features/Fuel/FuelLogsPage.xaml")]
     public partial class FuelLogsPage : ContentPage
     {
         /// <summary>

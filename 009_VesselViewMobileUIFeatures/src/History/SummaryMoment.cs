@@ -109,7 +109,7 @@ namespace VesselViewMobile.UI.Features.History
 					Type = CalendarEventType.FuelMoment;
 					// Liters are converted to the display unit with one decimal. The " :
 					// description" suffix appears only for a non-blank description.
-					DisplayText = (source as IFuelMoment).FuelAdjustmentLiters.ConvertLitersToDisplayDouble(1) +
+					DisplayText = FuelUnitConverters.ConvertLitersToDisplayDouble((source as IFuelMoment).FuelAdjustmentLiters, 1) +
 					              FuelUnitConverters.GetFuelUOM() + (string.IsNullOrWhiteSpace(InnerMoment.Description) ? "" : " : " + InnerMoment.Description);
 					break;
 

@@ -2,11 +2,8 @@ using VesselViewMobile.UI.Controls;
 using VesselViewMobile.UI.Controls.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using VesselViewMobile.UI.Classes.Maintenance;
 using VesselViewMobile.UI.Controls.Popups;
 using Rg.Plugins.Popup.Services;
-using VesselViewMobile.Core.Engine.Request;
-using VesselViewMobile.UI.Resources.StyleClasses;
 using GenericDataAccess;
 using VesselViewMobile.Core.AppCenter;
 

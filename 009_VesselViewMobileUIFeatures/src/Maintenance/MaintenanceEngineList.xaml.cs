@@ -1,4 +1,3 @@
-using VesselViewMobile.Core.Engine.Request;
 using VesselViewMobile.UI.Controls;
 using VesselViewMobile.UI.Controls.Common;
 using Xamarin.Forms;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GenericDataAccess;
-using VesselViewMobile.UI.Features.Home;
 using VesselViewMobile.UI.ViewModels;
 using Xamarin.Forms;
 using VesselViewMobile.UI.Controls.Common;

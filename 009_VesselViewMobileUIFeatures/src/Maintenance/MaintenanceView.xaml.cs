@@ -5,8 +5,9 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using VesselViewMobile.Core.AppCenter;
 using VesselViewMobile.Core.Extensions;
-using VesselViewMobile.UI.ControlExtentions;
 using VesselViewMobile.UI.Navigation;
+
+[assembly: XamlResourceId("VesselViewMobile.UI.src.Maintenance.MaintenanceView.xaml", "src/Maintenance/MaintenanceView.xaml", typeof(VesselViewMobile.UI.Features.Maintenance.MaintenanceView))]
 
 namespace VesselViewMobile.UI.Features.Maintenance
 {

@@ -17,7 +17,6 @@ using VesselViewMobile.Core.Location;
 using VesselViewMobile.Core.Location.Models;
 using VesselViewMobile.Core.Map;
 using VesselViewMobile.Core.Map.Models;
-using VesselViewMobile.Core.Routes;
 using VesselViewMobile.Core.Settings;
 using VesselViewMobile.Core.Weather;
 using VesselViewMobile.Core.Weather.Models;

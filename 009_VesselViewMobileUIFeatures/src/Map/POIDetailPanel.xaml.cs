@@ -1,9 +1,7 @@
 using System;
 using Rg.Plugins.Popup.Services;
 using VesselViewMobile.Core.AppCenter;
-using VesselViewMobile.Core.Engine.Request;
 using VesselViewMobile.Core.Map;
-using VesselViewMobile.Core.PreferredDealer;
 using VesselViewMobile.UI.Controls.Popups;
 using VesselViewMobile.Globalization.Resx;
 using Xamarin.Forms;

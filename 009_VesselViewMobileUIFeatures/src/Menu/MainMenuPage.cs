@@ -4,9 +4,7 @@ using VesselViewMobile.Core.Bluetooth;
 using VesselViewMobile.Core.Bluetooth.Models;
 using VesselViewMobile.Core.Profile;
 using VesselViewMobile.UI.Controls.Common;
-using VesselViewMobile.UI.Controls.Complications;
 using VesselViewMobile.UI.Features.Profile;
-using VesselViewMobile.UI.Resx;
 using Xamarin.Forms;
 
 namespace VesselViewMobile.UI.Features.Menu

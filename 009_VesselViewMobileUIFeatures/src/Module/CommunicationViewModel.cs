@@ -9,18 +9,14 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using VesselViewMobile.Core.Bluetooth;
-using VesselViewMobile.Core.Bluetooth.Messages;
 using VesselViewMobile.Core.Bluetooth.Models;
 using VesselViewMobile.Core.DeviceInfo;
 using VesselViewMobile.Core.Engine;
 using VesselViewMobile.Core.Engine.Models;
-using VesselViewMobile.Core.Models;
 using VesselViewMobile.Core.Module;
 using VesselViewMobile.Core.Profile;
 using VesselViewMobile.Globalization.Resx;
-using VesselViewMobile.UI.Constants;
 using VesselViewMobile.UI.Controls.Popups;
-using VesselViewMobile.UI.Models;
 using VesselViewMobile.UI.ViewModels;
 using Xamarin.Forms;
 

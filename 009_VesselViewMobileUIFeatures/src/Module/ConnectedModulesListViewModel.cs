@@ -20,12 +20,12 @@ namespace VesselViewMobile.UI.Features.Module
     using VesselViewMobile.Core.Profile;
     using VesselViewMobile.Cloud.Models;
     using VesselViewMobile.UI.Features.Profile;
-    using VesselViewMobile.UI.Controls.Profile;
     using VesselViewMobile.Core.AppCenter;
     using VesselViewMobile.UI.Controls.Popups;
     using VesselViewMobile.Shared.Device;
     using VesselViewMobile.UI.Controls;
     using VesselViewMobile.Globalization.Resx;
+    using IDeviceInfo = GenericDataAccess.ConnectedModules.IDeviceInfo;
     #endregion
 
     /// <summary>

@@ -7,7 +7,6 @@ using GenericDataAccess.ConnectedModules;
 using Rg.Plugins.Popup.Services;
 using VesselViewMobile.UI.Features.Maintenance;
 using VesselViewMobile.UI.Features.Profile;
-using VesselViewMobile.UI.Utilities.BoatProfile.Entities;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

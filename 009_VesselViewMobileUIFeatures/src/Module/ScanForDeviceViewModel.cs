@@ -15,7 +15,6 @@ using VesselViewMobile.UI.ViewModels;
 
 using Xamarin.Forms;
 using VesselViewMobile.Core.Cloud;
-using VesselViewMobile.Core.Helpers;
 using GenericDataAccess;
 using GenericDataAccess.Profile;
 using GenericDataAccess.ConnectedModules;

@@ -304,11 +304,11 @@ namespace VesselViewMobile.UI.Features.Performance
                         Margin = new Thickness(0, 35, 0, 0),
                         TextColor = Color.Red
                     };
-                    var stackLayout = new StackLayout ();
-                    stackLayout.Children.Add (_noDataLabel);
+                    var noDataLayout = new StackLayout ();
+                    noDataLayout.Children.Add (_noDataLabel);
 
                     // Set the content of the ContentView to the StackLayout.
-                    this.Content = stackLayout;
+                    this.Content = noDataLayout;
                     return;
                 }
                 

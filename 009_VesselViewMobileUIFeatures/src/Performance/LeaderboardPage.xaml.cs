@@ -4,8 +4,6 @@ using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Controls.Common;
 using VesselViewMobile.UI.Controls.Popups;
 using VesselViewMobile.UI.Controls.Web;
-using VesselViewMobile.UI.Features.Eula;
-using VesselViewMobile.UI.Features.Main;
 using VesselViewMobile.UI.Features.Settings;
 using VesselViewMobile.UI.Navigation;
 using GenericDataAccess.Performance;
@@ -15,7 +13,6 @@ using System;
 using System.Linq;
 using Toasts.Forms.Plugin.Abstractions;
 using VesselViewMobile.Core.Audio;
-using VesselViewMobile.Core.Utilities;
 using Xamarin.Forms;
 
 

@@ -4,7 +4,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using VesselViewMobile.Core.AppCenter;
 using VesselViewMobile.Core.Location;
-using VesselViewMobile.UI.Features.Performance.Views;
 
 namespace VesselViewMobile.UI.Features.Performance
 {

@@ -1,5 +1,4 @@
 using VesselViewMobile.Cloud.Models;
-using VesselViewMobile.Core.CommonModels;
 using VesselViewMobile.UI.Controls.Common;
 using VesselViewMobile.UI.Controls.Web;
 using System;

@@ -3,7 +3,6 @@ using VesselViewMobile.Core.Performance;
 using VesselViewMobile.Core.Performance.Models;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Navigation;
-using VesselViewMobile.UI.Controls.Settings;
 using Xamarin.Forms;
 using VesselViewMobile.UI.Controls.Popups;
 using VesselViewMobile.Core.Profile;

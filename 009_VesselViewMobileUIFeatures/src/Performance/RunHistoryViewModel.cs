@@ -11,26 +11,17 @@ using VesselViewMobile.Core.Bluetooth.Models;
 using VesselViewMobile.Core.Performance;
 using VesselViewMobile.Core.Performance.Models;
 using VesselViewMobile.Core.Profile;
-using VesselViewMobile.Core.Common;
 using VesselViewMobile.Core.Engine.Models;
 using VesselViewMobile.Core.DeviceInfo;
-using VesselViewMobile.Core.DeviceInfo.ReleaseNotes;
 using VesselViewMobile.Core.Reports;
 using VesselViewMobile.Core.Reports.Helpers;
-using VesselViewMobile.Core.StorageAccess;
-using VesselViewMobile.Core.Notifications;
-using VesselViewMobile.Core.VesselView;
-using VesselViewMobile.Core.VesselView.Models;
 using Xamarin.Forms;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Controls.Common;
 using VesselViewMobile.UI.Controls.Popups;
-using VesselViewMobile.UI.Features.Alerts;
 using VesselViewMobile.UI.Features.Profile;
 using VesselViewMobile.UI.Features.Engine;
-using VesselViewMobile.UI.Features.Utility;
 using VesselViewMobile.UI.Features.Module;
-using VesselViewMobile.UI.Features.Export;
 using VesselViewMobile.UI.Navigation;
 using VesselViewMobile.UI.ViewModels;
 using Plugin.Permissions.Abstractions;
@@ -264,7 +255,7 @@ namespace VesselViewMobile.UI.Features.Performance
             this.ReleaseTapLock();
         }
 
-        public async void SaveHistogramExecuted(object obj)
+        public async void SaveHistogramExecuted(object obj = null)
         {
             List<PerformanceData> perfData = _performanceDataService.GetPerformanceData();
 

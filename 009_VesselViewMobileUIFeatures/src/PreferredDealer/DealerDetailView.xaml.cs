@@ -5,10 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using VesselViewMobile.Core.Cloud;
 using VesselViewMobile.Shared.Device;
-using VesselViewMobile.UI.Controls.Buttons;
 using VesselViewMobile.UI.Controls.Popups;
 using VesselViewMobile.UI.Navigation;
-using VesselViewMobile.UI.Controls.BottomSheet;
 using VesselViewMobile.Globalization.Resx;
 using GenericDataAccess;
 

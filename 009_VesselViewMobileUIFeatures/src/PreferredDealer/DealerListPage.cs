@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using VesselViewMobile.UI.Features.Settings.Interface;
-using VesselViewMobile.UI.Features.Settings.Pages;
 using VesselViewMobile.UI.Navigation;
 
 namespace VesselViewMobile.UI.Features.PreferredDealer

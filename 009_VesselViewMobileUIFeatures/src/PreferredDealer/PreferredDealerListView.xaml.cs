@@ -1,7 +1,6 @@
 using System;
 using Rg.Plugins.Popup.Services;
 using VesselViewMobile.UI.Controls.Common;
-using VesselViewMobile.UI.Controls.Extensions;
 using VesselViewMobile.UI.Controls.Popups;
 using VesselViewMobile.UI.Navigation;
 using Xamarin.Forms;

@@ -92,7 +92,7 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
             {
                 // Errors are only logged, so a failed load keeps the previous list and
                 // HasPreferredDealers value.
-                DeviceInfo.SystemLog.Instance.Error("PreferredDealerListViewModel.GetPreferredDealers: " + ex.Message);
+                Core.DeviceInfo.SystemLog.Instance.Error("PreferredDealerListViewModel.GetPreferredDealers: " + ex.Message);
             }
         }
         async Task FindDealersCommandExecute()

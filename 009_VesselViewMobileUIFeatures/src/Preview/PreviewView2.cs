@@ -1,9 +1,6 @@
 using Rg.Plugins.Popup.Services;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Controls.Common;
-using VesselViewMobile.UI.Navigation.Settings;
-using VesselViewMobile.UI.Controls.Buttons;
-using VesselViewMobile.UI.Fonts;
 using Xamarin.Forms;
 
 namespace VesselViewMobile.UI.Features.Preview

@@ -1,4 +1,3 @@
-using VesselViewMobile.Core.Constants;
 using VesselViewMobile.UI.Controls.Common;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.Shared;

@@ -1,6 +1,5 @@
 using System;
 using VesselViewMobile.Core.AppCenter;
-using VesselViewMobile.Core.Google.RealTimeDatabase;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 

@@ -6,6 +6,7 @@ namespace GenericDataAccess.Profile.Maintenance
     public interface IMaintenanceItem : IDataObject
     {
         string ShortName { get; }
+        string ShortNameLocalized { get; }
         int InspectInterval { get; }
         int ReplaceInterval { get; }
     }

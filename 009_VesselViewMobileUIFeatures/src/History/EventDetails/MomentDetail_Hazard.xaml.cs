@@ -1,4 +1,3 @@
-using VesselViewMobile.Core.Services;
 using GenericDataAccess.Moments;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using VesselViewMobile.Core.Services;
 using GenericDataAccess.Moments;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;

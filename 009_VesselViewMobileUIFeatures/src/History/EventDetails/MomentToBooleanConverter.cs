@@ -1,4 +1,3 @@
-using VesselViewMobile.Core.Converters;
 using GenericDataAccess.Moments;
 using System;
 using System.Globalization;

@@ -17,10 +17,10 @@ namespace RealmDAL.Models.Profile.Maintenance
             get
             {
                 // ShortName is stored with spaces, so they are stripped before parsing against the
-                // enum names; e.g. "Fuel Filter" parses as FuelFilter. A null ShortName or an
+                // enum names, ignoring case; e.g. "Gearcase Lube" parses as GearCaseLube. A null ShortName or an
                 // unknown name throws here, not a fallback.
                 MaintenanceType mi =
-                    (MaintenanceType)Enum.Parse(typeof(MaintenanceType), ShortName.Replace(" ", ""));
+                    (MaintenanceType)Enum.Parse(typeof(MaintenanceType), ShortName.Replace(" ", ""), true);
 
                 switch (mi)
                 {

@@ -24,6 +24,8 @@ using VesselViewMobile.UI.Controls.Converters;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
+using MasterDetailPage = Xamarin.Forms.MasterDetailPage;
 
 namespace VesselViewMobile.UI.Navigation
 {
@@ -364,7 +366,7 @@ namespace VesselViewMobile.UI.Navigation
 
             StatusLandscapeState.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0, 0, 0, 0) });
 
-            MenuPortraitState.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(25, 0, 0, 0) });
+            MenuPortraitState.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(25, 0, 0, 0) });
 
             landscapeState.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.End });
             landscapeState.Setters.Add(new Setter { Property = Grid.RowProperty, Value = 0 });
@@ -378,7 +380,7 @@ namespace VesselViewMobile.UI.Navigation
             
             CarouselStatus.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0, 0, 87, 0) });
 
-            MenuLanscapeState.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(25, 0, 50, 0) });
+            MenuLanscapeState.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(25, 0, 50, 0) });
             
             var page = new ContentPage
             {

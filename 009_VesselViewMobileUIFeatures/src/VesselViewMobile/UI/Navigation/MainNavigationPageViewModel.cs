@@ -27,8 +27,6 @@ using VesselViewMobile.Core.Bluetooth;
 using VesselViewMobile.Core.Bluetooth.Models;
 using VesselViewMobile.Core.Faults;
 using VesselViewMobile.Core.Faults.Models;
-using VesselViewMobile.UI.Features.Profiles.Interface;
-using VesselViewMobile.UI.Features.Profiles.ViewModel;
 using Xamarin.Forms.PlatformConfiguration;
 using VesselViewMobile.Core.Location;
 using VesselViewMobile.UI.Controls.Common;
@@ -42,22 +40,14 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Services;
 using VesselViewMobile.Shared.Device;
-using VesselViewMobile.UI.Features.Profiles.View;
-using VesselViewMobile.Core.Utility;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Features.UserProfile;
-using VesselViewMobile.UI.Features.Onboarding;
 using VesselViewMobile.Cloud;
 using VesselViewMobile.Core.Cloud;
 using VesselViewMobile.Shared.BLE.Models;
-using VesselViewMobile.Core.Utility.EventArgs;
 using Newtonsoft.Json.Linq;
 using VesselViewMobile.Core.Settings;
-using VesselViewMobile.UI.Features.UserAccount;
 using Xamarin.Forms.Xaml;
-using VesselViewMobile.UI.Features.NewProfile;
-using VesselViewMobile.UI.Rendering;
-using VesselViewMobile.UI.Features.FuelTank;
 
 namespace VesselViewMobile.UI.Navigation
 {

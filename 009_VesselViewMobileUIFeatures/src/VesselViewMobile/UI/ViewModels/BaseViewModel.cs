@@ -60,7 +60,7 @@ namespace VesselViewMobile.UI.ViewModels
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged(string propertyName)
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             // With no subscribers, this does nothing.
             if (PropertyChanged == null)
