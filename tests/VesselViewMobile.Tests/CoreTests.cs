@@ -8,6 +8,9 @@ using GenericDataAccess.Profile;
 using Newtonsoft.Json;
 using RealmDAL;
 using VesselViewMobile.Core.Behaviors;
+using VesselViewMobile.Core.Bluetooth;
+using VesselViewMobile.Core.Engine;
+using VesselViewMobile.Core.Engine.Models;
 using VesselViewMobile.Core.Faults;
 using VesselViewMobile.Core.Faults.Models;
 using VesselViewMobile.Core.Fuel;
@@ -54,6 +57,82 @@ namespace VesselViewMobile.Tests
         /// </summary>
         static void DrainMainThread() => MainLooper.Invoke(() => { });
 
+        static async Task Until(Func<bool> condition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < deadline, "The module's data did not arrive in time.");
+                await Task.Delay(50);
+            }
+        }
+
+        /// <summary>
+        /// Stands for the engine page (part 009, not built yet): once the engine service has set
+        /// up the data channels, the page reports that it has set itself up, and the engine
+        /// service then turns broadcasting and the fault service on.
+        /// </summary>
+        class EnginePage : IPageSetupCompleteResponder
+        {
+            static EnginePage _shown;
+
+            public static void Show() => _shown ??= new EnginePage();
+
+            EnginePage()
+            {
+                MessagingCenter.Subscribe<IEngineService, EngineServiceStates>(this, EngineConstants.ENGINE_SERVICE_SETUP_COMPLETE, (sender, state) =>
+                    Device.BeginInvokeOnMainThread(() => MessagingCenter.Send<IPageSetupCompleteResponder>(this, PageSetupCompleteResponder.Message)));
+            }
+        }
+
+        /// <summary>
+        /// Connects the module of the current boat as the app does once the user picks it, with
+        /// the given engines running; done when the module broadcasts, sends its faults and is
+        /// stored as the last connection.
+        /// </summary>
+        static async Task<PhoneBluetooth> Connect(IBoatProfile boat, params int[] runningEngines)
+        {
+            EnginePage.Show();
+            var phone = CorePhone.Bluetooth;
+            phone.Module.Address = boat.ModuleId;
+            for (int e = 0; e < 4; e++)
+                phone.Module.Engines[e].Running = runningEngines.Contains(e + 1);
+            DependencyService.Get<IBLEService>().ConnectToDevice(boat.ModuleId);
+            try
+            {
+                await Until(() => phone.Module.Broadcasting && phone.Module.FaultAlertsOn
+                    && DependencyService.Get<IRepositoryHelper>().GetProperty("LastConnection") == boat.ModuleId);
+            }
+            catch
+            {
+                await DependencyService.Get<IBLEService>().Disconnect(false);
+                throw;
+            }
+            return phone;
+        }
+
+        static async Task Disconnect(PhoneBluetooth phone)
+        {
+            await DependencyService.Get<IBLEService>().Disconnect(false);
+            await phone.WhenIdle();
+            DrainMainThread();
+            lock (phone.Errors)
+            {
+                var errors = phone.Errors.ToList();
+                phone.Errors.Clear();
+                Assert.Empty(errors);
+            }
+        }
+
+        /// <summary>
+        /// One round of the module's readings, taken in up to the main thread.
+        /// </summary>
+        static async Task Reading(PhoneBluetooth phone)
+        {
+            await phone.Broadcast();
+            DrainMainThread();
+        }
+
         static byte[] UniversalFaultBytes(Engine engine, ulong faultId, ulong failureType, ulong shortId, ulong longId, ulong actionId, ulong severity)
         {
             ulong packed = severity | actionId << 3 | longId << 12 | shortId << 23 | failureType << 35 | faultId << 42;
@@ -63,7 +142,7 @@ namespace VesselViewMobile.Tests
         }
 
         [Fact]
-        public void FaultBytesFromTheModuleBecomeFaultsPerEngine()
+        public void FaultBytesAreDecodedIntoTheirFields()
         {
             NewCurrentBoat("Fault Finder");
             var faults = DependencyService.Get<IFaultService>();
@@ -85,6 +164,67 @@ namespace VesselViewMobile.Tests
             Assert.Equal(("1337-Legacy", 2, false), (legacyFault.FaultKey, legacyFault.EnginePosition, legacyFault.IsUniversalFault));
             Assert.Equal(("4321-42", 3, true), (universalFault.FaultKey, universalFault.EnginePosition, universalFault.IsUniversalFault));
             Assert.False(faults.HasActiveFaults);
+        }
+
+        [Fact]
+        public async Task FaultsFromTheModuleAreKeptPerRunningEngine()
+        {
+            var boat = NewCurrentBoat("Fault Line");
+            var faults = DependencyService.Get<IFaultService>();
+            var phone = CorePhone.Bluetooth;
+            var stoppedEngine = UniversalFaultBytes(Engine.Engine3, 77, 5, 10, 20, 30, 1);
+            var universal = UniversalFaultBytes(Engine.Engine1, 4321, 42, 900, 1500, 200, 3);
+            var legacy = new byte[] { 0x22, 0x01, 0x39, 0x05 };
+            var later = UniversalFaultBytes(Engine.Engine2, 55, 7, 1, 2, 3, 2);
+            foreach (var fault in new[] { stoppedEngine, universal, legacy })
+                await phone.RaiseFault(fault);
+            var alerts = new List<IFault>();
+            MessagingCenter.Subscribe<IFaultService, IFault>(this, FaultConstants.NEW_FAULT_ALERT, (sender, fault) => { lock (alerts) alerts.Add(fault); });
+            try
+            {
+                // Engines 1 and 2 run; the module's active faults come once the fault service starts.
+                await Connect(boat, 1, 2);
+                await Until(() => faults.GetActiveFaults().Count == 2);
+                Assert.Equal("4321-42", faults.GetActiveFaultsByEngineId(1).Single().FaultKey);
+                var engine2 = faults.GetActiveFaultsByEngineId(2).Single();
+                // Legacy faults are decoded against the engine's software id the module reported.
+                Assert.Equal(("1337-Legacy", "SW-882204"), (engine2.FaultKey, engine2.SoftwareVersion));
+                Assert.Empty(faults.GetActiveFaultsByEngineId(3));
+                Assert.Equal(new[] { Engine.Engine1, Engine.Engine2 }, alerts.Select(a => a.Position));
+                DrainMainThread();
+                Assert.Equal(2, Profiles.Current.Faults.Count());
+
+                // The module clears a fault.
+                await phone.ClearFault(legacy);
+                Assert.Empty(faults.GetActiveFaultsByEngineId(2));
+
+                // Ignored: it comes back with an alert the main page keeps quiet. Blocked: it stays
+                // off the list and raises no alert, although it could not be decoded (signed out).
+                Assert.True(Profiles.AddIgnoredFault("4321-42", 1));
+                Assert.True(Profiles.AddBlockedFault("1337-Legacy", 2));
+                await phone.ClearFault(universal);
+                alerts.Clear();
+                await phone.RaiseFault(legacy);
+                await phone.RaiseFault(universal);
+                await Until(() => faults.GetActiveFaultsByEngineId(1).Count == 1);
+                Assert.Equal(Engine.Engine1, alerts.Single().Position);
+                Assert.True(faults.CheckFaultIgnored(faults.GetFaultKey(alerts.Single()), 1));
+                Assert.Empty(faults.GetActiveFaultsByEngineId(2));
+
+                await phone.RaiseFault(later);
+                await Until(() => faults.GetActiveFaultsByEngineId(2).Count == 1);
+                faults.ClearActiveFaultsByEngine(1);
+                Assert.Equal(new[] { "55-7" }, faults.GetActiveFaults().Select(f => f.FaultKey));
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<IFaultService, IFault>(this, FaultConstants.NEW_FAULT_ALERT);
+                await Disconnect(phone);
+                foreach (var fault in new[] { stoppedEngine, universal, legacy, later })
+                    await phone.ClearFault(fault);
+            }
+            // Disconnecting clears the faults of every engine.
+            Assert.Empty(faults.GetActiveFaults());
         }
 
         [Fact]
@@ -194,7 +334,68 @@ namespace VesselViewMobile.Tests
         }
 
         [Fact]
-        public async Task PerformanceBandsAreStoredReportedAndReset()
+        public async Task LiveRpmIsAveragedIntoItsBand()
+        {
+            var boat = NewCurrentBoat("Rpm Runner");
+            var performance = DependencyService.Get<IPerformanceDataService>();
+            var phone = await Connect(boat, 1, 2);
+            try
+            {
+                var engines = phone.Module.Engines;
+                // Engine 1's RPM picks the band, the fuel flow of all engines is added up.
+                (engines[0].Rpm, engines[1].Rpm, engines[0].FuelFlow, engines[1].FuelFlow) = (2010, 1990, 10.5, 10.0);
+                engines[0].RunMinutes = engines[1].RunMinutes = 735;
+                await Reading(phone);
+                await Reading(phone);
+                engines[0].FuelFlow = 11.5;
+                await Reading(phone);
+                (engines[0].Rpm, engines[1].Rpm) = (3000, 3000);
+                await Reading(phone);
+
+                var bands = performance.GetPerformanceData();
+                Assert.Equal(Enumerable.Range(0, 11).Select(i => 1500.0 + 500 * i), bands.Select(b => b.Rpm));
+                Assert.Equal((20.8, 3L, 12.25), (bands[1].GPH, bands[1].GphAvgCount, bands[1].EngineRunTime));
+                Assert.Equal((21.5, 1L), (bands[3].GPH, bands[3].GphAvgCount));
+                Assert.Equal(2, bands.Count(b => b.GPH > 0));
+                // Each sample is kept on the boat at once.
+                Assert.Contains("\"GPH\":20.8", Profiles.Current.BoatHouseBulletinData);
+            }
+            finally
+            {
+                await Disconnect(phone);
+            }
+        }
+
+        [Fact]
+        public async Task AConnectedBoatAveragesOntoItsOwnStoredBands()
+        {
+            var performance = DependencyService.Get<IPerformanceDataService>();
+            var earlier = NewCurrentBoat("Earlier Runs", 1);
+            var run = Enumerable.Range(0, 11).Select(i => new PerformanceData(1500 + 500 * i, 0, 0, 0)).ToList();
+            (run[1].GPH, run[1].GphAvgCount, run[1].MphAvgCount) = (10, 3, 3);
+            earlier.SetBoatHouseBulletinData(JsonConvert.SerializeObject(run), 0, 0);
+            (CorePhone.Bluetooth.Module.Engines[0].Rpm, CorePhone.Bluetooth.Module.Engines[0].FuelFlow) = (2000, 20);
+            await OneReadingAt2000Averages(earlier, 12.5);
+            // A boat with nothing stored starts from empty bands.
+            await OneReadingAt2000Averages(NewCurrentBoat("First Run", 1), 20.0);
+
+            async Task OneReadingAt2000Averages(IBoatProfile boat, double average)
+            {
+                var phone = await Connect(boat, 1);
+                try
+                {
+                    await Reading(phone);
+                    Assert.Equal(average, performance.GetPerformanceData()[1].GPH);
+                }
+                finally
+                {
+                    await Disconnect(phone);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task SavedAveragesAreReportedWhileNoModuleIsConnectedAndReset()
         {
             Settings.VolumeUnitsSelection = VolumeUnits.L;
             Settings.SpeedUnitsSelection = SpeedUnits.Kph;
@@ -204,12 +405,8 @@ namespace VesselViewMobile.Tests
             DependencyService.Get<IRepositoryHelper>().SetProperty("LastConnection", boat.ModuleId);
             var performance = DependencyService.Get<IPerformanceDataService>();
 
-            var bands = performance.GetPerformanceData();
-            Assert.Equal(Enumerable.Range(0, 11).Select(i => 1500.0 + 500 * i), bands.Select(b => b.Rpm));
-            Assert.All(bands, b => Assert.Equal(0, b.GPH));
-
             // Averages an earlier run saved on the boat come back while no module is connected.
-            var run = bands.Select(b => new PerformanceData(b.Rpm, b.Rpm / 200, b.Rpm / 100, 1.5) { EngineRunTime = 12.25 }).ToList();
+            var run = Enumerable.Range(0, 11).Select(i => new PerformanceData(1500 + 500 * i, (1500 + 500 * i) / 200.0, (1500 + 500 * i) / 100.0, 1.5) { EngineRunTime = 12.25 }).ToList();
             boat.SetBoatHouseBulletinData(JsonConvert.SerializeObject(run), 64.5, 5800);
             var stored = performance.GetPerformanceData();
             Assert.Equal(run.Select(b => b.GPH), stored.Select(b => b.GPH));

@@ -127,15 +127,17 @@ namespace VesselViewMobile.Core.Bluetooth
         /// </summary>
         private async Task BLEDeviceService_StateChanged(BLEStates state)
         {
-            MessagingCenter.Send<IBLEService, string>(this, BLEConstants.BLE_STATE_CHANGED, state.ToString());
+            MessagingCenter.Send<IBLEService, string>(this, BLEConstants.BLE_STATE_CHANGED, state.ToString().ToUpperInvariant());
             switch(state)
             {
                 case BLEStates.ServiceDiscovery_Complete:
+                case BLEStates.Connected:
                     {
                         StartServiceDiscovery();
                     }
                     break;
                 case BLEStates.Subscribed:
+                case BLEStates.ConnectedAndReady:
                     {
                         // Order matters: the module service must exist before faults are disabled,
                         // and module data is requested last.

@@ -121,6 +121,8 @@ namespace VesselViewMobile.Core.Faults
         {
             if (args)
                 IsServiceOn = true;
+            // Fault alerts were turned off while connecting (BLEService.AssumeBondedDeviceFix).
+            EnableFaultAlerts(args);
         }
 
 
@@ -249,7 +251,7 @@ namespace VesselViewMobile.Core.Faults
                     // Looks up a cached decode for this boat, fault key and engine. A complete
                     // translation avoids a cloud call.
                     var previousFault = _helper.GetFault(currentProfile, newFault.FaultKey, newFault.EnginePosition);
-                    if (previousFault != null && previousFault.IsTranslationComplete)
+                    if (previousFault != null && (previousFault.IsTranslationComplete || previousFault.IsBlocked))
                     {
                         f = new Fault(fault, previousFault);
                         // Blocked faults are not shown or alerted, but they still leave the queue

@@ -197,6 +197,8 @@ namespace VesselViewMobile.Core.Performance
                         _peakSpeed = _profileService.Current?.BoatHouseBulletinTopSpeed ?? 0.00;
                         _peakSpeedRPM = _profileService.Current?.BoatHouseBulletinTopSpeedRPM ?? 0;
                     }
+                    else
+                        InitializePerformanceData();  // a boat with no stored averages starts from empty bands
                     SubscribeToMessages();
                     break;
             }

@@ -26,7 +26,7 @@ namespace VesselViewMobile.UI.Features.Engine
     /// otherwise the offline view bound to this view model: GPS speed, a connect button and the
     /// profile chosen for offline use.
     /// </summary>
-    public class EngineMainNoConnectionViewModel : BaseViewModel, ICarouselViewModel
+    public class EngineMainNoConnectionViewModel : BaseViewModel, ICarouselViewModel, IPageSetupCompleteResponder
     {
         private ContentView _current;
         private EngineMainBaseViewModel _engineVm;
@@ -86,6 +86,12 @@ namespace VesselViewMobile.UI.Features.Engine
 
         private void SubscribeToMessages()
         {
+            // The engine page is set up once the channels are: answering lets the engine service
+            // turn broadcasting and the fault service on.
+            MessagingCenter.Subscribe<IEngineService, EngineServiceStates>(this, EngineConstants.ENGINE_SERVICE_SETUP_COMPLETE, (sender, state) =>
+            {
+                Device.BeginInvokeOnMainThread(() => MessagingCenter.Send<IPageSetupCompleteResponder>(this, PageSetupCompleteResponder.Message));
+            });
             MessagingCenter.Subscribe<IEngineService, ActiveEngines>(this, BLEConstants.ENGINE_DATA_ACTIVE_ENGINES_CHANGED, (sender, payload) =>
             {
                 Device.BeginInvokeOnMainThread(ShowCurrentView);
@@ -173,6 +179,7 @@ namespace VesselViewMobile.UI.Features.Engine
 
         public void CleanUp()
         {
+            MessagingCenter.Unsubscribe<IEngineService, EngineServiceStates>(this, EngineConstants.ENGINE_SERVICE_SETUP_COMPLETE);
             MessagingCenter.Unsubscribe<IEngineService, ActiveEngines>(this, BLEConstants.ENGINE_DATA_ACTIVE_ENGINES_CHANGED);
             MessagingCenter.Unsubscribe<IBLEService, string>(this, BLEConstants.MODULE_DISCONNECTED);
             MessagingCenter.Unsubscribe<ILocationService, GeoLocationPosition>(this, LocationConstants.GEOLOCATION_UPDATED);
