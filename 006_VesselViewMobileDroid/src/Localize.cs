@@ -8,6 +8,8 @@ using Java.Util;
 using System.Globalization;
 using VesselViewMobile.Core.Settings;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Localize))]
+
 namespace VesselViewMobile.Droid
 {
     [Preserve(AllMembers = true)]

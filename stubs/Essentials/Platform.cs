@@ -22,6 +22,14 @@ namespace Xamarin.Essentials
         {
             _activity = activity;
         }
+
+        /// <summary>
+        /// The activity hands on the user's answer to a permission prompt. The stand-in's requests
+        /// are answered when made, so none is left waiting for it.
+        /// </summary>
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
     }
 
     public static class DeviceInfo

@@ -23,6 +23,14 @@ namespace Plugin.Permissions
 
         public static PermissionsImplementation Current { get; } = new PermissionsImplementation();
 
+        /// <summary>
+        /// The activity hands on the user's answer to a permission prompt. Requests here are
+        /// answered when made, so none is left waiting for it.
+        /// </summary>
+        public void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
+
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission) => Task.FromResult(Status(permission));
 
         public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)

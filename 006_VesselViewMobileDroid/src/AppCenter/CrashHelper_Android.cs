@@ -3,6 +3,8 @@ using Java.Lang;
 using System.Text;
 using VesselViewMobile.Shared.AppCenter;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.AppCenter.CrashHelper_Android))]
+
 namespace VesselViewMobile.Droid.AppCenter
 {
     public class CrashHelper_Android : ICrashHelper

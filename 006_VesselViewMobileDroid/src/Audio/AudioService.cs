@@ -1,6 +1,8 @@
 using Android.Media;
 using VesselViewMobile.Core.Audio;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Audio.AudioService))]
+
 namespace VesselViewMobile.Droid.Audio
 {
     public class AudioService : IAudioService

@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 using VesselViewMobile.Core.Bluetooth;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.BLE.BLEPermissions))]
+
 namespace VesselViewMobile.Droid.BLE
 {
     public class BLEPermissions : IBLEPermissions

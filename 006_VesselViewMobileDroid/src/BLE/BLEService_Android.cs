@@ -1,7 +1,6 @@
 using Android.Bluetooth;
 using Android.Bluetooth.LE;
 using Android.Content;
-using Android.Hardware.Lights;
 using Android.Runtime;
 using AndroidX.Core.Content;
 using Java.Lang;
@@ -16,6 +15,8 @@ using VesselViewMobile.Shared.BLE;
 using VesselViewMobile.Shared.BLE.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+
+[assembly: Dependency(typeof(VesselViewMobile.Droid.BLE.BLEService_Android))]
 
 namespace VesselViewMobile.Droid.BLE
 {
@@ -175,7 +176,7 @@ namespace VesselViewMobile.Droid.BLE
         {
             // Timer events run on a thread-pool thread, so the scan stop and state change are
             // moved to the UI thread.
-            Device.BeginInvokeOnMainThread(() =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
                 if (_isScanning)
                 {
@@ -487,6 +488,8 @@ namespace VesselViewMobile.Droid.BLE
             // ConnectToDevice(string) or IsDeviceInRange.
             _discoveredDevices = new List<BluetoothDevice>();
             _deviceNames = new List<string>();
+            // Android 12 and later scan only with the Bluetooth permission, which nothing else asks for.
+            await Permissions.RequestAsync<BLEPermission>();
             _isScanning = true;
             UpdateBLEState(BLEStates.Scanning);
 

@@ -5,9 +5,9 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using VesselViewMobile.UI.Controls.Common;
-using VesselViewMobile.UI.Controls.ExtendedLabelFolder;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Rect = Android.Graphics.Rect;
 
 namespace VesselViewMobile.Droid.Controls
 {

@@ -6,6 +6,8 @@ using VesselViewMobile.Droid.Device;
 using VesselViewMobile.Shared.Device;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Device.Device_Android))]
+
 namespace VesselViewMobile.Droid.Device
 {
     [Xamarin.Forms.Internals.Preserve(AllMembers = true)]

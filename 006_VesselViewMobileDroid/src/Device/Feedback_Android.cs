@@ -1,6 +1,8 @@
 using Android.Runtime;
 using VesselViewMobile.Shared.Device;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Device.Feedback_Android))]
+
 namespace VesselViewMobile.Droid.Device
 {
     /// <summary>

@@ -8,9 +8,8 @@ using Android.Content;
 using System.Threading.Tasks;
 using VesselViewMobile.Shared.BLE;
 using VesselViewMobile.Shared.Device;
-using VesselViewMobile.Shared.DeviceInfo;
-using VesselViewMobile.Shared.Global;
-using VesselViewMobile.Shared.Models;
+
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Device.Methods_Android))]
 
 namespace VesselViewMobile.Droid.Device
 {

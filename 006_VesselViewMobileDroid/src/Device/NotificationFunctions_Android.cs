@@ -11,8 +11,6 @@ using VesselViewMobile.Core.DeviceInfo;
 using VesselViewMobile.Droid.Device;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.Shared.Device;
-using VesselViewMobile.UI.Controls.Alarms;
-using VesselViewMobile.UI.Pages;
 using Xamarin.Essentials;
 using IOBufferedWriter = Java.IO.BufferedWriter;
 using IOFile = Java.IO.File;
@@ -21,6 +19,8 @@ using IOIOException = Java.IO.IOException;
 using Application = Android.App.Application;
 using JavaSystem = Java.Lang.JavaSystem;
 using IOWriter = Java.IO.Writer;
+
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Device.NotificationFunctions_Android))]
 
 namespace VesselViewMobile.Droid.Device
 {

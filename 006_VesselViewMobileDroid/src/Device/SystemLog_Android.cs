@@ -3,6 +3,8 @@ using Android.Util;
 using VesselViewMobile.Droid.Device;
 using VesselViewMobile.Shared.Device;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Device.SystemLog_Android))]
+
 namespace VesselViewMobile.Droid.Device
 {
     [Xamarin.Forms.Internals.Preserve(AllMembers = true)]

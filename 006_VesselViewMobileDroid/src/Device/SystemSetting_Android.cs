@@ -6,9 +6,10 @@ using Android.Text.Format;
 using LocationManager = Android.Locations.LocationManager;
 using Xamarin.Forms;
 using VesselViewMobile.Shared.Device;
-using VesselViewMobile.Shared.Common;
 using VesselViewMobile.UI.Navigation;
 using VesselViewMobile.Droid.Device;
+
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Device.SystemSetting_Android))]
 
 namespace VesselViewMobile.Droid.Device
 {

@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using System;
-using Plugin.CurrentActivity;
 using VesselViewMobile.Core.Cloud;
 using VesselViewMobile.Core.DeviceInfo;
 using Xamarin.Forms;

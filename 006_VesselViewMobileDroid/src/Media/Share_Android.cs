@@ -19,13 +19,11 @@ using Android.Text;
 using System.Linq;
 using System.Collections.Generic;
 using VesselViewMobile.Core.DeviceInfo;
-using Android.Database;
-using Android.Provider;
 using Android.Media;
-using Android.Text.Style;
-using VesselViewMobile.Shared.Global;
 using VesselViewMobile.Core.Media;
 using VesselViewMobile.Globalization.Resx;
+
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Media.Share_Android))]
 
 namespace VesselViewMobile.Droid.Media
 {

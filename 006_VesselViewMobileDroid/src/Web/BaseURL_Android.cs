@@ -1,5 +1,7 @@
 using VesselViewMobile.UI.Controls.Web;
 
+[assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Web.BaseURL_Android))]
+
 namespace VesselViewMobile.Droid.Web
 {
     /// <summary>

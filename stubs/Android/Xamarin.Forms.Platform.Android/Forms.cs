@@ -11,7 +11,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
-using Android.OS;
+using Bundle = Android.OS.Bundle;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 

@@ -58,6 +58,14 @@ namespace VesselViewMobile.UI.Navigation
         public static string MAIN_NAVIGATION_CHANGED = "MainNavigationChanged";
 
         /// <summary>
+        /// The phone's general ("g") and full ("f") date-time patterns, in the 12- or 24-hour
+        /// clock it is set to.
+        /// </summary>
+        public static string deviceG_Format => System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + DeviceTimePattern;
+        public static string deviceF_Format => System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.LongDatePattern + " " + DeviceTimePattern;
+        private static string DeviceTimePattern => DependencyService.Get<ISystemSetting>().CheckIs24TimeFormat() ? "HH:mm" : "h:mm tt";
+
+        /// <summary>
         /// Engine ids map to the time their last maintenance-due message was handled.
         /// </summary>
         private bool _faultsAltered;
