@@ -45,7 +45,7 @@ namespace XamSvg
 			get => this.autoMirrored;
 			set => this.autoMirrored = value;
 		}
-		public Android.Util.LayoutDirections MyLayoutDirection { get; set; }
+		public Android.Views.LayoutDirection MyLayoutDirection { get; set; }
 
 		private readonly Paint paint = new Paint();
 
@@ -118,7 +118,7 @@ namespace XamSvg
 			if (lastBound == null || lastBound.IsEmpty || this.Picture == null)
 				return;
 
-			var isMirrored = this.AutoMirrored && MyLayoutDirection == Android.Util.LayoutDirections.Rtl;
+			var isMirrored = this.AutoMirrored && MyLayoutDirection == Android.Views.LayoutDirection.Rtl;
 
 			logger.Trace(() => $"svg{SvgId} drawable{drawableId} fillMode:{this.FillMode} cachedBounds:{cachedBoundsW}x{cachedBoundsH} cachedOffset:{cachedOffsetX}x{cachedOffsetY} svgBounds:{svgBounds.Width()}x{svgBounds.Height()} RTL:{isMirrored} autoMirrored:{this.AutoMirrored} LayoutDirection:{MyLayoutDirection}", TraceEnabled);
 
