@@ -528,12 +528,12 @@ namespace WirelessModule
                 packet.AddRange(BitConverter.GetBytes(fault.Id));
                 return packet.ToArray();
             }
-            ulong packed = (ulong)(fault.Severity & 0x7)
-                | (ulong)(fault.Action & 0x1FF) << 3
-                | (ulong)(fault.LongId & 0x7FF) << 12
-                | (ulong)(fault.ShortId & 0x7FF) << 23
-                | (ulong)(fault.FailureType & 0x7F) << 35
-                | (ulong)(fault.Id & 0x3FFF) << 42;
+            ulong packed = (fault.Severity & 0x7ul)
+                | (fault.Action & 0x1FFul) << 3
+                | (fault.LongId & 0x7FFul) << 12
+                | (fault.ShortId & 0x7FFul) << 23
+                | (fault.FailureType & 0x7Ful) << 35
+                | (fault.Id & 0x3FFFul) << 42;
             packet.AddRange(BitConverter.GetBytes(packed).Take(7));
             return packet.ToArray();
         }
