@@ -12,6 +12,7 @@ namespace Android.Content
     {
         public const string AudioService = "audio";
         public const string BluetoothService = "bluetooth";
+        public const string LocationService = "location";
         public const string NotificationService = "notification";
         public const string VibratorService = "vibrator";
 
@@ -80,6 +81,8 @@ namespace Android.Content
                     return new Android.OS.Vibrator();
                 case BluetoothService:
                     return new Android.Bluetooth.BluetoothManager();
+                case LocationService:
+                    return new Android.Locations.LocationManager();
                 default:
                     return null;
             }
