@@ -23,12 +23,16 @@ namespace VesselViewMobile.Tests
         static Task Start(Application app) =>
             Device.InvokeOnMainThreadAsync(app.SendStart);
 
+        /// <summary>
+        /// Read on the main thread, where the app writes it: the store's property cache is not
+        /// safe to read from another thread during a write.
+        /// </summary>
         static async Task<string> Property(string key, string expected)
         {
             var store = DependencyService.Get<IRepositoryHelper>();
-            for (var i = 0; i < 100 && store.GetProperty(key) != expected; i++)
+            for (var i = 0; i < 100 && await Device.InvokeOnMainThreadAsync(() => store.GetProperty(key)) != expected; i++)
                 await Task.Delay(100);
-            return store.GetProperty(key);
+            return await Device.InvokeOnMainThreadAsync(() => store.GetProperty(key));
         }
 
         [Fact]

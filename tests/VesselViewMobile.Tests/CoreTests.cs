@@ -57,6 +57,17 @@ namespace VesselViewMobile.Tests
         /// </summary>
         static void DrainMainThread() => MainLooper.Invoke(() => { });
 
+        /// <summary>
+        /// A stored property, read on the main thread where the app writes it: the store's
+        /// property cache is not safe to read from another thread during the write.
+        /// </summary>
+        static string StoredProperty(string key)
+        {
+            string value = null;
+            MainLooper.Invoke(() => value = DependencyService.Get<IRepositoryHelper>().GetProperty(key));
+            return value;
+        }
+
         static async Task Until(Func<bool> condition)
         {
             var deadline = DateTime.UtcNow.AddSeconds(30);
@@ -101,7 +112,7 @@ namespace VesselViewMobile.Tests
             try
             {
                 await Until(() => phone.Module.Broadcasting && phone.Module.FaultAlertsOn
-                    && DependencyService.Get<IRepositoryHelper>().GetProperty("LastConnection") == boat.ModuleId);
+                    && StoredProperty("LastConnection") == boat.ModuleId);
             }
             catch
             {
@@ -183,14 +194,16 @@ namespace VesselViewMobile.Tests
             try
             {
                 // Engines 1 and 2 run; the module's active faults come once the fault service starts.
+                // Each is listed before its alert goes out, so the wait is for both alerts.
                 await Connect(boat, 1, 2);
-                await Until(() => faults.GetActiveFaults().Count == 2);
+                await Until(() => { lock (alerts) return alerts.Count == 2; });
                 Assert.Equal("4321-42", faults.GetActiveFaultsByEngineId(1).Single().FaultKey);
                 var engine2 = faults.GetActiveFaultsByEngineId(2).Single();
                 // Legacy faults are decoded against the engine's software id the module reported.
                 Assert.Equal(("1337-Legacy", "SW-882204"), (engine2.FaultKey, engine2.SoftwareVersion));
                 Assert.Empty(faults.GetActiveFaultsByEngineId(3));
-                Assert.Equal(new[] { Engine.Engine1, Engine.Engine2 }, alerts.Select(a => a.Position));
+                lock (alerts)
+                    Assert.Equal(new[] { Engine.Engine1, Engine.Engine2 }, alerts.Select(a => a.Position));
                 DrainMainThread();
                 Assert.Equal(2, Profiles.Current.Faults.Count());
 
@@ -203,12 +216,15 @@ namespace VesselViewMobile.Tests
                 Assert.True(Profiles.AddIgnoredFault("4321-42", 1));
                 Assert.True(Profiles.AddBlockedFault("1337-Legacy", 2));
                 await phone.ClearFault(universal);
-                alerts.Clear();
+                lock (alerts)
+                    alerts.Clear();
                 await phone.RaiseFault(legacy);
                 await phone.RaiseFault(universal);
-                await Until(() => faults.GetActiveFaultsByEngineId(1).Count == 1);
-                Assert.Equal(Engine.Engine1, alerts.Single().Position);
-                Assert.True(faults.CheckFaultIgnored(faults.GetFaultKey(alerts.Single()), 1));
+                await Until(() => { lock (alerts) return alerts.Count == 1; });
+                Assert.Single(faults.GetActiveFaultsByEngineId(1));
+                var alert = alerts.Single();
+                Assert.Equal(Engine.Engine1, alert.Position);
+                Assert.True(faults.CheckFaultIgnored(faults.GetFaultKey(alert), 1));
                 Assert.Empty(faults.GetActiveFaultsByEngineId(2));
 
                 await phone.RaiseFault(later);

@@ -48,11 +48,12 @@ namespace VesselViewMobile.Tests
                 DependencyService.Register<ISystemSetting, Phone>();
                 DependencyService.Register<IMethods, Phone>();
                 DependencyService.Register<INotify, Phone>();
+                DependencyService.Register<IBuzz, Phone>();
                 DependencyService.Register<IFileManager, ModuleFiles>();
             }
         }
 
-        class Phone : PhoneInfo, IOrientationProvider, ILocalize, ISystemSetting, IMethods, INotify
+        class Phone : PhoneInfo, IOrientationProvider, ILocalize, ISystemSetting, IMethods, INotify, IBuzz
         {
             public double ScreenWidth => 1080;
             public double ScreenHeight => 1920;
@@ -96,6 +97,8 @@ namespace VesselViewMobile.Tests
             public void CancelNotification(NotificationId id) { }
             public void LogToFile(string logMessageTag, string logMessage) { }
             public Task AskForNotificationPermissions() => Task.CompletedTask;
+
+            public void BuzzPhone() { }
         }
 
         /// <summary>
