@@ -83,8 +83,22 @@ namespace Launcher
                 Layer("-- dialog --");
                 ShowDialog(dialog);
             }
+            ShowToasts();
             Attach();
             return Text();
+        }
+
+        /// <summary>
+        /// Toasts show over everything for their time and take no touches from what is beneath;
+        /// tapping one answers the app.
+        /// </summary>
+        void ShowToasts()
+        {
+            foreach (var toast in Plugin.Toasts.ToastNotificatorImplementation.Showing)
+            {
+                Line("-- toast --");
+                Touch(toast, toast.Replace("\r", string.Empty).Replace("\n", " / "), () => Plugin.Toasts.ToastNotificatorImplementation.Tap(toast));
+            }
         }
 
         /// <summary>

@@ -58,11 +58,33 @@ namespace Firebase.Messaging
         {
         }
 
-        /// <summary>Hands a push message to the app's messaging service on a worker thread, as Firebase does.</summary>
+        static int _notificationId;
+
+        /// <summary>
+        /// As Firebase does with a push message: while the app is in the background, a message with
+        /// a notification part is shown in the tray, its tap opening the app's launcher activity
+        /// (ClearTop) with the data and Firebase's own keys as extras; otherwise the app's messaging
+        /// service gets it on a worker thread.
+        /// </summary>
         public static void Deliver(RemoteMessage message)
         {
             var service = CreateAppService() ?? throw new InvalidOperationException("The app has no messaging service.");
-            new Thread(() => service.OnMessageReceived(message)) { IsBackground = true, Name = "Firebase-Messaging" }.Start();
+            var shown = message.GetNotification();
+            if (shown == null || Android.App.Activity.AnyResumed)
+            {
+                new Thread(() => service.OnMessageReceived(message)) { IsBackground = true, Name = "Firebase-Messaging" }.Start();
+                return;
+            }
+            var context = Android.App.Application.Context;
+            var open = context.PackageManager.GetLaunchIntentForPackage(context.PackageName).AddFlags(Android.Content.ActivityFlags.ClearTop);
+            foreach (var item in message.Data)
+                open.PutExtra(item.Key, item.Value);
+            open.PutExtra("from", message.From);
+            open.PutExtra("google.sent_time", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            var notification = new Android.App.Notification.Builder(context, "fcm_fallback_notification_channel")
+                .SetContentTitle(shown.Title).SetContentText(shown.Body).SetAutoCancel(true)
+                .SetContentIntent(Android.App.PendingIntent.GetActivity(context, 0, open, Android.App.PendingIntentFlags.OneShot)).Build();
+            ((Android.App.NotificationManager)context.GetSystemService(Android.Content.Context.NotificationService)).Notify(Interlocked.Increment(ref _notificationId) + 1000, notification);
         }
 
         /// <summary>A new instance of the app's service declared for MESSAGING_EVENT, or null.</summary>

@@ -25,8 +25,11 @@ namespace Xamarin.Forms
 
         public static Context Context { get; private set; }
 
+        /// <summary>Flags set again when OnCreate runs again (a new activity) are ignored, as Xamarin.Forms does.</summary>
         public static void SetFlags(params string[] flags)
         {
+            if (IsInitialized && flags.All(_flags.Contains))
+                return;
             if (IsInitialized)
                 throw new InvalidOperationException($"{nameof(SetFlags)} must be called before {nameof(Init)}");
             _flags.AddRange(flags);

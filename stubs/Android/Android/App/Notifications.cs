@@ -1,5 +1,6 @@
 // Stand-in for Android's notifications (Mono.Android: NotificationManager, NotificationChannel,
-// Notification.Builder, PendingIntent): channels and posted notifications are recorded and printed.
+// Notification.Builder, PendingIntent): channels and posted notifications are recorded and printed;
+// a tapped notification starts its intent.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -184,6 +185,23 @@ namespace Android.App
                 removed = _active.Remove(id);
             if (removed)
                 Console.WriteLine($"[cancel notification {id}]");
+        }
+
+        /// <summary>
+        /// The user taps the notification: its content intent is started, and an auto-cancel
+        /// notification goes away. False when no notification of that id shows.
+        /// </summary>
+        public bool Open(int id)
+        {
+            Notification notification;
+            lock (_active)
+                if (!_active.TryGetValue(id, out notification))
+                    return false;
+            if (notification.AutoCancel)
+                Cancel(id);
+            if (notification.ContentIntent != null)
+                Application.Context.StartActivity(notification.ContentIntent.Intent);
+            return true;
         }
 
         public void CancelAll()

@@ -1,5 +1,7 @@
 // Stand-in for Android.App.Service and IntentService (Mono.Android): components started by
 // StartService. An IntentService handles each intent on its own worker thread.
+using System;
+using System.Diagnostics;
 using System.Threading;
 using Android.Content;
 
@@ -47,6 +49,7 @@ namespace Android.App
 
     public abstract class IntentService : Service
     {
+        static int _running;
         readonly string _name;
 
         protected IntentService(string name)
@@ -56,9 +59,13 @@ namespace Android.App
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
+            Interlocked.Increment(ref _running);
             var worker = new Thread(() =>
             {
-                OnHandleIntent(intent);
+                // An async void OnHandleIntent reports its start and end to this context.
+                SynchronizationContext.SetSynchronizationContext(new WorkContext());
+                try { OnHandleIntent(intent); }
+                finally { Interlocked.Decrement(ref _running); }
                 StopSelf();
             }) { IsBackground = true, Name = "IntentService[" + _name + "]" };
             worker.Start();
@@ -66,5 +73,24 @@ namespace Android.App
         }
 
         protected abstract void OnHandleIntent(Intent intent);
+
+        /// <summary>
+        /// Waits until the work the started services run has ended (what an async OnHandleIntent
+        /// awaits included), at most that long; false if some is still running.
+        /// </summary>
+        public static bool WaitForWork(TimeSpan limit)
+        {
+            var clock = Stopwatch.StartNew();
+            while (Volatile.Read(ref _running) > 0 && clock.Elapsed < limit)
+                Thread.Sleep(50);
+            return Volatile.Read(ref _running) == 0;
+        }
+
+        sealed class WorkContext : SynchronizationContext
+        {
+            public override void OperationStarted() => Interlocked.Increment(ref _running);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref _running);
+        }
     }
 }

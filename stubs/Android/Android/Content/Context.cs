@@ -1,6 +1,6 @@
 // Stand-in for Android.Content.Context (Mono.Android): what the app's code calls of it. The system
 // services are shared by every context of the process; activities and services started are recorded
-// and printed.
+// and printed, and the app's own activities and services run.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -98,7 +98,19 @@ namespace Android.Content
             return new Java.IO.File(folder);
         }
 
-        public virtual void StartActivity(Intent intent) => Record("startActivity", intent);
+        /// <summary>
+        /// Records and prints the call; then, on the main thread as Android does after the caller
+        /// returns, a HOME intent sends the app to the background and an intent naming one of the
+        /// app's activities launches it (Activity.Launch).
+        /// </summary>
+        public virtual void StartActivity(Intent intent)
+        {
+            Record("startActivity", intent);
+            if (intent.HasCategory(Intent.CategoryHome))
+                Xamarin.Forms.Platform.Android.MainLooper.Post(Android.App.Activity.GoHome);
+            else if (intent.ComponentType != null && typeof(Android.App.Activity).IsAssignableFrom(intent.ComponentType))
+                Xamarin.Forms.Platform.Android.MainLooper.Post(() => Android.App.Activity.Launch(intent));
+        }
 
         /// <summary>
         /// Records and prints the call; an intent naming an IntentService class runs that service's

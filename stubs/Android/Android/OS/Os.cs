@@ -42,12 +42,18 @@ namespace Android.OS
 
         public static int MyPid() => System.Environment.ProcessId;
 
-        /// <summary>Recorded and printed, never acted on: the host process keeps running.</summary>
+        /// <summary>
+        /// Ends the app's process: what is set here (the launcher) does it; with nothing set (tests)
+        /// the kill is only recorded and the host process keeps running.
+        /// </summary>
+        public static Action<int> Killer { get; set; }
+
         public static void KillProcess(int pid)
         {
             lock (_killed)
                 _killed.Add(pid);
-            Console.WriteLine($"[killProcess {pid}] (recorded, not done)");
+            Console.WriteLine($"[killProcess {pid}]{(Killer == null ? " (recorded, not done)" : string.Empty)}");
+            Killer?.Invoke(pid);
         }
 
         public static IReadOnlyList<int> KillRequests

@@ -56,7 +56,10 @@ namespace Android.Text.Format
 {
     public static class DateFormat
     {
-        /// <summary>Whether the user's clock shows 24-hour time: the current culture's time pattern.</summary>
-        public static bool Is24HourFormat(Android.Content.Context context) => System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("H");
+        /// <summary>The phone's 12/24-hour setting ("12" or "24"); unset, the locale's default applies.</summary>
+        public static string Time1224 { get; set; }
+
+        /// <summary>Whether the user's clock shows 24-hour time: the phone's setting, else the current culture's time pattern.</summary>
+        public static bool Is24HourFormat(Android.Content.Context context) => Time1224 != null ? Time1224 == "24" : System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("H");
     }
 }
