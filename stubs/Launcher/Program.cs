@@ -106,23 +106,24 @@ namespace Launcher
                 MainLooper.Invoke(() =>
                 {
                     // Touches go to what is on the screen now.
-                    var inFront = Shown?.State == Activity.LifecycleState.Resumed;
-                    if (inFront)
-                        _screen.Render();
+                    _screen.Render();
+                    if (Shown?.State != Activity.LifecycleState.Resumed && (command == "tap" || command == "enter" || command == "back"))
+                    {
+                        message = "the app is in the background: resume opens it";
+                        return;
+                    }
                     switch (command)
                     {
                         case "show":
                             break;
                         case "tap":
+                            message = _screen.Tap(rest);
+                            break;
                         case "enter":
+                            message = _screen.Enter(rest);
+                            break;
                         case "back":
-                            if (!inFront)
-                                message = "the app is in the background: resume opens it";
-                            else if (command == "tap")
-                                message = _screen.Tap(rest);
-                            else if (command == "enter")
-                                message = _screen.Enter(rest);
-                            else if (!_screen.Back())
+                            if (!_screen.Back())
                                 Shown.PerformBackPressed();
                             break;
                         case "home":
