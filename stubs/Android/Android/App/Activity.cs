@@ -1,5 +1,6 @@
 // Stand-in for Android.App.Activity (Mono.Android): a screen of the app with its lifecycle. Android
-// drives the lifecycle; here the Perform* methods do, each running the callback on the main thread.
+// drives the lifecycle; here the Perform* methods do, each running the callback on the main thread,
+// and GoHome, BringToFront and Launch do what the system does to the app's live activities.
 using System;
 using System.Collections.Generic;
 using System.Linq;
