@@ -11,12 +11,12 @@ using Xamarin.Forms.Platform.Android;
 namespace Launcher
 {
     /// <summary>
-    /// Commands, one a line: show, tap TEXT, enter NAME TEXT, back, quit. After each, the screen is
+    /// Commands, one a line: show, tap TEXT, enter NAME TEXT, swipe left|right, back, quit. After each, the screen is
     /// printed once the main thread has settled.
     /// </summary>
     public static class Program
     {
-        const string Help = "commands: show | tap TEXT | enter NAME TEXT | back | quit";
+        const string Help = "commands: show | tap TEXT | enter NAME TEXT | swipe left|right | back | quit";
 
         static Screen _screen;
         static Activity _activity;
@@ -90,6 +90,8 @@ namespace Launcher
             string message = null;
             try
             {
+                // What happened since (a page pushed after a long load) is on the screen first.
+                Settle();
                 MainLooper.Invoke(() =>
                 {
                     // Touches go to what is on the screen now.
@@ -103,6 +105,9 @@ namespace Launcher
                             break;
                         case "enter":
                             message = _screen.Enter(rest);
+                            break;
+                        case "swipe":
+                            message = _screen.Swipe(rest);
                             break;
                         case "back":
                             if (!_screen.Back())
@@ -131,8 +136,8 @@ namespace Launcher
         }
 
         /// <summary>
-        /// Waits until what was posted or awaited has run: the main thread answers at once and the
-        /// screen stays the same for 200 ms, or 5 s have passed.
+        /// Waits until what was posted or awaited has run: the main thread answers at once, no view
+        /// is animating and the screen stays the same for 200 ms, or 5 s have passed.
         /// </summary>
         static string Settle()
         {
@@ -143,7 +148,7 @@ namespace Launcher
             {
                 var answered = Stopwatch.StartNew();
                 MainLooper.Invoke(() => { });
-                var quiet = answered.ElapsedMilliseconds < 50;
+                var quiet = answered.ElapsedMilliseconds < 50 && !MainLooper.IsAnimating;
                 string screen = null;
                 MainLooper.Invoke(() => screen = Render());
                 if (screen != last || !quiet)

@@ -2,9 +2,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Windows.Input;
 using Rg.Plugins.Popup.Services;
+using TK.CustomMap;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -22,11 +26,12 @@ namespace Launcher
         readonly List<(string Text, Action Tap)> _taps = new List<(string, Action)>();
         readonly List<(string Name, Action<string> Set)> _inputs = new List<(string, Action<string>)>();
         readonly List<object> _dialogs = new List<object>();
+        readonly List<ScrollView> _swipes = new List<ScrollView>();
         readonly ConditionalWeakTable<ScrollView, object> _scrollers = new ConditionalWeakTable<ScrollView, object>();
         readonly HashSet<int> _unnamed = new HashSet<int>();
         readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _rowViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
-        List<Page> _shown = new List<Page>(), _wasShown = new List<Page>();
-        int _tapsFrom, _inputsFrom, _entryCount, _inRow;
+        List<Page> _shown = new List<Page>(), _wasShown = new List<Page>(), _beneath = new List<Page>(), _attachedBeneath = new List<Page>();
+        int _tapsFrom, _inputsFrom, _swipesFrom, _entryCount, _inRow;
 
         /// <summary>
         /// Alerts and action sheets are drawn by the platform, which here is this screen.
@@ -57,6 +62,7 @@ namespace Launcher
             _lines.Clear();
             _taps.Clear();
             _inputs.Clear();
+            _swipes.Clear();
             _unnamed.Clear();
             _entryCount = 0;
             _shown = new List<Page>();
@@ -83,7 +89,7 @@ namespace Launcher
                 Layer("-- dialog --");
                 ShowDialog(dialog);
             }
-            Attach();
+            Attach(modals.Count > 0 ? new[] { main }.Concat(modals.Take(modals.Count - 1)).SelectMany(Beneath).ToList() : new List<Page>());
             return Text();
         }
 
@@ -157,15 +163,30 @@ namespace Launcher
 
         /// <summary>
         /// As Android's page renderers do when they join or leave the window: pages no longer shown
-        /// disappear, newly shown ones appear (outer first). Popups do this themselves.
+        /// disappear, newly shown ones appear (outer first). Popups do this themselves. A modal
+        /// detaches the pages it covers, but the window keeps their navigation, so a page pushed
+        /// there while the modal is up (beneath) joins the window and appears.
         /// </summary>
-        void Attach()
+        void Attach(List<Page> beneath)
         {
-            foreach (var page in _wasShown.Except(_shown).Reverse().ToList())
+            var pushed = beneath.Except(_beneath).Except(_wasShown);
+            _attachedBeneath = beneath.Intersect(_attachedBeneath.Concat(pushed)).ToList();
+            _beneath = beneath;
+            var attached = _shown.Concat(_attachedBeneath).ToList();
+            foreach (var page in _wasShown.Except(attached).Reverse().ToList())
                 page.SendDisappearing();
-            foreach (var page in _shown.Except(_wasShown).ToList())
+            foreach (var page in attached.Except(_wasShown).ToList())
                 page.SendAppearing();
-            _wasShown = _shown;
+            _wasShown = attached;
+        }
+
+        /// <summary>
+        /// A page and the pages it shows inside it, outer first.
+        /// </summary>
+        static IEnumerable<Page> Beneath(Page page)
+        {
+            var inner = (page as IPageContainer<Page>)?.CurrentPage ?? (page as FlyoutPage)?.Detail;
+            return inner == null ? new[] { page } : new[] { page }.Concat(Beneath(inner));
         }
 
         string Text() => string.Join(Environment.NewLine, _lines);
@@ -179,6 +200,7 @@ namespace Launcher
                 Line(heading);
             _tapsFrom = _taps.Count;
             _inputsFrom = _inputs.Count;
+            _swipesFrom = _swipes.Count;
         }
 
         /// <summary>
@@ -209,6 +231,22 @@ namespace Launcher
             if (input.Set == null)
                 return $"no field named at the start of \"{nameAndText}\"";
             input.Set(nameAndText.Length > input.Name.Length ? nameAndText.Substring(input.Name.Length + 1) : string.Empty);
+            return null;
+        }
+
+        /// <summary>
+        /// A finger across the top layer's innermost sideways scroller on screen (a carousel): left
+        /// moves it on a screen's width, right back, within what it holds.
+        /// </summary>
+        public string Swipe(string direction)
+        {
+            var scroll = _swipes.Skip(_swipesFrom).LastOrDefault();
+            var step = direction == "left" ? 1 : direction == "right" ? -1 : 0;
+            if (scroll == null || step == 0)
+                return scroll == null ? "nothing on screen scrolls sideways" : "swipe left or swipe right";
+            var x = Math.Max(0, Math.Min(scroll.ContentSize.Width - scroll.Width, scroll.ScrollX + step * scroll.Width));
+            scroll.SetScrolledPosition(x, scroll.ScrollY);
+            scroll.SendScrollFinished();
             return null;
         }
 
@@ -322,6 +360,8 @@ namespace Launcher
             var shownBefore = _taps.Count + _lines.Count;
             if (own != null)
                 tap = own;
+            if (view is ScrollView scroller && scroller.Orientation == ScrollOrientation.Horizontal)
+                _swipes.Add(scroller);
             switch (view)
             {
                 case Label label:
@@ -340,20 +380,23 @@ namespace Launcher
                     var imageName = Unnamed(imageButton, ImageName(imageButton.Source) ?? "image");
                     Touch($"[ {imageName} ]", imageName, imageButton.IsEnabled ? imageButton.SendClicked : (Action)null);
                     break;
-                case InputView input when input is Entry || input is Editor:
-                    var name = NameOf(input) ?? (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder ?? $"entry{++_entryCount}";
-                    var placeholder = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
+                case InputView input when input is Entry || input is Editor || input is SearchBar:
+                    var placeholder = string.IsNullOrEmpty(input.Placeholder) ? null : input.Placeholder;
+                    var name = NameOf(input) ?? placeholder ?? (input is SearchBar ? "search" : LabelBeside(input)) ?? $"entry{++_entryCount}";
                     var shown = (input as Entry)?.IsPassword == true ? new string('*', (input.Text ?? string.Empty).Length) : input.Text;
                     Line($"{name}: [{shown}]" + (string.IsNullOrEmpty(input.Text) && !string.IsNullOrEmpty(placeholder) && placeholder != name ? $" ({placeholder})" : string.Empty) + (input.IsReadOnly || !input.IsEnabled ? " (read only)" : string.Empty));
+                    // A search bar searches as the keyboard's search key does once the text is in.
                     if (!input.IsReadOnly && input.IsEnabled)
-                        _inputs.Add((name, value => input.Text = value));
+                        _inputs.Add((name, value => { input.Text = value; (input as ISearchBarController)?.OnSearchButtonPressed(); }));
                     break;
                 case Switch toggle:
                     var switchName = Unnamed(toggle, "switch");
                     Touch($"{switchName}: ({(toggle.IsToggled ? "on" : "off")})", switchName, toggle.IsEnabled ? () => toggle.IsToggled = !toggle.IsToggled : (Action)null);
                     break;
                 case CheckBox check:
-                    var checkName = Unnamed(check, "check");
+                    // Two boxes on one row are told apart by what each is bound to.
+                    var pair = ((IElementController)check.Parent).LogicalChildren.OfType<CheckBox>().Count() > 1;
+                    var checkName = Unnamed(check, (pair ? BoundPath(check, CheckBox.IsCheckedProperty) : null) ?? "check");
                     Touch($"{checkName}: ({(check.IsChecked ? "x" : " ")})", checkName, check.IsEnabled ? () => check.IsChecked = !check.IsChecked : (Action)null);
                     break;
                 case Picker picker:
@@ -373,10 +416,15 @@ namespace Launcher
                     break;
                 case Slider slider:
                     Line($"{NameOf(slider) ?? "slider"}: {slider.Value} ({slider.Minimum}..{slider.Maximum})");
+                    if (slider.IsEnabled)
+                        _inputs.Add((NameOf(slider) ?? "slider", value => slider.Value = double.Parse(value, CultureInfo.InvariantCulture)));
                     break;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
                         Line("(working)");
+                    break;
+                case TKCustomMap map:
+                    ShowMap(map);
                     break;
                 case WebView web:
                     Line($"[web: {(web.Source as UrlWebViewSource)?.Url ?? "page"}]");
@@ -394,9 +442,30 @@ namespace Launcher
             // Something touchable that shows no text (an icon) is shown by its name.
             if (own != null && _taps.Count + _lines.Count == shownBefore)
             {
-                var iconName = Unnamed(view, ImageName((view as Image)?.Source) ?? view.GetType().Name);
+                var iconName = Unnamed(view, IconName(view) ?? view.GetType().Name);
                 Touch($"[{iconName}]", iconName, own);
             }
+        }
+
+        /// <summary>
+        /// The map's renderer draws its centre and pins; a touch on a pin selects it and reports
+        /// it, as a pin tap does.
+        /// </summary>
+        void ShowMap(TKCustomMap map)
+        {
+            var centre = map.MapRegion?.Center ?? default(Position);
+            Line($"(map centred on {centre.Latitude:0.0000}, {centre.Longitude:0.0000})");
+            var pins = (map.GetValue(TKCustomMap.PinsProperty) as IEnumerable<TKCustomMapPin>)?.ToList() ?? new List<TKCustomMapPin>();
+            foreach (var pin in pins.Take(MaxRows))
+                Touch($"(pin) {pin.Title}", pin.Title, () =>
+                {
+                    map.SetValue(TKCustomMap.SelectedPinProperty, pin);
+                    var command = (ICommand)map.GetValue(TKCustomMap.PinSelectedCommandProperty);
+                    if (command?.CanExecute(pin) == true)
+                        command.Execute(pin);
+                });
+            if (pins.Count > MaxRows)
+                Line($"(and {pins.Count - MaxRows} more pins)");
         }
 
         void ShowList(ListView list, Action tap)
@@ -413,7 +482,7 @@ namespace Launcher
                     for (var i = 0; i < group.Count && i < MaxRows; i++)
                     {
                         var (groupIndex, index, cell) = (g, i, group[i]);
-                        Row(() => ShowCell(cell, cell.IsEnabled ? () => list.NotifyRowTapped(groupIndex, index, cell) : (Action)null), "* ");
+                        Actions(cell, Row(() => ShowCell(cell, cell.IsEnabled ? () => list.NotifyRowTapped(groupIndex, index, cell) : (Action)null), "* "));
                     }
                 }
             }
@@ -422,13 +491,23 @@ namespace Launcher
                 for (var i = 0; i < groups.Count && i < MaxRows; i++)
                 {
                     var (index, cell) = (i, groups[i]);
-                    Row(() => ShowCell(cell, cell.IsEnabled ? () => list.NotifyRowTapped(index, cell) : (Action)null), "* ");
+                    Actions(cell, Row(() => ShowCell(cell, cell.IsEnabled ? () => list.NotifyRowTapped(index, cell) : (Action)null), "* "));
                 }
                 if (groups.Count > MaxRows)
                     Line($"(and {groups.Count - MaxRows} more rows)");
             }
             if (list.Footer is View footer)
                 ShowView(footer, tap);
+        }
+
+        /// <summary>
+        /// A row's context actions (a long press on the phone) go under it, named with the row's
+        /// texts so that each row's can be told apart ("tap Delete Pre-Departure").
+        /// </summary>
+        void Actions(Cell cell, string row)
+        {
+            foreach (var item in cell.ContextActions)
+                Touch($"- [ {item.Text} ]", $"{item.Text} {row}", item.IsEnabled ? () => ((IMenuItemController)item).Activate() : (Action)null);
         }
 
         void ShowCell(Cell cell, Action tap)
@@ -517,9 +596,9 @@ namespace Launcher
         }
 
         /// <summary>
-        /// A row's texts go on one line, starting with the mark.
+        /// A row's texts go on one line, starting with the mark; they are returned.
         /// </summary>
-        void Row(Action show, string mark)
+        string Row(Action show, string mark)
         {
             var first = _lines.Count;
             var firstTap = _taps.Count;
@@ -536,6 +615,7 @@ namespace Launcher
             _lines.RemoveRange(first, parts.Count);
             if (parts.Count > 0)
                 _lines.Add(mark + string.Join(" | ", parts));
+            return texts;
         }
 
         /// <summary>
@@ -549,6 +629,39 @@ namespace Launcher
                 return name;
             _unnamed.Add(_taps.Count);
             return kind;
+        }
+
+        /// <summary>
+        /// What tells an icon apart: the file of the image it shows, else the command it is bound to.
+        /// </summary>
+        static string IconName(Element element)
+        {
+            var image = ImageName((element as Image)?.Source) ?? ((IElementController)element).LogicalChildren.Select(IconName).FirstOrDefault(n => n != null);
+            if (image != null || !(element is View view))
+                return image;
+            var command = view.GetType().GetField("CommandProperty", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
+            return (command == null ? null : BoundPath(view, command)) ?? view.GestureRecognizers.OfType<TapGestureRecognizer>().Select(r => BoundPath(r, TapGestureRecognizer.CommandProperty)).FirstOrDefault(p => p != null);
+        }
+
+        static readonly MethodInfo GetContext = typeof(BindableObject).GetMethod("GetContext", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>
+        /// The path a property is bound to, if it is bound.
+        /// </summary>
+        static string BoundPath(BindableObject bindable, BindableProperty property)
+        {
+            var context = GetContext.Invoke(bindable, new object[] { property });
+            return (context?.GetType().GetField("Binding")?.GetValue(context) as Binding)?.Path;
+        }
+
+        /// <summary>
+        /// The text of the label just before a view in its layout.
+        /// </summary>
+        static string LabelBeside(View view)
+        {
+            var siblings = view.Parent == null ? new List<Element>() : ((IElementController)view.Parent).LogicalChildren.ToList();
+            var index = siblings.IndexOf(view);
+            return index > 0 && siblings[index - 1] is Label label && !string.IsNullOrWhiteSpace(label.Text) ? label.Text : null;
         }
 
         static string ImageName(ImageSource source)

@@ -85,6 +85,16 @@ namespace Xamarin.Forms.Platform.Android
 
         public static bool IsMainThread => Thread.CurrentThread == _thread;
 
+        static int _animations;
+
+        /// <summary>
+        /// Whether views are moving: a Xamarin.Forms animation runs (the ticker is on) or a timer
+        /// ticks at frame rate, as hand-made animations do.
+        /// </summary>
+        public static bool IsAnimating => Volatile.Read(ref _animations) > 0;
+
+        internal static void Animating(bool start) => Interlocked.Add(ref _animations, start ? 1 : -1);
+
         public static void Post(Action action) => _queue.Add(action);
 
         public static void Invoke(Action action)
@@ -209,12 +219,22 @@ namespace Xamarin.Forms.Platform.Android
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
+            var frames = interval <= TimeSpan.FromSeconds(1.0 / 30);
+            if (frames)
+                MainLooper.Animating(true);
             timer = new Timer(_ => MainLooper.Post(() =>
             {
-                if (!callback())
-                    timer.Dispose();
-                else
-                    timer.Change(interval, Timeout.InfiniteTimeSpan);
+                var again = false;
+                try { again = callback(); }
+                finally
+                {
+                    if (!again)
+                        timer.Dispose();
+                    else
+                        timer.Change(interval, Timeout.InfiniteTimeSpan);
+                    if (!again && frames)
+                        MainLooper.Animating(false);
+                }
             }), null, interval, Timeout.InfiniteTimeSpan);
         }
 
@@ -237,11 +257,14 @@ namespace Xamarin.Forms.Platform.Android
 
         protected override void EnableTimer()
         {
+            MainLooper.Animating(true);
             _timer = new Timer(_ => MainLooper.Post(() => SendSignals()), null, 16, 16);
         }
 
         protected override void DisableTimer()
         {
+            if (_timer != null)
+                MainLooper.Animating(false);
             _timer?.Dispose();
             _timer = null;
         }

@@ -69,10 +69,12 @@ namespace Xamarin.Forms.Platform.Android
             _previous = LifecycleState.Destroyed;
         }
 
-        /// <summary>Back goes to the app's pages first; when none is left to go back from, the activity finishes.</summary>
+        /// <summary>Back goes to the app's pages first, the top modal page if one is shown; when none is left to go back from, the activity finishes.</summary>
         public override void OnBackPressed()
         {
-            if (_application?.MainPage?.SendBackButtonPressed() == true)
+            var modals = _application?.MainPage?.Navigation.ModalStack;
+            var page = modals?.Count > 0 ? modals[modals.Count - 1] : _application?.MainPage;
+            if (page?.SendBackButtonPressed() == true)
                 return;
             base.OnBackPressed();
         }
