@@ -236,7 +236,7 @@ namespace Launcher
 
         /// <summary>
         /// A finger across the top layer's innermost sideways scroller on screen (a carousel): left
-        /// moves it on a screen's width, right back, within what it holds.
+        /// moves it on by its width, right back, within what it holds.
         /// </summary>
         public string Swipe(string direction)
         {
