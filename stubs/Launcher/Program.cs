@@ -14,13 +14,13 @@ using Xamarin.Forms.Platform.Android;
 namespace Launcher
 {
     /// <summary>
-    /// Commands, one a line: show, tap TEXT, enter NAME TEXT, back, quit; and what the phone does
+    /// Commands, one a line: show, tap TEXT, enter NAME TEXT, swipe left|right, back, quit; and what the phone does
     /// around the app: home, resume, clock, push, notification, module, wait. After each, the screen
     /// is printed once the main thread has settled.
     /// </summary>
     public static class Program
     {
-        const string Help = "commands: show | tap TEXT | enter NAME TEXT | back | home | resume | clock 12|24 | push KEY=VALUE ... | notification [TEXT] | module out|in | wait SECONDS|TEXT | quit";
+        const string Help = "commands: show | tap TEXT | enter NAME TEXT | swipe left|right | back | home | resume | clock 12|24 | push KEY=VALUE ... | notification [TEXT] | module out|in | wait SECONDS|TEXT | quit";
 
         static Screen _screen;
 
@@ -103,6 +103,8 @@ namespace Launcher
             string message = null;
             try
             {
+                // What happened since (a page pushed after a long load) is on the screen first.
+                Settle();
                 MainLooper.Invoke(() =>
                 {
                     // Touches go to what is on the screen now.
@@ -121,6 +123,9 @@ namespace Launcher
                             break;
                         case "enter":
                             message = _screen.Enter(rest);
+                            break;
+                        case "swipe":
+                            message = _screen.Swipe(rest);
                             break;
                         case "back":
                             if (!_screen.Back())
@@ -222,8 +227,8 @@ namespace Launcher
         }
 
         /// <summary>
-        /// Waits until what was posted or awaited has run: the main thread answers at once and the
-        /// screen stays the same for 200 ms, or 5 s have passed.
+        /// Waits until what was posted or awaited has run: the main thread answers at once, no view
+        /// is animating and the screen stays the same for 200 ms, or 5 s have passed.
         /// </summary>
         static string Settle()
         {
@@ -234,7 +239,7 @@ namespace Launcher
             {
                 var answered = Stopwatch.StartNew();
                 MainLooper.Invoke(() => { });
-                var quiet = answered.ElapsedMilliseconds < 50;
+                var quiet = answered.ElapsedMilliseconds < 50 && !MainLooper.IsAnimating;
                 string screen = null;
                 MainLooper.Invoke(() => screen = Render());
                 if (screen != last || !quiet)
