@@ -347,14 +347,19 @@ namespace Realms
             if (_done)
                 throw new InvalidOperationException("The transaction has already ended.");
             _done = true;
+            List<KeyValuePair<RealmObject, string>> notices;
             try
             {
                 _store.EndTx(true);
             }
             finally
             {
+                notices = _store.Notices;
+                _store.Notices = new List<KeyValuePair<RealmObject, string>>();
                 Monitor.Exit(Store.Sync);
             }
+            foreach (var notice in notices)
+                notice.Key.RaisePropertyChanged(notice.Value);
         }
 
         public void Dispose()

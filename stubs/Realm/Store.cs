@@ -77,6 +77,8 @@ namespace Realms
         public bool Migrating;
         public int Depth;
         public TxState Tx;
+        /// <summary>The live objects and properties the last commit changed, told after the lock is let go.</summary>
+        public List<KeyValuePair<RealmObject, string>> Notices = new List<KeyValuePair<RealmObject, string>>();
 
         /// <summary>Finds, loads or creates the store of a configuration, migrating it if its
         /// version is older. Caller holds Sync.</summary>
@@ -235,7 +237,8 @@ namespace Realms
         }
 
         /// <summary>Takes every change made to attached objects into their rows, gives the rows
-        /// back to every attached copy (dates come back in UTC), and writes the file.</summary>
+        /// back to every attached copy (dates come back in UTC), notes their changed properties for
+        /// PropertyChanged, and writes the file.</summary>
         private void Commit()
         {
             var changes = new List<KeyValuePair<Entry, Dictionary<string, object>>>();
@@ -268,9 +271,13 @@ namespace Realms
             }
             foreach (var change in changes)
             {
+                var names = change.Value.Where(v => !change.Key.Values.TryGetValue(v.Key, out var old) || !Values.Same(old, v.Value)).Select(v => v.Key).ToList();
                 change.Key.Values = change.Value;
                 foreach (var obj in change.Key.Instances)
+                {
                     ObjectSchema.Of(obj.GetType()).Write(obj, change.Value);
+                    Notices.AddRange(names.Select(name => new KeyValuePair<RealmObject, string>(obj, name)));
+                }
             }
             if (changes.Count > 0 || Tx.Added.Count > 0 || Tx.Removed.Count > 0)
                 Save();

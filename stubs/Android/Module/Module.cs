@@ -34,6 +34,7 @@ namespace WirelessModule
     {
         const string ClientConfiguration = "00002902-0000-1000-8000-00805f9b34fb";
         const ushort ActiveEnginesId = 10000;
+        const ushort FuelOnboardId = 4050, FuelRemainingId = 8000;
         const int TickMs = 100;
         const int PageSize = 20;
 
@@ -50,6 +51,8 @@ namespace WirelessModule
         Dictionary<ushort, byte[]> _settings;
         byte _applicationType;
         double _tripResetAt;
+        double? _fuelWrittenAt;
+        double _fuelWritten;
         bool _broadcasting;
         object _client;
         int _connection;
@@ -403,7 +406,8 @@ namespace WirelessModule
         /// <summary>
         /// A setting is read with its id and 0, and written with its id, 1 and the value. A read
         /// is answered with page 0, the id, type 1, the length and the value; a write, or a read
-        /// of an unknown id, with type 0 and 1 for success or 0 for failure.
+        /// of an unknown id, with type 0 and 1 for success or 0 for failure. Writing fuel on board
+        /// sets fuel remaining to the amount, falling at its rate from there.
         /// </summary>
         IEnumerable<byte[]> Setting(byte[] data)
         {
@@ -419,6 +423,8 @@ namespace WirelessModule
                     var value = data.Skip(3).ToArray();
                     var type = _file.Settings.First(s => s.Id == id).Type;
                     _settings[id] = type == "string" ? value : value.Concat(new byte[old.Length]).Take(old.Length).ToArray();
+                    if (id == FuelOnboardId)
+                        (_fuelWrittenAt, _fuelWritten) = (Now, BitConverter.ToUInt16(_settings[id], 0));
                 }
                 return new[] { head.Concat(new byte[] { 0, (byte)(known ? 1 : 0) }).ToArray() };
             }
@@ -468,7 +474,10 @@ namespace WirelessModule
             double since = item.Trip ? _tripResetAt : 0;
             if (item.Boat != null)
             {
-                packet.AddRange(Encode(item.Type, Value(item.Boat, now, since, item.Trip) / item.Gain));
+                var value = Value(item.Boat, now, since, item.Trip);
+                if (item.Id == FuelRemainingId && _fuelWrittenAt != null)
+                    value += _fuelWritten - Value(item.Boat, _fuelWrittenAt.Value, since, item.Trip);
+                packet.AddRange(Encode(item.Type, value / item.Gain));
                 return packet.ToArray();
             }
             for (int e = 0; e < 4; e++)
