@@ -136,7 +136,7 @@ namespace VesselViewMobile.Core.Cloud
 
                 // Starting the upload waits one second after CHECKLISTS_SYNC_START is sent.
                 await Task.Delay(1000);
-                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IMasterChecklist>(_cloudService.UserId);
+                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IMasterChecklist>(_cloudService.UserId, true);
 
                 // A forced sync uploads every record for the user. Otherwise only records not yet
                 // marked synced are uploaded. ToList takes a snapshot before the await.
@@ -243,7 +243,7 @@ namespace VesselViewMobile.Core.Cloud
         {
             try
             {
-                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IDayChecklist>(_cloudService.UserId);
+                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IDayChecklist>(_cloudService.UserId, true);
 
                 var listsToSync = forceSync ? uploadList : uploadList.Where(x => !x.IsSynced).ToList();
                 var syncedDayProfiles = await _cloudService.SyncDayChecklists(listsToSync);
@@ -297,13 +297,13 @@ namespace VesselViewMobile.Core.Cloud
             {
                 MessagingCenter.Send<ISyncService>(this, SyncConstants.PREFERRED_DEALERS_SYNC_START);
 
-                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IPreferredDealer>(_cloudService.UserId);
+                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IPreferredDealer>(_cloudService.UserId, true);
                 var listsToSync = forceSync ? uploadList : uploadList.Where(x => !x.IsSynced).ToList();
                 var syncedDealerProfiles = await _cloudService.SyncPreferredDealers(listsToSync);
 
                 if (syncedDealerProfiles.Count > 0)
                 {
-                    var downloadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IPreferredDealer>(_cloudService.UserId);
+                    var downloadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IPreferredDealer>(_cloudService.UserId, true);
                     foreach (var cdealer in syncedDealerProfiles)
                     {
                         // Dealers are matched on DealerId, not on a realm id as the other sections
@@ -350,7 +350,7 @@ namespace VesselViewMobile.Core.Cloud
             {
                 MessagingCenter.Send<ISyncService>(this, SyncConstants.PERFORMANCE_RUNS_SYNC_START);
 
-                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IPerformanceRun>(_cloudService.UserId);
+                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IPerformanceRun>(_cloudService.UserId, true);
                 var listsToSync = forceSync ? uploadList : uploadList.Where(x => !x.IsSynced).ToList();
                 var syncedRuns = await _cloudService.SyncPerformanceRuns(listsToSync);
 
@@ -573,7 +573,7 @@ namespace VesselViewMobile.Core.Cloud
                 if (!isSilent)
                     MessagingCenter.Send<ISyncService>(this, SyncConstants.MAINTENANCE_SYNC_START);
 
-                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IMaintenanceLogEntry>(_cloudService.UserId);
+                var uploadList = DependencyService.Get<IRepositoryHelper>().GetAllFromRepository<IMaintenanceLogEntry>(_cloudService.UserId, true);
                 var listsToSync = forceSync ? uploadList : uploadList.Where(x => !x.IsSynced).ToList();
                 var syncedProfiles = await _cloudService.SyncMaintenanceLogs(listsToSync);
 
@@ -696,12 +696,12 @@ namespace VesselViewMobile.Core.Cloud
                 MessagingCenter.Send<ISyncService>(this, SyncConstants.MOMENTS_SYNC_START);
 
                 var repoHelper = DependencyService.Get<IRepositoryHelper>();
-                var uploadListFish = repoHelper.GetAllFromRepository<IFishMoment>(_cloudService.UserId);
-                var uploadListGeo = repoHelper.GetAllFromRepository<IMoment>(_cloudService.UserId);
-                var uploadListHaz = repoHelper.GetAllFromRepository<IHazardMoment>(_cloudService.UserId);
-                var uploadListPhoto = repoHelper.GetAllFromRepository<IPhotoMoment>(_cloudService.UserId);
-                var uploadListSpeed = repoHelper.GetAllFromRepository<ISpeedMoment>(_cloudService.UserId);
-                var uploadListFuel = repoHelper.GetAllFromRepository<IFuelMoment>(_cloudService.UserId);
+                var uploadListFish = repoHelper.GetAllFromRepository<IFishMoment>(_cloudService.UserId, true);
+                var uploadListGeo = repoHelper.GetAllFromRepository<IMoment>(_cloudService.UserId, true);
+                var uploadListHaz = repoHelper.GetAllFromRepository<IHazardMoment>(_cloudService.UserId, true);
+                var uploadListPhoto = repoHelper.GetAllFromRepository<IPhotoMoment>(_cloudService.UserId, true);
+                var uploadListSpeed = repoHelper.GetAllFromRepository<ISpeedMoment>(_cloudService.UserId, true);
+                var uploadListFuel = repoHelper.GetAllFromRepository<IFuelMoment>(_cloudService.UserId, true);
 
                 // Each of the six kinds is filtered separately. IMoment is queried on its own, so
                 // which records it returns depends on the repository.

@@ -72,9 +72,9 @@ namespace VesselViewMobile.Core.Map
         async Task OnPreferredDealerTap()
         {
             var cloudSvc = DependencyService.Get<ICloudService>();
-            // Null means not preferred: tapping creates and saves a record; otherwise tapping
+            // Not preferred: tapping creates and saves a record; otherwise tapping
             // marks it deleted and forgets it.
-            if(_preferredDealer == null)
+            if(!IsPreferredDealer)
             {
                 _preferredDealer = DependencyService.Get<IDataObjectFactory>().CreatePreferredDealer(
                     DealerId,
@@ -101,6 +101,7 @@ namespace VesselViewMobile.Core.Map
                 {
                     // If marking deleted fails, the pin still shows as not preferred.
                     _preferredDealer.SetIsDeleted(true);
+                    _preferredDealer.SetIsSynced(false);
                 }
                 catch (Exception e)
                 {

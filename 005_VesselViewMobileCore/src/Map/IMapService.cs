@@ -27,7 +27,7 @@ namespace VesselViewMobile.Core.Map
   /// </summary>
   public enum POIType
   {
-    dealer, marina, gas_station, bait, restaurant, bar, weather, All, Fishing, MyLocation,
+    dealer, marina, gas_station, bait, restaurant, bar, weather,
     Dealer = dealer, Marina = marina, Fuel = gas_station, Bait = bait, Restaurant = restaurant, Bar = bar
   }
 }

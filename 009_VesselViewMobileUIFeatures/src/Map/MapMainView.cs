@@ -371,12 +371,12 @@ namespace VesselViewMobile.UI.Features.Map
 
             DropButtons = new ToggleButton[]
             {
-                new ToggleButton{CheckedImage = "barHighlighted.png", UnCheckedImage ="bar.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand , CommandParameter = POIType.All, IsVisible =false, Checked = false},
+                new ToggleButton{CheckedImage = "barHighlighted.png", UnCheckedImage ="bar.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand , CommandParameter = POIType.Bar, IsVisible =false, Checked = false},
                 new ToggleButton{CheckedImage = "restaurantHighlighted.png", UnCheckedImage ="restaurant.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand, CommandParameter = POIType.Restaurant, IsVisible =false, Checked = false},
-                new ToggleButton{CheckedImage = "fishingHighlighted.png", UnCheckedImage ="fishing.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand, CommandParameter = POIType.Fishing, IsVisible =false, Checked = false},
+                new ToggleButton{CheckedImage = "fishingHighlighted.png", UnCheckedImage ="fishing.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand, CommandParameter = POIType.Bait, IsVisible =false, Checked = false},
                 new ToggleButton{CheckedImage = "gas_stationHighlighted.png", UnCheckedImage ="gas_station.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand, CommandParameter = POIType.Fuel, IsVisible =false, Checked = false},
                 new ToggleButton{CheckedImage = "marinaHighlighted.png", UnCheckedImage ="marina.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand, CommandParameter = POIType.Marina, IsVisible =false, Checked = false},
-                new ToggleButton{CheckedImage = "locator_opened_White.png", UnCheckedImage ="locator_closed_White.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand, CommandParameter = POIType.MyLocation, IsVisible =false, Checked = false },
+                new ToggleButton{CheckedImage = "locator_opened_White.png", UnCheckedImage ="locator_closed_White.png", Padding = new Thickness(0,8,8,0), WidthRequest = 44, HeightRequest = 44, BackgroundColor = Color.Transparent, Command = _vm.MenuTapCommand, CommandParameter = POIType.Dealer, IsVisible =false, Checked = false },
             };
 
 

@@ -1,22 +1,17 @@
-using System;
-using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Controls.Common;
 using Xamarin.Forms;
 
 namespace VesselViewMobile.UI.Features.Menu
 {
     /// <summary>
-    /// The main menu: a header with the greeting and the signed-in e-mail, then one row per menu
-    /// entry (a title over a gray description) that runs the view model's handler when tapped.
-    /// Profile-dependent rows follow HasProfiles, and the account rows follow the sign-in state.
+    /// The main menu: a header with the greeting and the signed-in e-mail, then one row per entry
+    /// of the view model's MenuItems (a title over a gray description) that runs the entry's
+    /// command when tapped, then the version line.
     /// </summary>
     public class MainMenuView : ContentView
     {
-        private readonly MainMenuViewModel _vm;
-
         public MainMenuView(MainMenuViewModel vm)
         {
-            _vm = vm;
             BackgroundColor = Color.FromHex("#FF221E1F");
 
             var greeting = MenuLabel(22, Color.White);
@@ -37,27 +32,11 @@ namespace VesselViewMobile.UI.Features.Menu
             header.GestureRecognizers.Add(headerTap);
 
             var items = new StackLayout { Spacing = 0, Padding = new Thickness(15, 0) };
-            // The rows follow the order of the view model's menu entries.
-            items.Children.Add(Row(AppResources.SavedProfiles, AppResources.ViewSavedProfiles, async () => await _vm.OnSavedProfilesCommandExecute(), "HasProfiles"));
-            items.Children.Add(Row(AppResources.ObservedFaults, AppResources.FaultsObservedWhileAppRunning, _vm.OnSavedFaultsCommandExecute, "HasProfiles"));
-            items.Children.Add(Row(AppResources.BlockedFaults, AppResources.BlockedFaultsDescription, _vm.OnBlockedFaultsCommandExecute, "HasProfiles"));
-            items.Children.Add(Row(AppResources.PreferredDealer, AppResources.MyPreferredDealers, _vm.OnPreferredDealerCommandExecute));
-            items.Children.Add(Row(AppResources.Maintenance, AppResources.LogMaintenancePerformed, async () => await _vm.MaintenanceExecuted(), "HasProfiles"));
-            items.Children.Add(Row(AppResources.SendFeedback, AppResources.SendFeedbackToDevelopers, _vm.OnFeedbackExecuted));
-            items.Children.Add(Row(AppResources.PurchaseModule, AppResources.PurchaseVesselViewMobileModule, _vm.OnPurchaseExecuted));
-            items.Children.Add(Row(AppResources.StopTheSpread, AppResources.HelpPreventSpreadOfAIS, _vm.OnAISExecuted));
-            items.Children.Add(Row(AppResources.Settings, AppResources.ChangeApplicationSettings, async () => await _vm.OnSettingsExecuted()));
-            items.Children.Add(Row(AppResources.TermsOfUse, AppResources.LicenseTermsConditions, _vm.OnTermsExecuted));
-            items.Children.Add(Row(AppResources.PrivacyPolicy, AppResources.WhatWeDoWithYourInfo, _vm.OnPrivacyPolicyExecuted));
-            items.Children.Add(Row(AppResources.UserProfile, AppResources.EditUserProfile, async () => await _vm.OnUserProfileManagementExecuted(), "IsUserLoggedIn"));
-
-            // Log in or log out, with the texts the view model keeps in step with the sign-in.
-            var account = Row(null, null, async () => await _vm.OnAccountManagementExecuted());
-            ((Label)account.Children[0]).SetBinding(Label.TextProperty, "LogInOutText");
-            ((Label)account.Children[1]).SetBinding(Label.TextProperty, "LogInOutDescText");
-            items.Children.Add(account);
-
-            items.Children.Add(Row(AppResources.About, null, async () => await _vm.OnAboutExecuted()));
+            // One row per entry of the view model's menu, which follows HasProfiles and the sign-in.
+            var entries = new StackLayout { Spacing = 0 };
+            BindableLayout.SetItemTemplate(entries, new DataTemplate(Row));
+            entries.SetBinding(BindableLayout.ItemsSourceProperty, "MenuItems");
+            items.Children.Add(entries);
 
             var version = MenuLabel(12, Color.Gray);
             version.Margin = new Thickness(0, 10);
@@ -72,15 +51,14 @@ namespace VesselViewMobile.UI.Features.Menu
         }
 
         /// <summary>
-        /// A row shows only while its visibleWhen property (if any) is true; the whole row takes
-        /// the tap.
+        /// A row shows an entry's title over its description; the whole row takes the tap.
         /// </summary>
-        private StackLayout Row(string title, string description, Action tapped, string visibleWhen = null)
+        private StackLayout Row()
         {
             var titleLabel = MenuLabel(18, Color.White);
-            titleLabel.Text = title;
+            titleLabel.SetBinding(Label.TextProperty, "Title");
             var descriptionLabel = MenuLabel(12, Color.Gray);
-            descriptionLabel.Text = description;
+            descriptionLabel.SetBinding(Label.TextProperty, "Description");
 
             var row = new StackLayout
             {
@@ -88,12 +66,9 @@ namespace VesselViewMobile.UI.Features.Menu
                 Padding = new Thickness(0, 8),
                 Children = { titleLabel, descriptionLabel, new BoxView { BackgroundColor = Color.Gray, HeightRequest = 0.5, Margin = new Thickness(0, 8, 0, 0) } }
             };
-            row.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(tapped) });
-
-            if (visibleWhen != null)
-            {
-                row.SetBinding(IsVisibleProperty, visibleWhen);
-            }
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, "TapCommand");
+            row.GestureRecognizers.Add(tap);
 
             return row;
         }

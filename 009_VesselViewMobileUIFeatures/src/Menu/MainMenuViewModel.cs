@@ -225,6 +225,19 @@ namespace VesselViewMobile.UI.Features.Menu
         }
 
         /// <summary>
+        /// The menu entries the view lists
+        /// </summary>
+        public ObservableCollection<MenuItem> MenuItems
+        {
+            get => _menuItems;
+            set
+            {
+                _menuItems = value;
+                OnPropertyChanged(nameof(MenuItems));
+            }
+        }
+
+        /// <summary>
         /// Always false; there is no setter.
         /// </summary>
         public bool AllowChaos
@@ -237,6 +250,7 @@ namespace VesselViewMobile.UI.Features.Menu
         /// </summary>
         private void RefreshMenuItems()
         {
+            MenuItems = new ObservableCollection<MenuItem>(GetMenuItems());
         }
 
         /// <summary>
@@ -290,6 +304,12 @@ namespace VesselViewMobile.UI.Features.Menu
                 TapCommand = new Command(OnPreferredDealerCommandExecute)
             });
 
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.FindAuthorizedMercuryDealer,
+                TapCommand = new Command(OnDealerLocatorTapExecuted)
+            });
+
             if (HasProfiles)
             {
                 mItems.Add(new MenuItem()
@@ -299,6 +319,30 @@ namespace VesselViewMobile.UI.Features.Menu
                     TapCommand = new Command(async () => await MaintenanceExecuted())
                 });
             }
+
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.Holeshot,
+                TapCommand = new Command(async () => await OnHoleshotCommandExecute())
+            });
+
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.Leaderboard,
+                TapCommand = new Command(async () => await OnLeaderboardCommandExecute())
+            });
+
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.PerformanceGraph,
+                TapCommand = new Command(async () => await OnPerformanceGraphCommandExecute())
+            });
+
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.MyPerformanceReport,
+                TapCommand = new Command(OnPerformanceReportCommandExecute)
+            });
 
             mItems.Add(new MenuItem()
             {
@@ -333,6 +377,12 @@ namespace VesselViewMobile.UI.Features.Menu
 
             mItems.Add(new MenuItem()
             {
+                Title = AppResources.ResetAllData,
+                TapCommand = new Command(DataResetExecuted)
+            });
+
+            mItems.Add(new MenuItem()
+            {
                 Title = AppResources.TermsOfUse,
                 Description = AppResources.LicenseTermsConditions,
                 TapCommand = new Command(OnTermsExecuted)
@@ -343,6 +393,24 @@ namespace VesselViewMobile.UI.Features.Menu
                 Title = AppResources.PrivacyPolicy,
                 Description = AppResources.WhatWeDoWithYourInfo,
                 TapCommand = new Command(OnPrivacyPolicyExecuted)
+            });
+
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.DoNotSell,
+                TapCommand = new Command(OnDoNotSellExecuted)
+            });
+
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.Faq,
+                TapCommand = new Command(OnFaqExecuted)
+            });
+
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.Website,
+                TapCommand = new Command(OnWebsiteExecuted)
             });
 
 
@@ -373,6 +441,12 @@ namespace VesselViewMobile.UI.Features.Menu
                     TapCommand = new Command(async () => await OnAccountManagementExecuted())
                 });
             }
+
+            mItems.Add(new MenuItem()
+            {
+                Title = AppResources.About,
+                TapCommand = new Command(async () => await OnAboutExecuted())
+            });
 
             return mItems;
         }

@@ -74,6 +74,8 @@ namespace VesselViewMobile.UI.Features.Performance
 
             ShareButton_Portrait.Command = _vm.ShareCommand;
             ShareButton_Landscape.Command = _vm.ShareCommand;
+            ShareButton_Portrait.CommandParameter = BindingContext;
+            ShareButton_Landscape.CommandParameter = BindingContext;
         }
 
         async void NotesEdit_Tapped(object sender, EventArgs e)

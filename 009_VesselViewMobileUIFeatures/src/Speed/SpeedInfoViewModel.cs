@@ -351,6 +351,7 @@ namespace VesselViewMobile.UI.Features.Speed
 
             //Wire up events
             WireUpEvents();
+            page.Appearing += Page_Appearing;
 
             // get current speed data
             GetSpeedData();

@@ -631,6 +631,8 @@ namespace VesselViewMobile.UI.Navigation
 
         public async Task StartServices()
         {
+            DependencyService.Get<VesselViewMobile.Core.Performance.IPerformanceDataService>();
+            await StartWeatherDataFeed();
             // Start Location service
             await StartLocationDataFeed();
         }
