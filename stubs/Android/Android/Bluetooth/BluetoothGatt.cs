@@ -257,6 +257,9 @@ namespace Android.Bluetooth
                 lock (_connected)
                     _connected.Remove(this);
                 _callback.OnConnectionStateChange(this, (GattStatus)8, ProfileState.Disconnected);
+                // An autoConnect client that is not closed connects again once the device is back.
+                if (_autoConnect)
+                    TryConnect();
             });
         }
 
