@@ -38,7 +38,6 @@ namespace VesselViewMobile.Tests
         [Fact]
         public async Task TheAppKeepsAMandatoryUpdateUntilTheServerSaysItIsOptional()
         {
-            CorePhone.Start();
             CloudStandIn.Start();
             var alerts = new List<string>();
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>

@@ -49,7 +49,6 @@ namespace VesselViewMobile.Tests
 
         public CloudTests()
         {
-            CorePhone.Start();
             CloudStandIn.Start();
         }
 

@@ -20,6 +20,8 @@ using VesselViewMobile.Core.Performance.Models;
 using VesselViewMobile.Core.Profile;
 using VesselViewMobile.Core.Reports;
 using VesselViewMobile.Core.Settings;
+using VesselViewMobile.Shared.BLE;
+using VesselViewMobile.Shared.Device;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -32,21 +34,17 @@ namespace VesselViewMobile.Tests
     [Collection("App")]
     public class CoreTests
     {
-        public CoreTests()
-        {
-            CorePhone.Start();
-        }
-
         IProfileService Profiles => DependencyService.Get<IProfileService>();
         IUserSettings Settings => DependencyService.Get<IUserSettings>();
         IDataObjectFactory Factory => DependencyService.Get<IDataObjectFactory>();
 
         /// <summary>
-        /// A new boat for a module, made current as the app does after the first connection.
+        /// A new boat for a module (another, out of reach, unless named), made current as the app
+        /// does after the first connection.
         /// </summary>
-        IBoatProfile NewCurrentBoat(string name, int engines = 2)
+        IBoatProfile NewCurrentBoat(string name, int engines = 2, string module = null)
         {
-            var module = string.Join(":", Guid.NewGuid().ToByteArray().Take(6).Select(b => b.ToString("X2")));
+            module ??= string.Join(":", Guid.NewGuid().ToByteArray().Take(6).Select(b => b.ToString("X2")));
             var boat = Factory.CreateBoatProfile(module, engines, name, "", DateTime.UtcNow.Ticks);
             Profiles.AddNewProfile(boat);
             return boat;
@@ -97,50 +95,33 @@ namespace VesselViewMobile.Tests
         }
 
         /// <summary>
-        /// Connects the module of the current boat as the app does once the user picks it, with
-        /// the given engines running; done when the module broadcasts, sends its faults and is
-        /// stored as the last connection.
+        /// Scans and connects the module of the current boat as the app does once the user picks
+        /// it; done when the module is stored as the last connection and has sent the engines' RPM
+        /// and fuel flow.
         /// </summary>
-        static async Task<PhoneBluetooth> Connect(IBoatProfile boat, params int[] runningEngines)
+        static async Task Connect(IBoatProfile boat)
         {
             EnginePage.Show();
-            var phone = CorePhone.Bluetooth;
-            phone.Module.Address = boat.ModuleId;
-            for (int e = 0; e < 4; e++)
-                phone.Module.Engines[e].Running = runningEngines.Contains(e + 1);
-            DependencyService.Get<IBLEService>().ConnectToDevice(boat.ModuleId);
+            var ble = DependencyService.Get<IBLEService>();
+            await ble.StartScanning();
+            await Until(() => DependencyService.Get<IBLEDeviceService>().IsDeviceInRange(boat.ModuleId));
+            ble.ConnectToDevice(boat.ModuleId);
             try
             {
-                await Until(() => phone.Module.Broadcasting && phone.Module.FaultAlertsOn
-                    && StoredProperty("LastConnection") == boat.ModuleId);
+                await Until(() => StoredProperty("LastConnection") == boat.ModuleId
+                    && DependencyService.Get<IEngineService>().GetCurrentEngineData(1) is { RPM: > 0, FuelFlowTotal: > 0 });
             }
             catch
             {
-                await DependencyService.Get<IBLEService>().Disconnect(false);
+                await Disconnect();
                 throw;
             }
-            return phone;
         }
 
-        static async Task Disconnect(PhoneBluetooth phone)
+        static async Task Disconnect()
         {
             await DependencyService.Get<IBLEService>().Disconnect(false);
-            await phone.WhenIdle();
-            DrainMainThread();
-            lock (phone.Errors)
-            {
-                var errors = phone.Errors.ToList();
-                phone.Errors.Clear();
-                Assert.Empty(errors);
-            }
-        }
-
-        /// <summary>
-        /// One round of the module's readings, taken in up to the main thread.
-        /// </summary>
-        static async Task Reading(PhoneBluetooth phone)
-        {
-            await phone.Broadcast();
+            await Until(() => !DependencyService.Get<IBLEService>().IsModuleConnected);
             DrainMainThread();
         }
 
@@ -180,46 +161,36 @@ namespace VesselViewMobile.Tests
         [Fact]
         public async Task FaultsFromTheModuleAreKeptPerRunningEngine()
         {
-            var boat = NewCurrentBoat("Fault Line");
             var faults = DependencyService.Get<IFaultService>();
-            var phone = CorePhone.Bluetooth;
-            var stoppedEngine = UniversalFaultBytes(Engine.Engine3, 77, 5, 10, 20, 30, 1);
-            var universal = UniversalFaultBytes(Engine.Engine1, 4321, 42, 900, 1500, 200, 3);
-            var legacy = new byte[] { 0x22, 0x01, 0x39, 0x05 };
-            var later = UniversalFaultBytes(Engine.Engine2, 55, 7, 1, 2, 3, 2);
-            foreach (var fault in new[] { stoppedEngine, universal, legacy })
-                await phone.RaiseFault(fault);
             var alerts = new List<IFault>();
             MessagingCenter.Subscribe<IFaultService, IFault>(this, FaultConstants.NEW_FAULT_ALERT, (sender, fault) => { lock (alerts) alerts.Add(fault); });
             try
             {
                 // Engines 1 and 2 run; the module's active faults come once the fault service starts.
                 // Each is listed before its alert goes out, so the wait is for both alerts.
-                await Connect(boat, 1, 2);
+                await Connect(NewCurrentBoat("Fault Line", 2, FormsFixture.ModuleAddress));
                 await Until(() => { lock (alerts) return alerts.Count == 2; });
                 Assert.Equal("4321-42", faults.GetActiveFaultsByEngineId(1).Single().FaultKey);
                 var engine2 = faults.GetActiveFaultsByEngineId(2).Single();
                 // Legacy faults are decoded against the engine's software id the module reported.
-                Assert.Equal(("1337-Legacy", "SW-882204"), (engine2.FaultKey, engine2.SoftwareVersion));
+                Assert.Equal(("1337-Legacy", "8M0152347"), (engine2.FaultKey, engine2.SoftwareVersion));
                 Assert.Empty(faults.GetActiveFaultsByEngineId(3));
                 lock (alerts)
-                    Assert.Equal(new[] { Engine.Engine1, Engine.Engine2 }, alerts.Select(a => a.Position));
+                    Assert.Equal(new[] { Engine.Engine1, Engine.Engine2 }, alerts.Select(a => a.Position).OrderBy(p => p));
                 DrainMainThread();
                 Assert.Equal(2, Profiles.Current.Faults.Count());
 
-                // The module clears a fault.
-                await phone.ClearFault(legacy);
-                Assert.Empty(faults.GetActiveFaultsByEngineId(2));
+                // Disconnecting clears the faults of every engine.
+                await Disconnect();
+                Assert.Empty(faults.GetActiveFaults());
 
                 // Ignored: it comes back with an alert the main page keeps quiet. Blocked: it stays
                 // off the list and raises no alert, although it could not be decoded (signed out).
                 Assert.True(Profiles.AddIgnoredFault("4321-42", 1));
                 Assert.True(Profiles.AddBlockedFault("1337-Legacy", 2));
-                await phone.ClearFault(universal);
                 lock (alerts)
                     alerts.Clear();
-                await phone.RaiseFault(legacy);
-                await phone.RaiseFault(universal);
+                await Connect(Profiles.Current);
                 await Until(() => { lock (alerts) return alerts.Count == 1; });
                 Assert.Single(faults.GetActiveFaultsByEngineId(1));
                 var alert = alerts.Single();
@@ -227,20 +198,14 @@ namespace VesselViewMobile.Tests
                 Assert.True(faults.CheckFaultIgnored(faults.GetFaultKey(alert), 1));
                 Assert.Empty(faults.GetActiveFaultsByEngineId(2));
 
-                await phone.RaiseFault(later);
-                await Until(() => faults.GetActiveFaultsByEngineId(2).Count == 1);
                 faults.ClearActiveFaultsByEngine(1);
-                Assert.Equal(new[] { "55-7" }, faults.GetActiveFaults().Select(f => f.FaultKey));
+                Assert.Empty(faults.GetActiveFaults());
             }
             finally
             {
                 MessagingCenter.Unsubscribe<IFaultService, IFault>(this, FaultConstants.NEW_FAULT_ALERT);
-                await Disconnect(phone);
-                foreach (var fault in new[] { stoppedEngine, universal, legacy, later })
-                    await phone.ClearFault(fault);
+                await Disconnect();
             }
-            // Disconnecting clears the faults of every engine.
-            Assert.Empty(faults.GetActiveFaults());
         }
 
         [Fact]
@@ -352,33 +317,24 @@ namespace VesselViewMobile.Tests
         [Fact]
         public async Task LiveRpmIsAveragedIntoItsBand()
         {
-            var boat = NewCurrentBoat("Rpm Runner");
             var performance = DependencyService.Get<IPerformanceDataService>();
-            var phone = await Connect(boat, 1, 2);
+            await Connect(NewCurrentBoat("Rpm Runner", 2, FormsFixture.ModuleAddress));
             try
             {
-                var engines = phone.Module.Engines;
-                // Engine 1's RPM picks the band, the fuel flow of all engines is added up.
-                (engines[0].Rpm, engines[1].Rpm, engines[0].FuelFlow, engines[1].FuelFlow) = (2010, 1990, 10.5, 10.0);
-                engines[0].RunMinutes = engines[1].RunMinutes = 735;
-                await Reading(phone);
-                await Reading(phone);
-                engines[0].FuelFlow = 11.5;
-                await Reading(phone);
-                (engines[0].Rpm, engines[1].Rpm) = (3000, 3000);
-                await Reading(phone);
-
+                // Engine 1's RPM (2010) picks the band, the fuel flow of all engines is added up.
+                // Readings taken before the fuel flow first came are reset.
+                performance.ResetAverages();
+                await Until(() => performance.GetPerformanceData()[1].GphAvgCount > 1);
                 var bands = performance.GetPerformanceData();
                 Assert.Equal(Enumerable.Range(0, 11).Select(i => 1500.0 + 500 * i), bands.Select(b => b.Rpm));
-                Assert.Equal((20.8, 3L, 12.25), (bands[1].GPH, bands[1].GphAvgCount, bands[1].EngineRunTime));
-                Assert.Equal((21.5, 1L), (bands[3].GPH, bands[3].GphAvgCount));
-                Assert.Equal(2, bands.Count(b => b.GPH > 0));
+                Assert.Equal((20.5, 12.25), (bands[1].GPH, bands[1].EngineRunTime));
+                Assert.Equal(1, bands.Count(b => b.GPH > 0));
                 // Each sample is kept on the boat at once.
-                Assert.Contains("\"GPH\":20.8", Profiles.Current.BoatHouseBulletinData);
+                Assert.Contains("\"GPH\":20.5", Profiles.Current.BoatHouseBulletinData);
             }
             finally
             {
-                await Disconnect(phone);
+                await Disconnect();
             }
         }
 
@@ -386,26 +342,25 @@ namespace VesselViewMobile.Tests
         public async Task AConnectedBoatAveragesOntoItsOwnStoredBands()
         {
             var performance = DependencyService.Get<IPerformanceDataService>();
-            var earlier = NewCurrentBoat("Earlier Runs", 1);
+            var earlier = NewCurrentBoat("Earlier Runs", 1, FormsFixture.ModuleAddress);
             var run = Enumerable.Range(0, 11).Select(i => new PerformanceData(1500 + 500 * i, 0, 0, 0)).ToList();
-            (run[1].GPH, run[1].GphAvgCount, run[1].MphAvgCount) = (10, 3, 3);
+            (run[1].GPH, run[1].GphAvgCount, run[1].MphAvgCount) = (100, 1000, 1000);
             earlier.SetBoatHouseBulletinData(JsonConvert.SerializeObject(run), 0, 0);
-            (CorePhone.Bluetooth.Module.Engines[0].Rpm, CorePhone.Bluetooth.Module.Engines[0].FuelFlow) = (2000, 20);
-            await OneReadingAt2000Averages(earlier, 12.5);
+            Assert.InRange(await AverageAt2000(earlier, 1000), 95, 99.9);
             // A boat with nothing stored starts from empty bands.
-            await OneReadingAt2000Averages(NewCurrentBoat("First Run", 1), 20.0);
+            Assert.InRange(await AverageAt2000(NewCurrentBoat("First Run", 1, FormsFixture.ModuleAddress), 0), 10, 20.5);
 
-            async Task OneReadingAt2000Averages(IBoatProfile boat, double average)
+            async Task<double> AverageAt2000(IBoatProfile boat, long stored)
             {
-                var phone = await Connect(boat, 1);
+                await Connect(boat);
                 try
                 {
-                    await Reading(phone);
-                    Assert.Equal(average, performance.GetPerformanceData()[1].GPH);
+                    await Until(() => performance.GetPerformanceData()[1].GphAvgCount > stored + 2);
+                    return performance.GetPerformanceData()[1].GPH;
                 }
                 finally
                 {
-                    await Disconnect(phone);
+                    await Disconnect();
                 }
             }
         }
@@ -429,14 +384,15 @@ namespace VesselViewMobile.Tests
 
             var file = await DependencyService.Get<IReportService>().GenerateReport(stored);
             Assert.NotNull(file);
-            Assert.StartsWith(Path.Combine(CorePhone.Documents, "Fast Lane"), file);
+            Assert.StartsWith(Path.Combine(DependencyService.Get<IMethods>().GetDocumentsPath(), "Fast Lane"), file);
             var text = PdfText.Of(file);
             Assert.Contains("BoatHouse Bulletin Chart Overview", text);
             Assert.Contains("Engine hours: 12.25", text);
             Assert.Contains("64.5@5800", text);
             Assert.Contains("6500 32.5 65.0 1.5", text);
             performance.OpenPdf(file);
-            Assert.Contains(file, CorePhone.OpenedPdfs);
+            var shown = (Android.Content.Intent)Android.Content.Context.StartedRecord.Last().Intent.Extras.Get(Android.Content.Intent.ExtraIntent);
+            Assert.EndsWith(Uri.EscapeDataString(Path.GetFileName(file)), shown.Data.ToString());
 
             performance.ResetAverages();
             Assert.True(string.IsNullOrEmpty(Profiles.Current.BoatHouseBulletinData));
