@@ -1,7 +1,5 @@
-using System.Globalization;
 using VesselViewMobile.Globalization;
 using VesselViewMobile.Globalization.Resx;
-using Xamarin.Forms;
 using Xunit;
 
 namespace VesselViewMobile.Tests
@@ -9,18 +7,6 @@ namespace VesselViewMobile.Tests
     [Collection("App")]
     public class GlobalizationTests
     {
-        class EnglishPhone : ILocalize
-        {
-            public CultureInfo GetCurrentCultureInfo() => new CultureInfo("en-US");
-            public void SetLocale(CultureInfo ci) { }
-            public System.Tuple<string, string> GetLanguageAndCulture() => System.Tuple.Create("en", "US");
-        }
-
-        public GlobalizationTests()
-        {
-            DependencyService.Register<ILocalize, EnglishPhone>();
-        }
-
         [Fact]
         public void TranslateLooksUpTheKeyAndFallsBackToIt()
         {
