@@ -21,6 +21,9 @@ using VesselViewMobile.Core.Profile;
 using VesselViewMobile.Core.Reports;
 using VesselViewMobile.Core.Settings;
 using VesselViewMobile.Shared.BLE;
+using VesselViewMobile.Core.Engine.Enums;
+using VesselViewMobile.Globalization.Resx;
+using VesselViewMobile.UI.Features.Engine;
 using VesselViewMobile.Shared.Device;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -331,6 +334,41 @@ namespace VesselViewMobile.Tests
                 Assert.Equal(1, bands.Count(b => b.GPH > 0));
                 // Each sample is kept on the boat at once.
                 Assert.Contains("\"GPH\":20.5", Profiles.Current.BoatHouseBulletinData);
+            }
+            finally
+            {
+                await Disconnect();
+            }
+        }
+
+        [Fact]
+        public async Task TheDashboardFollowsTheModuleAndKeepsACustomSensorPage()
+        {
+            await Touch.Shown();
+            Settings.VolumeUnitsSelection = VolumeUnits.L;
+            await Connect(NewCurrentBoat("Dashboard", 2, FormsFixture.ModuleAddress));
+            try
+            {
+                var dashboard = await Device.InvokeOnMainThreadAsync(() => new EngineMainBaseViewModel());
+                await Until(() => dashboard.Engine1.RPM == "2010" && dashboard.Engine2.RPM == "1990");
+                Assert.Equal(("10.5", "10.0", "12.3"), (dashboard.Engine1.FuelFlow, dashboard.Engine2.FuelFlow, dashboard.Engine1.EngineHours));
+
+                // The engine pages, then a new page of sensors, kept as it is left.
+                var select = await Device.InvokeOnMainThreadAsync(() =>
+                {
+                    new EngineInfoCarouselPage();
+                    return new EngineDataSelectionPage(-1);
+                });
+                var sensors = (EngineDataSelectionViewModel)select.BindingContext;
+                await Device.InvokeOnMainThreadAsync(() =>
+                {
+                    sensors.UserTitle = "Cruise";
+                    sensors.CheckTapCommand.Execute(sensors.Options.First(o => o.Sensor == OptionalSensors.Speed));
+                    select.SendDisappearing();
+                });
+                var pages = JsonConvert.DeserializeObject<List<SensorPage>>(await Device.InvokeOnMainThreadAsync(() => Profiles.Current.ActiveSensors));
+                Assert.Equal(new[] { AppResources.Engine, "Cruise" }, pages.Select(p => p.Title));
+                Assert.Equal(new[] { OptionalSensors.Rpm, OptionalSensors.CoolantTemperature, OptionalSensors.Battery, OptionalSensors.Speed }, pages[1].ActiveSensors);
             }
             finally
             {
