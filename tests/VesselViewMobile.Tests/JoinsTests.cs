@@ -45,7 +45,6 @@ namespace VesselViewMobile.Tests
 
         public JoinsTests()
         {
-            CorePhone.Start();
             CloudStandIn.Start();
         }
 
