@@ -148,7 +148,7 @@ namespace VesselViewMobile.Core.Bluetooth
                     break;
                 case BLEStates.Disconnected:
                     {
-                        MessagingCenter.Send<IBLEService, string>(this, BLEConstants.MODULE_DISCONNECTED, state.ToString());
+                        MessagingCenter.Send<IBLEService, string>(this, BLEConstants.MODULE_DISCONNECTED, state.ToString().ToUpperInvariant());
                         IDeviceInfo info = GetConnectedDeviceInfo();
                         // Reconnects only after an unexpected drop to a device that is still
                         // known.

@@ -335,8 +335,8 @@ namespace VesselViewMobile.Core.Engine
         /// <summary>
         /// Decides how much to read. A full read is done when the profile isn't set up, when the
         /// engines changed or no change result came back, or when any engine's software or
-        /// calibration id looks invalid. Otherwise only general settings are read, and channel
-        /// setup follows directly.
+        /// calibration id looks invalid. Otherwise only general settings are read. Either read, once
+        /// finished, starts channel setup (FinishedReadingUserVars).
         /// </summary>
         private async void CANHelper_ChangedEnginesCheck(object sender, ChangedEngineEventArgs e)
         {
@@ -383,7 +383,6 @@ namespace VesselViewMobile.Core.Engine
                 try
                 {
                     await ReadGeneralUserVars();
-                    await SetChannelConfigs();
                 }
                 catch (Exception ex)
                 {

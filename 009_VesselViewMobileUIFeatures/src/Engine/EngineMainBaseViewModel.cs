@@ -39,7 +39,9 @@ namespace VesselViewMobile.UI.Features.Engine
         };
 
         private readonly NumberFormatInfo _nfi;
-        private readonly SpeedUnits _speedUnit;
+        private SpeedUnits _speedUnit;
+        private string _fuelUnitText;
+        private string _speedUnitsText;
         private string _fuelRemainingText = "-";
         private string _speed = "-";
         private bool _fuelMismatch;
@@ -51,8 +53,17 @@ namespace VesselViewMobile.UI.Features.Engine
         private EngineDisplayData[] Engines => new[] { Engine1, Engine2, Engine3, Engine4 };
 
         public string BoatName { get; }
-        public string FuelUnitText { get; }
-        public string SpeedUnitsText { get; }
+        public string FuelUnitText
+        {
+            get { return _fuelUnitText; }
+            private set { SetObservableProperty(ref _fuelUnitText, value); }
+        }
+
+        public string SpeedUnitsText
+        {
+            get { return _speedUnitsText; }
+            private set { SetObservableProperty(ref _speedUnitsText, value); }
+        }
 
         public string FuelRemainingText
         {
@@ -122,6 +133,8 @@ namespace VesselViewMobile.UI.Features.Engine
             MessagingCenter.Subscribe<IFaultService, IFault>(this, FaultConstants.NEW_FAULT_ALERT, (sender, arg) => CheckFaults());
             MessagingCenter.Subscribe<IEngineService, int>(this, EngineConstants.ENGINE_MAINTENANCE_DUE, (sender, engineId) => OnMaintenanceDue(engineId));
             MessagingCenter.Subscribe<ILocationService, GeoLocationPosition>(this, LocationConstants.GEOLOCATION_UPDATED, (sender, arg) => OnLocationUpdate(arg));
+            MessagingCenter.Subscribe<UserSettings, SpeedUnits>(this, "SpeedUnitsUpdated", (sender, unit) => SpeedUnitsText = GetSpeedUnitText(_speedUnit = unit));
+            MessagingCenter.Subscribe<UserSettings, VolumeUnits>(this, "VolumeUnitsUpdated", (sender, unit) => FuelUnitText = FuelUnitConverters.GetFuelUOM());
         }
 
         public void CleanUp()
@@ -134,6 +147,8 @@ namespace VesselViewMobile.UI.Features.Engine
             MessagingCenter.Unsubscribe<IFaultService, IFault>(this, FaultConstants.NEW_FAULT_ALERT);
             MessagingCenter.Unsubscribe<IEngineService, int>(this, EngineConstants.ENGINE_MAINTENANCE_DUE);
             MessagingCenter.Unsubscribe<ILocationService, GeoLocationPosition>(this, LocationConstants.GEOLOCATION_UPDATED);
+            MessagingCenter.Unsubscribe<UserSettings, SpeedUnits>(this, "SpeedUnitsUpdated");
+            MessagingCenter.Unsubscribe<UserSettings, VolumeUnits>(this, "VolumeUnitsUpdated");
         }
 
         /// <summary>

@@ -246,6 +246,7 @@ namespace VesselViewMobile.UI.Features.Fuel
                         + FuelUnitText + "\n", AppResources.OK);
 
                     await PopupNavigation.Instance.PushAsync(alert, true);
+                    this.ReleaseTapLock();
                     return;
                 }
 

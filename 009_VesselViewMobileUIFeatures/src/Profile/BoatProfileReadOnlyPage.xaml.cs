@@ -198,8 +198,10 @@ namespace VesselViewMobile.UI.Features.Profile
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
-			// The view model is told the page is gone; _vm may be null, hence the null check.
-			_vm?.Page_Disappearing();
+			// The view model is told the page is gone; _vm may be null, hence the null check. The
+			// edit page shares the view model, so while it covers this page the view model stays.
+			if (!(Navigation.NavigationStack.LastOrDefault() is BoatProfilePage))
+				_vm?.Page_Disappearing();
 		}
 	}
 }

@@ -137,10 +137,11 @@ namespace VesselViewMobile.UI.Features.History.EventDetails
 		async void SaveEditExecuted(object o)
         {
             int newHours = 0;
+            IBoatProfile profile;
             try
             {
                 int engineHours = StringToRoundedInt(EditableHours);
-                IBoatProfile profile = DependencyService.Get<IRepositoryHelper>().GetByKey<IBoatProfile>(LogEntry.ProfileId);
+                profile = DependencyService.Get<IRepositoryHelper>().GetByKey<IBoatProfile>(LogEntry.ProfileId);
                 var engine = profile.GetEngineInfo(LogEntry.EngineId);
                 double currentEngineHours = engine.Runtime;
 
@@ -171,7 +172,7 @@ namespace VesselViewMobile.UI.Features.History.EventDetails
 
             if (duplicatedLogEntry.CloudBoatProfileId == null)
             {
-                duplicatedLogEntry.SetCloudBoatProfileId(DependencyService.Get<IProfileService>().Current.CloudId);
+                duplicatedLogEntry.SetCloudBoatProfileId(profile.CloudId);
             }
 
 			//Track edited log in metrics
