@@ -155,7 +155,7 @@ namespace VesselViewMobile.Tests
 
         /// <summary>
         /// What the renderers do for a page on the screen: every element is enabled on the
-        /// platform and the page is laid out on the phone's screen.
+        /// platform and the page is laid out in the space it is given.
         /// </summary>
         static void Place(Page page, Size size)
         {
@@ -163,7 +163,6 @@ namespace VesselViewMobile.Tests
                 element.IsPlatformEnabled = true;
             page.Layout(new Rectangle(Point.Zero, size));
         }
-
 
         [Fact]
         public async Task FaultDetailIgnoresBlocksAndUnblocksTheFault()
