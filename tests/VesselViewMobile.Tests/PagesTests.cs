@@ -24,7 +24,7 @@ using VesselViewMobile.UI.Features.Faults;
 using VesselViewMobile.UI.Features.Fuel;
 using VesselViewMobile.UI.Features.History.EventDetails;
 using VesselViewMobile.UI.Features.Profile;
-using VesselViewMobile.UI.Controls.Web;
+using VesselViewMobile.Shared.BLE;
 using VesselViewMobile.UI.Navigation;
 using Xamarin.Forms;
 using Xunit;
@@ -38,13 +38,6 @@ namespace VesselViewMobile.Tests
     [Collection("App")]
     public class PagesTests : IDisposable
     {
-        public PagesTests()
-        {
-            CorePhone.Start();
-            if (DependencyService.Get<IBaseUrl>() == null)
-                DependencyService.Register<IBaseUrl, AssetsUrl>();
-        }
-
         /// <summary>
         /// The pages a test left open close, as when the user goes back: each disappears, so its
         /// view model lets go of the app's messages.
@@ -64,14 +57,6 @@ namespace VesselViewMobile.Tests
             }).Wait();
         }
 
-        /// <summary>
-        /// Where the Android head's web views find the app's assets.
-        /// </summary>
-        class AssetsUrl : IBaseUrl
-        {
-            public string Get() => "file:///android_asset/";
-        }
-
         static IProfileService Profiles => DependencyService.Get<IProfileService>();
         static IDataObjectFactory Factory => DependencyService.Get<IDataObjectFactory>();
 
@@ -89,9 +74,9 @@ namespace VesselViewMobile.Tests
         /// <summary>
         /// A new boat made current, as after its first connection.
         /// </summary>
-        static IBoatProfile NewCurrentBoat(string name, int engines = 2)
+        static IBoatProfile NewCurrentBoat(string name, int engines = 2, string module = null)
         {
-            var module = string.Join(":", Guid.NewGuid().ToByteArray().Take(6).Select(b => b.ToString("X2")));
+            module ??= string.Join(":", Guid.NewGuid().ToByteArray().Take(6).Select(b => b.ToString("X2")));
             var boat = Factory.CreateBoatProfile(module, engines, name, "", DateTime.UtcNow.Ticks);
             Profiles.AddNewProfile(boat);
             return boat;
@@ -320,30 +305,29 @@ namespace VesselViewMobile.Tests
         }
 
         /// <summary>
-        /// Connects the boat's module as the app does once the user picks it, its engines running;
-        /// done when the module broadcasts.
+        /// Connects the boat's module as the app does once the user picks it; done when the
+        /// module sends the engines' RPM.
         /// </summary>
         static async Task Connect(IBoatProfile boat)
         {
-            var phone = CorePhone.Bluetooth;
-            phone.Module.Address = boat.ModuleId;
-            for (int e = 0; e < 4; e++)
-                phone.Module.Engines[e].Running = e < boat.NumberOfEngines;
-            DependencyService.Get<IBLEService>().ConnectToDevice(boat.ModuleId);
-            await Until(() => phone.Module.Broadcasting);
+            var ble = DependencyService.Get<IBLEService>();
+            await ble.StartScanning();
+            await Until(() => DependencyService.Get<IBLEDeviceService>().IsDeviceInRange(boat.ModuleId));
+            ble.ConnectToDevice(boat.ModuleId);
+            await Until(() => DependencyService.Get<IEngineService>().GetCurrentEngineData(1) is { RPM: > 0 });
         }
 
         [Fact]
         public async Task AUserDisconnectShowsDisconnectedAndAReconnectSetsUpOnce()
         {
             var main = await OnMain(() => (MainNavigationPageViewModel)((NavigationPage)TheApp().MainPage).RootPage.BindingContext);
-            var boat = NewCurrentBoat("Reconnect");
+            var boat = NewCurrentBoat("Reconnect", 2, FormsFixture.ModuleAddress);
             var ble = DependencyService.Get<IBLEService>();
             await Connect(boat);
             await Until(() => main.StatusIndicator == BLEStatusIndicator.Connected);
             await ble.Disconnect(false);
             await Until(() => main.StatusIndicator == BLEStatusIndicator.Disconnected);
-            await CorePhone.Bluetooth.WhenIdle();
+            await Until(() => !ble.IsModuleConnected);
             await OnMain(() => { });
             Assert.Equal(BLEStatusIndicator.Disconnected, main.StatusIndicator);
 
@@ -367,7 +351,7 @@ namespace VesselViewMobile.Tests
             {
                 MessagingCenter.Unsubscribe<IEngineService, EngineServiceStates>(this, EngineConstants.ENGINE_SERVICE_STATE_CHANGED);
                 await ble.Disconnect(false);
-                await CorePhone.Bluetooth.WhenIdle();
+                await Until(() => !ble.IsModuleConnected);
             }
         }
 
