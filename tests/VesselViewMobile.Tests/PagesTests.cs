@@ -6,6 +6,7 @@ using GenericDataAccess;
 using GenericDataAccess.Moments;
 using GenericDataAccess.Profile;
 using Rg.Plugins.Popup.Services;
+using VesselViewMobile.UI.Controls.Popups;
 using VesselViewMobile.Core.Bluetooth;
 using VesselViewMobile.Core.Bluetooth.Models;
 using VesselViewMobile.Core.Cloud;
@@ -350,6 +351,29 @@ namespace VesselViewMobile.Tests
             finally
             {
                 MessagingCenter.Unsubscribe<IEngineService, EngineServiceStates>(this, EngineConstants.ENGINE_SERVICE_STATE_CHANGED);
+                await ble.Disconnect(false);
+                await Until(() => !ble.IsModuleConnected);
+            }
+        }
+
+        [Fact]
+        public async Task ADroppedLinkAlertsAndTheModuleBackInRangeReconnects()
+        {
+            var main = await OnMain(() => (MainNavigationPageViewModel)((NavigationPage)TheApp().MainPage).RootPage.BindingContext);
+            var ble = DependencyService.Get<IBLEService>();
+            await Connect(NewCurrentBoat("Out Of Range", 2, FormsFixture.ModuleAddress));
+            try
+            {
+                Environment.SetEnvironmentVariable("VVM_MODULE_IN_RANGE", "0");
+                await Touch.Popup<ModalDisconnectedPage>();
+                Assert.Equal(BLEStatusIndicator.Disconnected, await OnMain(() => main.StatusIndicator));
+                await Answer(AppResources.OK);
+                Environment.SetEnvironmentVariable("VVM_MODULE_IN_RANGE", null);
+                await Until(() => ble.IsModuleConnected && main.StatusIndicator == BLEStatusIndicator.Connected);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("VVM_MODULE_IN_RANGE", null);
                 await ble.Disconnect(false);
                 await Until(() => !ble.IsModuleConnected);
             }

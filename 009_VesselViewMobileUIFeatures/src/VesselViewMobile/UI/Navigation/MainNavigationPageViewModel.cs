@@ -757,6 +757,8 @@ namespace VesselViewMobile.UI.Navigation
 
         private void ListenForFaults()
         {
+            // The fault service starts again on each connection; one subscription stays.
+            MessagingCenter.Unsubscribe<IFaultService, VesselViewMobile.Core.Faults.Models.IFault>(this, FaultConstants.NEW_FAULT_ALERT);
             MessagingCenter.Subscribe<IFaultService, VesselViewMobile.Core.Faults.Models.IFault>(this, FaultConstants.NEW_FAULT_ALERT, (sender, arg) => {
                 
 				SendFaultAlert(arg);
