@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using GenericDataAccess;
@@ -23,6 +24,8 @@ using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Controls.Popups;
 using VesselViewMobile.UI.Features.AIS;
 using VesselViewMobile.UI.Features.Checklists;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
 using Xunit;
 using static VesselViewMobile.Tests.Touch;
@@ -245,11 +248,18 @@ namespace VesselViewMobile.Tests
             MessagingCenter.Subscribe<MomentCaptureViewModel, IMoment>(this, "new moment", (sender, moment) => saved.Add(moment));
             try
             {
-                foreach (var kind in new[] { MomentType.Location, MomentType.Fish, MomentType.Hazard })
+                // The user let the app keep pictures on the phone before.
+                await CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage);
+                foreach (var kind in new[] { MomentType.Location, MomentType.Fish, MomentType.Hazard, MomentType.Photo })
                 {
                     var capture = await Main(() => new MomentCaptureViewModel(kind));
                     await Push(new MomentCapturePage(capture));
                     await Until(() => capture.NonZeroLocation, "The GPS");
+                    if (kind == MomentType.Photo)
+                    {
+                        await Main(() => capture.TakePhotoCommand.Execute(null));
+                        await Until(() => capture.ImageSelected, "The camera");
+                    }
                     await Main(() =>
                     {
                         capture.MomentText = kind + " here";
@@ -257,13 +267,14 @@ namespace VesselViewMobile.Tests
                         capture.SaveCommand.Execute(null);
                     });
                 }
-                await Until(() => saved.Count == 3);
-                Assert.Equal(new[] { MomentType.Geo, MomentType.Fish, MomentType.Hazard }, saved.Select(m => m.Type));
+                await Until(() => saved.Count == 4);
+                Assert.Equal(new[] { MomentType.Geo, MomentType.Fish, MomentType.Hazard, MomentType.Photo }, saved.Select(m => m.Type));
                 // The phone's GPS has the boat at rest in Chicago.
                 Assert.All(saved, m => Assert.Equal((41.8781, -87.6298), (Math.Round(m.Latitude, 4), Math.Round(m.Longitude, 4))));
                 Assert.Equal("Walleye", ((IFishMoment)saved[1]).FishType);
                 var stored = await Main(() => Store.GetSpanOfMoments(DateTimeOffset.Now.AddHours(-1), DateTimeOffset.Now.AddHours(1), UserId));
                 Assert.All(saved, m => Assert.Contains(stored, s => s.Id == m.Id && s.Description == m.Type + " here"));
+                Assert.True(File.Exists(stored.Single(s => s.Id == saved[3].Id).ImagePath));
             }
             finally
             {

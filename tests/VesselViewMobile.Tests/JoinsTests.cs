@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
+using System.IO;
 using System.Threading.Tasks;
+using Android.Content;
+using Android.Locations;
 using GenericDataAccess;
 using GenericDataAccess.Dealer;
 using GenericDataAccess.Performance;
@@ -14,7 +16,7 @@ using VesselViewMobile.Core.Cloud;
 using VesselViewMobile.Core.Location;
 using VesselViewMobile.Core.Location.Models;
 using VesselViewMobile.Core.Map;
-using VesselViewMobile.Core.Media;
+using VesselViewMobile.Core.Settings;
 using VesselViewMobile.Core.Weather;
 using VesselViewMobile.UI.Controls.Carousel;
 using VesselViewMobile.UI.Controls.Common;
@@ -25,9 +27,7 @@ using VesselViewMobile.UI.Features.Performance;
 using VesselViewMobile.UI.Features.PreferredDealer;
 using VesselViewMobile.UI.Features.Speed;
 using VesselViewMobile.UI.Navigation;
-using VesselViewMobile.Shared.Device;
 using VesselViewMobile.Shared.Location;
-using VesselViewMobile.Shared.Location.Models;
 using Xamarin.Forms;
 using Xunit;
 
@@ -85,57 +85,12 @@ namespace VesselViewMobile.Tests
             Device.InvokeOnMainThreadAsync(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(view));
 
         /// <summary>
-        /// The phone, with the Google Play services the map needs.
-        /// </summary>
-        class PlayServicesPhone : IDeviceInfo
-        {
-            public IDeviceInfo Phone;
-            public double ScreenWidth => Phone.ScreenWidth;
-            public double ScreenHeight => Phone.ScreenHeight;
-            public double AppWidth => Phone.AppWidth;
-            public double AppHeight => Phone.AppHeight;
-            public double Scale => Phone.Scale;
-            public string Brand => Phone.Brand;
-            public string Model => Phone.Model;
-            public string Os => Phone.Os;
-            public string OsVersion => Phone.OsVersion;
-            public string Provider => Phone.Provider;
-            public string Id => Phone.Id;
-            public bool TestIfGooglePlayServicesIsInstalled() => true;
-        }
-
-        /// <summary>
-        /// A part of the phone (the share sheet, the GPS) that keeps what each call gave it.
-        /// </summary>
-        public class PhonePart : DispatchProxy
-        {
-            public static readonly List<object[]> Shared = new List<object[]>();
-
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                lock (Shared)
-                    Shared.Add(args);
-                return null;
-            }
-        }
-
-        /// <summary>
         /// The user opens the map tab, taps the map menu's toggles showing these images, looks, and
         /// taps them again, so this map no longer looks for those places when it moves.
         /// </summary>
         static async Task OnMap(Func<MapMainViewModel, Task> look, params string[] images)
         {
-            var phone = DependencyService.Get<IDeviceInfo>();
-            DependencyService.RegisterSingleton<IDeviceInfo>(new PlayServicesPhone { Phone = phone });
-            MainNavigationPageViewModel main;
-            try
-            {
-                main = await StartApp();
-            }
-            finally
-            {
-                DependencyService.RegisterSingleton(phone);
-            }
+            var main = await StartApp();
             main.SetCurrentPage((int)MainViews.Map);
             var map = main.Pages.OfType<MapMainViewModel>().Single();
             // Where the map control shows the boat.
@@ -228,35 +183,36 @@ namespace VesselViewMobile.Tests
             var run = ((RealmObjectFactory)DependencyService.Get<IDataObjectFactory>()).CreatePerformanceRun(null, DateTimeOffset.UtcNow, 20, 2900, "calm", DateTime.UtcNow.Ticks, "");
             run.Save();
             await CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage);
-            var phone = DependencyService.Get<IMediaService>();
-            DependencyService.RegisterSingleton(DispatchProxy.Create<IMediaService, PhonePart>());
-            try
-            {
-                var detail = await Device.InvokeOnMainThreadAsync(() => new PerfDetailView("4", new LeaderboardViewModel(run)));
+            var before = Context.StartedRecord.Count;
+            var detail = await Device.InvokeOnMainThreadAsync(() => new PerfDetailView("4", new LeaderboardViewModel(run)));
 
-                await Tap(detail.FindByName<ContentViewButton>("ShareButton_Portrait"));
+            await Tap(detail.FindByName<ContentViewButton>("ShareButton_Portrait"));
 
-                await Until(() => { lock (PhonePart.Shared) return PhonePart.Shared.Any(a => (string)a[0] == "20" && (string)a[3] == "calm"); });
-            }
-            finally
-            {
-                DependencyService.RegisterSingleton(phone);
-            }
+            // The phone's share sheet offers the run's card, the picture the phone drew for it.
+            Intent Shared() => Context.StartedRecord.Skip(before).Select(s => s.Intent.Extras?.Get(Intent.ExtraIntent)).OfType<Intent>().FirstOrDefault(i => i.Action == Intent.ActionSend);
+            await Until(() => Shared() != null);
+            Assert.Equal("image/*", Shared().Type);
+            var card = Shared().Extras.Get(Intent.ExtraStream).ToString();
+            Assert.True(File.Exists("/" + Uri.UnescapeDataString(card.Substring(card.IndexOf("/root/") + 6))));
         }
 
         [Fact]
-        public async Task TheSpeedPageShowsNewSpeedsWhenItAppearsAgain()
+        public async Task TheSpeedPageShowsTheMovingBoatsPeakAndAverageWhenItAppearsAgain()
         {
             DependencyService.Get<ILocationService>();
+            DependencyService.Get<IUserSettings>().SpeedUnitsSelection = SpeedUnits.Mph;
             var page = new ContentPage { Content = new CurrentSpeedView() };
             var speed = new SpeedInfoViewModel(page);
             speed.ResetPeakCommand.Execute(null);
 
-            // The boat speeds up while another page is shown.
-            MessagingCenter.Send(DispatchProxy.Create<ILocation, PhonePart>(), "LocationUpdate", new LocationPosition { Latitude = Chicago.Latitude, Longitude = Chicago.Longitude, Speed = 20, TimeStamp = DateTimeOffset.UtcNow });
+            // The boat speeds up from rest while another page is shown: the phone's GPS gives the
+            // fixes (m/s) to the app's location listener.
+            var gps = (ILocationListener)DependencyService.Get<ILocation>();
+            foreach (var mps in new[] { 0f, 5, 10, 15 })
+                await Device.InvokeOnMainThreadAsync(() => gps.OnLocationChanged(new Android.Locations.Location { Latitude = Chicago.Latitude, Longitude = Chicago.Longitude, Speed = mps, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }));
             await Device.InvokeOnMainThreadAsync(page.SendAppearing);
 
-            Assert.NotEqual("0", speed.PeakSpeed);
+            Assert.Equal(("33.5", "22.4"), (speed.PeakSpeed, speed.AverageSpeed));
         }
 
         [Fact]

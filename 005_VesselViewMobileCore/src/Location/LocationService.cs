@@ -307,14 +307,14 @@ namespace VesselViewMobile.Core.Location
         private void SetAverageSpeed(double newspeed)
         {
             // On the first point the stored average is reloaded and counted as one sample, so the
-            // average carries over between runs.
+            // average carries over between runs; the zero a reset stores is no sample.
             if (_averagePointCount == 0)
             {
                 var avg = _helper.GetProperty(LocationConstants.AVG_SPEED_APP_KEY);
                 if (avg != null)
                 {
                     _currentGLP.AvgSpeed = Double.Parse(avg, System.Globalization.CultureInfo.InvariantCulture) ;
-                    _averagePointCount++;
+                    _averagePointCount = _currentGLP.AvgSpeed > 0 ? 1 : 0;
                 }
             }
         
