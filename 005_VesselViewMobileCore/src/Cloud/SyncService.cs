@@ -99,12 +99,13 @@ namespace VesselViewMobile.Core.Cloud
                 await SyncUserProfile(forceSync);
                 // The boat chain is boats, then engines, maintenance, faults and moments in that
                 // order, running alongside the other sections. Each of its steps is silent when
-                // the whole sync is silent.
+                // the whole sync is silent. Performance runs follow the boats, whose records a
+                // downloaded run is joined to.
                 var boatProfilesTask = SyncBoatProfiles(forceSync, isSilent, new []{ isSilent, isSilent, isSilent, isSilent }, new Func<bool, bool, Task>[] { SyncEngines, SyncMaintenance, SyncFaults, SyncMoments });
                 var configurationsTask = SyncConfigurations(forceSync);
                 var checkListTask = SyncChecklists(forceSync);
                 var preferredDealersTask = SyncPreferredDealers(forceSync);
-                var performanceRunsTask = SyncPerformanceRuns(forceSync);
+                var performanceRunsTask = boatProfilesTask.ContinueWith(t => SyncPerformanceRuns(forceSync)).Unwrap();
 
                 // Every section catches its own errors. A single section failing therefore does
                 // not stop the others or this await.
