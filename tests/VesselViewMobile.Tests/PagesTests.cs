@@ -362,6 +362,9 @@ namespace VesselViewMobile.Tests
             var main = await OnMain(() => (MainNavigationPageViewModel)((NavigationPage)TheApp().MainPage).RootPage.BindingContext);
             var ble = DependencyService.Get<IBLEService>();
             await Connect(NewCurrentBoat("Out Of Range", 2, FormsFixture.ModuleAddress));
+            var setUp = false;
+            MessagingCenter.Subscribe<IEngineService, EngineServiceStates>(this, EngineConstants.ENGINE_SERVICE_STATE_CHANGED, (sender, state) =>
+                setUp |= state == EngineServiceStates.CHANNELSETUPCOMPLETE);
             try
             {
                 Environment.SetEnvironmentVariable("VVM_MODULE_IN_RANGE", "0");
@@ -369,10 +372,12 @@ namespace VesselViewMobile.Tests
                 Assert.Equal(BLEStatusIndicator.Disconnected, await OnMain(() => main.StatusIndicator));
                 await Answer(AppResources.OK);
                 Environment.SetEnvironmentVariable("VVM_MODULE_IN_RANGE", null);
-                await Until(() => ble.IsModuleConnected && main.StatusIndicator == BLEStatusIndicator.Connected);
+                // Back in range, the link comes up again and the engines' channels are set up.
+                await Until(() => setUp && ble.IsModuleConnected && main.StatusIndicator == BLEStatusIndicator.Connected);
             }
             finally
             {
+                MessagingCenter.Unsubscribe<IEngineService, EngineServiceStates>(this, EngineConstants.ENGINE_SERVICE_STATE_CHANGED);
                 Environment.SetEnvironmentVariable("VVM_MODULE_IN_RANGE", null);
                 await ble.Disconnect(false);
                 await Until(() => !ble.IsModuleConnected);
