@@ -157,7 +157,13 @@ namespace VesselViewMobile.Tests
         [Fact]
         public async Task APushMessageOpensItsPageOnceTheUserAgrees()
         {
-            await Shown();
+            var app = await Shown();
+            // The screen as the user left it: no popup, the main page.
+            await Main(async () =>
+            {
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
+                await app.MainPage.Navigation.PopToRootAsync(false);
+            });
             new VVMFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage("cloud",
                 new Dictionary<string, string> { ["actionType"] = "page", ["actionValue"] = "ais", ["okButtonText"] = "Open" }, "Invasive species", "Clean your boat"));
             var popup = await Popup<ModalAlertPage>();

@@ -11,6 +11,7 @@ using GenericDataAccess.Performance;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using RealmDAL;
+using Rg.Plugins.Popup.Services;
 using TK.CustomMap;
 using VesselViewMobile.Core.Cloud;
 using VesselViewMobile.Core.Location;
@@ -57,7 +58,18 @@ namespace VesselViewMobile.Tests
             return Task.CompletedTask;
         }
 
-        public Task DisposeAsync() => Cloud.LogOut();
+        /// <summary>
+        /// Signs out, and what the test left on the screen closes, as when the user closes it.
+        /// </summary>
+        public async Task DisposeAsync()
+        {
+            await Cloud.LogOut();
+            await Device.InvokeOnMainThreadAsync(async () =>
+            {
+                await PopupNavigation.Instance.PopAllAsync(false);
+                await Application.Current.MainPage.Navigation.PopToRootAsync(false);
+            });
+        }
 
         /// <summary>
         /// Starts the app for a user who accepted the legal terms before, and gives its main page's
