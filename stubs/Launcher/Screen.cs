@@ -411,7 +411,8 @@ namespace Launcher
                     // Two boxes on one row are told apart by what each is bound to.
                     var pair = ((IElementController)check.Parent).LogicalChildren.OfType<CheckBox>().Count() > 1;
                     var checkName = Unnamed(check, (pair ? BoundPath(check, CheckBox.IsCheckedProperty) : null) ?? "check");
-                    Touch($"{checkName}: ({(check.IsChecked ? "x" : " ")})", checkName, check.IsEnabled ? () => check.IsChecked = !check.IsChecked : (Action)null);
+                    // An input-transparent box lets the touch through to what holds it (its row).
+                    Touch($"{checkName}: ({(check.IsChecked ? "x" : " ")})", checkName, check.InputTransparent ? tap : check.IsEnabled ? () => check.IsChecked = !check.IsChecked : (Action)null);
                     break;
                 case Picker picker:
                     var choices = picker.Items.ToList();
