@@ -31,6 +31,7 @@ using VesselViewMobile.UI.Navigation;
 using VesselViewMobile.Shared.Location;
 using Xamarin.Forms;
 using Xunit;
+using static VesselViewMobile.Tests.Touch;
 
 namespace VesselViewMobile.Tests
 {
@@ -82,16 +83,6 @@ namespace VesselViewMobile.Tests
             Application.Current = app;
             return (MainNavigationPageViewModel)((NavigationPage)app.MainPage).RootPage.BindingContext;
         });
-
-        static async Task Until(Func<bool> shown)
-        {
-            for (var i = 0; i < 150 && !await Device.InvokeOnMainThreadAsync(shown); i++)
-                await Task.Delay(100);
-            Assert.True(await Device.InvokeOnMainThreadAsync(shown));
-        }
-
-        static IEnumerable<Element> All(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
 
         static Task Tap(View view) =>
             Device.InvokeOnMainThreadAsync(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(view));

@@ -29,6 +29,7 @@ using VesselViewMobile.Shared.BLE;
 using VesselViewMobile.UI.Navigation;
 using Xamarin.Forms;
 using Xunit;
+using static VesselViewMobile.Tests.Touch;
 
 namespace VesselViewMobile.Tests
 {
@@ -61,17 +62,6 @@ namespace VesselViewMobile.Tests
         static IProfileService Profiles => DependencyService.Get<IProfileService>();
         static IDataObjectFactory Factory => DependencyService.Get<IDataObjectFactory>();
 
-        static Task OnMain(Action action) => Device.InvokeOnMainThreadAsync(action);
-
-        static Task<T> OnMain<T>(Func<T> read) => Device.InvokeOnMainThreadAsync(read);
-
-        static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 300 && !await OnMain(condition); i++)
-                await Task.Delay(50);
-            Assert.True(await OnMain(condition));
-        }
-
         /// <summary>
         /// A new boat made current, as after its first connection.
         /// </summary>
@@ -98,7 +88,7 @@ namespace VesselViewMobile.Tests
 
         static Button ButtonOf(Element root, string text) => All(root).OfType<Button>().Single(b => b.Text == text && Shown(b));
 
-        static Task Tap(Element root, string text) => OnMain(() => ButtonOf(root, text).SendClicked());
+        static Task Tap(Element root, string text) => Main(() => ButtonOf(root, text).SendClicked());
 
         /// <summary>
         /// Answers the popup on top with its button TEXT, once it is up.
@@ -107,14 +97,6 @@ namespace VesselViewMobile.Tests
         {
             await Until(() => PopupNavigation.Instance.PopupStack.Any(p => All(p).OfType<Button>().Any(b => b.Text == text)));
             await Tap(PopupNavigation.Instance.PopupStack.Last(), text);
-        }
-
-        static IEnumerable<Element> All(Element root)
-        {
-            yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren)
-                foreach (var element in All(child))
-                    yield return element;
         }
 
         static IEnumerable<Element> Ancestors(Element element)
@@ -169,7 +151,7 @@ namespace VesselViewMobile.Tests
             Assert.True(faults.CheckFaultIgnored("1337-Legacy", 2));
 
             page = await Open(Detail);
-            await OnMain(() => Assert.Equal(new[] { "Un-ignore", "Block" }, All(page).OfType<Button>().Where(Shown).Select(b => b.Text)));
+            await Main(() => Assert.Equal(new[] { "Un-ignore", "Block" }, All(page).OfType<Button>().Where(Shown).Select(b => b.Text)));
             await Tap(page, "Block");
             await Answer(AppResources.OK);
             await Until(() => Top != page);
@@ -189,7 +171,7 @@ namespace VesselViewMobile.Tests
             Assert.Contains(All(page).OfType<Label>(), l => l.Text == AppResources.AISAquaticInvasiveSpecies.ToUpper());
             await Tap(page, AppResources.Checklist);
             await Until(() => Top is CheckListDetailPage);
-            var checklist = await OnMain(() => (CheckListDetailViewModel)Top.BindingContext);
+            var checklist = await Main(() => (CheckListDetailViewModel)Top.BindingContext);
             Assert.Equal(("Aquatic Invasive Species Prevention", DateTime.Today), (checklist.CheckList.Name, checklist.ListDate));
         }
 
@@ -197,17 +179,17 @@ namespace VesselViewMobile.Tests
         public async Task ClearUnticksTheDaysChecklist()
         {
             // The AIS page makes its checklist the first time it opens.
-            await OnMain(() => new AISViewModel());
+            await Main(() => new AISViewModel());
             var master = DependencyService.Get<IRepositoryHelper>().GetChecklistByName("Aquatic Invasive Species Prevention");
             var day = DateTime.Today.AddDays(-3);
             var page = await Open(() => new CheckListDetailPage(new CheckListDetailViewModel(master, day)));
             var vm = (CheckListDetailViewModel)page.BindingContext;
             // A touch on a row ticks it.
-            await OnMain(() => vm.CheckTapCommand.Execute(vm.CheckListItems[0]));
+            await Main(() => vm.CheckTapCommand.Execute(vm.CheckListItems[0]));
 
             await Tap(page, "Clear");
 
-            await OnMain(() => Assert.DoesNotContain(new CheckListDetailViewModel(master, day).CheckListItems, i => i.Checked));
+            await Main(() => Assert.DoesNotContain(new CheckListDetailViewModel(master, day).CheckListItems, i => i.Checked));
         }
 
         [Fact]
@@ -215,10 +197,10 @@ namespace VesselViewMobile.Tests
         {
             var settings = DependencyService.Get<IUserSettings>();
             var (speed, volume) = (settings.SpeedUnitsSelection, settings.VolumeUnitsSelection);
-            var vm = await OnMain(() => new EngineMainBaseViewModel());
+            var vm = await Main(() => new EngineMainBaseViewModel());
             try
             {
-                await OnMain(() =>
+                await Main(() =>
                 {
                     settings.SpeedUnitsSelection = SpeedUnits.KPH;
                     settings.VolumeUnitsSelection = VolumeUnits.L;
@@ -227,7 +209,7 @@ namespace VesselViewMobile.Tests
             }
             finally
             {
-                await OnMain(() =>
+                await Main(() =>
                 {
                     vm.CleanUp();
                     settings.SpeedUnitsSelection = speed;
@@ -239,7 +221,7 @@ namespace VesselViewMobile.Tests
         [Fact]
         public async Task TwinDashboardKeepsMaintenanceReachableBesideActiveFaults()
         {
-            await OnMain(() =>
+            await Main(() =>
             {
                 TheApp();
                 var vm = new EngineMainBaseViewModel();
@@ -279,7 +261,7 @@ namespace VesselViewMobile.Tests
             var vm = new MaintenanceEditViewModel { LogEntry = log, EditableDate = DateTime.Today, EditableHours = "0", EditableNotes = "oil and filter" };
             var page = await Open(() => new ContentPage { BindingContext = vm });
 
-            await OnMain(() => vm.SaveEditCommand.Execute(null));
+            await Main(() => vm.SaveEditCommand.Execute(null));
 
             await Until(() => Top != page);
             var edited = DependencyService.Get<IRepositoryHelper>().GetMaintenanceForEngine(boat.Id, 1).Single(l => l.Notes == "oil and filter");
@@ -293,15 +275,15 @@ namespace VesselViewMobile.Tests
             var profile = await Open(() => new BoatProfileReadOnlyPage(boat));
             await Tap(profile, AppResources.EditBoat);
             await Until(() => Top is BoatProfilePage);
-            var edit = await OnMain(() => Top);
+            var edit = await Main(() => Top);
             // As the platform does when the edit page covers the profile page.
-            await OnMain(() => { profile.SendDisappearing(); edit.SendAppearing(); });
+            await Main(() => { profile.SendDisappearing(); edit.SendAppearing(); });
 
-            await OnMain(() => All(edit).OfType<Entry>().First(e => e.Placeholder == AppResources.SerialNumber && Shown(e)).Text = "3Z999");
+            await Main(() => All(edit).OfType<Entry>().First(e => e.Placeholder == AppResources.SerialNumber && Shown(e)).Text = "3Z999");
             await Tap(edit, AppResources.Save);
 
             await Answer(AppResources.OK);
-            Assert.Same(edit, await OnMain(() => Top));
+            Assert.Same(edit, await Main(() => Top));
             Assert.NotEqual("3Z999", Profiles.GetProfiles().Single(p => p.Id == boat.Id).GetEngineInfo(1).SerialNumber);
         }
 
@@ -321,7 +303,7 @@ namespace VesselViewMobile.Tests
         [Fact]
         public async Task AUserDisconnectShowsDisconnectedAndAReconnectSetsUpOnce()
         {
-            var main = await OnMain(() => (MainNavigationPageViewModel)((NavigationPage)TheApp().MainPage).RootPage.BindingContext);
+            var main = await Main(() => (MainNavigationPageViewModel)((NavigationPage)TheApp().MainPage).RootPage.BindingContext);
             var boat = NewCurrentBoat("Reconnect", 2, FormsFixture.ModuleAddress);
             var ble = DependencyService.Get<IBLEService>();
             await Connect(boat);
@@ -329,7 +311,7 @@ namespace VesselViewMobile.Tests
             await ble.Disconnect(false);
             await Until(() => main.StatusIndicator == BLEStatusIndicator.Disconnected);
             await Until(() => !ble.IsModuleConnected);
-            await OnMain(() => { });
+            await Main(() => { });
             Assert.Equal(BLEStatusIndicator.Disconnected, main.StatusIndicator);
 
             // The boat is set up now; the next connection reads its general settings only, then
@@ -345,7 +327,7 @@ namespace VesselViewMobile.Tests
                 await Connect(boat);
                 // The settings read waits 3 s (6 s for long values) on each value it asks for.
                 await Task.Delay(7000);
-                await OnMain(() => { });
+                await Main(() => { });
                 Assert.Equal(1, setUps);
             }
             finally
@@ -359,7 +341,7 @@ namespace VesselViewMobile.Tests
         [Fact]
         public async Task ADroppedLinkAlertsAndTheModuleBackInRangeReconnects()
         {
-            var main = await OnMain(() => (MainNavigationPageViewModel)((NavigationPage)TheApp().MainPage).RootPage.BindingContext);
+            var main = await Main(() => (MainNavigationPageViewModel)((NavigationPage)TheApp().MainPage).RootPage.BindingContext);
             var ble = DependencyService.Get<IBLEService>();
             await Connect(NewCurrentBoat("Out Of Range", 2, FormsFixture.ModuleAddress));
             var setUp = false;
@@ -368,8 +350,8 @@ namespace VesselViewMobile.Tests
             try
             {
                 Environment.SetEnvironmentVariable("VVM_MODULE_IN_RANGE", "0");
-                await Touch.Popup<ModalDisconnectedPage>();
-                Assert.Equal(BLEStatusIndicator.Disconnected, await OnMain(() => main.StatusIndicator));
+                await Popup<ModalDisconnectedPage>();
+                Assert.Equal(BLEStatusIndicator.Disconnected, await Main(() => main.StatusIndicator));
                 await Answer(AppResources.OK);
                 Environment.SetEnvironmentVariable("VVM_MODULE_IN_RANGE", null);
                 // Back in range, the link comes up again and the engines' channels are set up.
@@ -390,19 +372,19 @@ namespace VesselViewMobile.Tests
             var boat = NewCurrentBoat("Fuel Adjust");
             boat.SetFuelTankCapacity(100);
             boat.SetFuelRemaining(90);
-            var page = await OnMain(() => new FuelAdjustmentModalPage(true));
-            await OnMain(() => PopupNavigation.Instance.PushAsync(page));
+            var page = await Main(() => new FuelAdjustmentModalPage(true));
+            await Main(() => PopupNavigation.Instance.PushAsync(page));
             var vm = (FuelAdjustmentModalViewModel)page.BindingContext;
             IMoment saved = null;
             MessagingCenter.Subscribe<FuelAdjustmentModalViewModel, IMoment>(this, "new moment", (sender, moment) => saved = moment);
             try
             {
                 // The amounts are typed in the user's unit: 20 L would make 110 L, 5 L makes 95 L.
-                await OnMain(() => vm.FuelAdd = FuelUnitConverters.ConvertLitersToDisplayDouble(20, 1).ToString());
-                await OnMain(() => vm.SaveFuelAdjustCommand.Execute(null));
+                await Main(() => vm.FuelAdd = FuelUnitConverters.ConvertLitersToDisplayDouble(20, 1).ToString());
+                await Main(() => vm.SaveFuelAdjustCommand.Execute(null));
                 await Answer(AppResources.OK);
-                await OnMain(() => vm.FuelAdd = FuelUnitConverters.ConvertLitersToDisplayDouble(5, 1).ToString());
-                await OnMain(() => vm.SaveFuelAdjustCommand.Execute(null));
+                await Main(() => vm.FuelAdd = FuelUnitConverters.ConvertLitersToDisplayDouble(5, 1).ToString());
+                await Main(() => vm.SaveFuelAdjustCommand.Execute(null));
 
                 await Until(() => !PopupNavigation.Instance.PopupStack.Contains(page));
                 Assert.Equal(95, Math.Round(Profiles.GetProfiles().Single(p => p.Id == boat.Id).FuelRemaining));
@@ -411,7 +393,7 @@ namespace VesselViewMobile.Tests
             {
                 MessagingCenter.Unsubscribe<FuelAdjustmentModalViewModel, IMoment>(this, "new moment");
                 // The moment is the test's own, not the store's that other tests read.
-                await OnMain(() => saved?.Remove());
+                await Main(() => saved?.Remove());
             }
         }
     }
