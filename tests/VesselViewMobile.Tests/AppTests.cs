@@ -157,13 +157,8 @@ namespace VesselViewMobile.Tests
         [Fact]
         public async Task APushMessageOpensItsPageOnceTheUserAgrees()
         {
-            var app = await Shown();
-            // The screen as the user left it: no popup, the main page.
-            await Main(async () =>
-            {
-                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false);
-                await app.MainPage.Navigation.PopToRootAsync(false);
-            });
+            await Shown();
+            await ClearScreen();
             new VVMFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage("cloud",
                 new Dictionary<string, string> { ["actionType"] = "page", ["actionValue"] = "ais", ["okButtonText"] = "Open" }, "Invasive species", "Clean your boat"));
             var popup = await Popup<ModalAlertPage>();

@@ -11,7 +11,6 @@ using GenericDataAccess.Performance;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using RealmDAL;
-using Rg.Plugins.Popup.Services;
 using TK.CustomMap;
 using VesselViewMobile.Core.Cloud;
 using VesselViewMobile.Core.Location;
@@ -65,11 +64,7 @@ namespace VesselViewMobile.Tests
         public async Task DisposeAsync()
         {
             await Cloud.LogOut();
-            await Device.InvokeOnMainThreadAsync(async () =>
-            {
-                await PopupNavigation.Instance.PopAllAsync(false);
-                await Application.Current.MainPage.Navigation.PopToRootAsync(false);
-            });
+            await ClearScreen();
         }
 
         /// <summary>

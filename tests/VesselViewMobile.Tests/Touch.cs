@@ -36,6 +36,15 @@ namespace VesselViewMobile.Tests
         /// </summary>
         public static Page Top => Application.Current.MainPage.Navigation.NavigationStack.Last();
 
+        /// <summary>
+        /// The screen as the user leaves it between uses: no popup, the app's main page.
+        /// </summary>
+        public static Task ClearScreen() => Main(async () =>
+        {
+            await PopupNavigation.Instance.PopAllAsync(false);
+            await Application.Current.MainPage.Navigation.PopToRootAsync(false);
+        });
+
         public static Task Push(Page page) => Device.InvokeOnMainThreadAsync(() => Application.Current.MainPage.Navigation.PushAsync(page));
 
         public static async Task Until(Func<bool> condition, string what = "the app")
