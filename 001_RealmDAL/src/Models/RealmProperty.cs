@@ -21,18 +21,23 @@ namespace RealmDAL.Models
         public string Value { get; set; }
 
         /// <summary>
-        /// The cache is static and unsynchronized, shared by all threads, and is filled lazily on
+        /// The cache is static and shared by all threads, guarded by CacheLock, and is filled lazily on
         /// reads and eagerly on writes.
         /// </summary>
         private static Dictionary<string, string> CachedProperties = new Dictionary<string, string>();
+
+        private static readonly object CacheLock = new object();
 
         public static string GetProperty(string propertyKey)
         {
             // A cached entry returns without touching the database, so changes made to the Realm
             // outside these methods are not seen.
-            if (CachedProperties.ContainsKey(propertyKey))
+            lock (CacheLock)
             {
-                return CachedProperties[propertyKey];
+                if (CachedProperties.ContainsKey(propertyKey))
+                {
+                    return CachedProperties[propertyKey];
+                }
             }
 
             using (var realm = Realm.GetInstance(RealmFactory.GetConfiguration(typeof(RealmProperty))))
@@ -42,9 +47,14 @@ namespace RealmDAL.Models
                 // again.
                 if (query != null)
                 {
-                    // Add throws on a duplicate key, so if another thread caches the same key
-                    // between the check and here this call fails.
-                    CachedProperties.Add(propertyKey, query.Value);
+                    // A writer that cached the same key since the check holds a value at least as
+                    // new as this read, so its entry is kept.
+                    lock (CacheLock)
+                    {
+                        if (CachedProperties.TryGetValue(propertyKey, out var cached))
+                            return cached;
+                        CachedProperties[propertyKey] = query.Value;
+                    }
                     return query.Value;
                 }
                 return null;
@@ -76,13 +86,16 @@ namespace RealmDAL.Models
                 }
             }
 
-            if (CachedProperties.ContainsKey(propertyKey))
+            lock (CacheLock)
             {
-                CachedProperties[propertyKey] = value;
-            }
-            else
-            {
-                CachedProperties.Add(propertyKey, value);
+                if (CachedProperties.ContainsKey(propertyKey))
+                {
+                    CachedProperties[propertyKey] = value;
+                }
+                else
+                {
+                    CachedProperties.Add(propertyKey, value);
+                }
             }
         }
 
@@ -110,13 +123,16 @@ namespace RealmDAL.Models
                         });
                     }
 
-                    if (CachedProperties.ContainsKey(property.Key))
+                    lock (CacheLock)
                     {
-                        CachedProperties[property.Key] = property.Value;
-                    }
-                    else
-                    {
-                        CachedProperties.Add(property.Key, property.Value);
+                        if (CachedProperties.ContainsKey(property.Key))
+                        {
+                            CachedProperties[property.Key] = property.Value;
+                        }
+                        else
+                        {
+                            CachedProperties.Add(property.Key, property.Value);
+                        }
                     }
                 }
             }
@@ -126,7 +142,10 @@ namespace RealmDAL.Models
         {
             // The cache entry goes first, so a failure opening the Realm still leaves the key
             // uncached and the next read reloads it.
-            CachedProperties.Remove(propertyKey);
+            lock (CacheLock)
+            {
+                CachedProperties.Remove(propertyKey);
+            }
             
             using (var realm = Realm.GetInstance(RealmFactory.GetConfiguration(typeof(RealmProperty))))
             {
