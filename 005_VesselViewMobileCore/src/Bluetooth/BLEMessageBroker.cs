@@ -59,9 +59,10 @@ namespace VesselViewMobile.Core.Bluetooth
 
         private void OnCharacteristicChanged(BLECharacteristicData bcd)
         {
-            // Throws KeyNotFoundException if the UUID was never registered; the null check in the
-            // lookup does not cover that case.
+            // Events for a UUID that was never registered are dropped.
             string recipient = GetMessageRecipientFromCharUUID(bcd.UUID);
+            if (recipient == null)
+                return;
 
             string key = BuildMessageKey(recipient, BLEMessageTypes.CharacteristicChanged);
 
@@ -72,6 +73,9 @@ namespace VesselViewMobile.Core.Bluetooth
         {
             string recipient = GetMessageRecipientFromCharUUID(bcd.UUID);
 
+            if (recipient == null)
+                return;
+
             string key = BuildMessageKey(recipient, BLEMessageTypes.CharacteristicWrite);
 
             MessagingCenter.Send<IBLEMessageBroker, BLECharacteristicData>(this, key, bcd);
@@ -80,6 +84,9 @@ namespace VesselViewMobile.Core.Bluetooth
         private void OnDescriptorWrite(BLECharacteristicData bcd)
         {
             string recipient = GetMessageRecipientFromCharUUID(bcd.UUID);
+
+            if (recipient == null)
+                return;
 
             string key = BuildMessageKey(recipient, BLEMessageTypes.DescriptorWrite);
 
@@ -143,12 +150,12 @@ namespace VesselViewMobile.Core.Bluetooth
         #region Private Functions
 
         /// <summary>
-        /// Returns the owning service name, or null when the stored recipient is null.
+        /// Returns the owning service name, or null when the UUID is not registered or the stored recipient is null.
         /// </summary>
         private string GetMessageRecipientFromCharUUID(string charuuid)
         {
-            MessageRecipient recipient = _CharacteristicTable[charuuid];
-            if (recipient != null)
+            MessageRecipient recipient;
+            if (_CharacteristicTable.TryGetValue(charuuid, out recipient) && recipient != null)
                 return recipient.Name;
 
             return null;
