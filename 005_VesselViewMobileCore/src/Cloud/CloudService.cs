@@ -316,7 +316,7 @@ namespace VesselViewMobile.Core.Cloud
         /// </summary>
         public string UserId { get { return _userContext?.UserIdentifier ?? _helper.GetProperty(CLOUD_USERID_KEY) ?? ""; } }
         public UserProfileData UserProfile { get; private set; }
-        public string UserProvider { get { return _userContext.IdentityProvider ?? ""; } }
+        public string UserProvider { get { return _userContext?.IdentityProvider ?? ""; } }
 
         async Task<string> GetAccessToken()
         {
@@ -1858,13 +1858,14 @@ namespace VesselViewMobile.Core.Cloud
                 return new { engines = engineSerial };
             }
 
-            await SecureStorage.SetAsync("PUSH_REG_LOCATION", $"{location.Latitude},{location.Longitude}");
+            var locationText = string.Format(CultureInfo.InvariantCulture, "{0},{1}", location.Latitude, location.Longitude);
+            await SecureStorage.SetAsync("PUSH_REG_LOCATION", locationText);
             // Each metadata shape omits absent parts instead of sending nulls. For example, no fix
             // and serials "A,B" give { engines = "A,B" }, and a fix with no serials gives {
             // location = "lat,lon" }.
             return string.IsNullOrEmpty(engineSerial) ?
-                (object)new { location = $"{location.Latitude},{location.Longitude}" } :
-                new { location = $"{location.Latitude},{location.Longitude}", engines = engineSerial };
+                (object)new { location = locationText } :
+                new { location = locationText, engines = engineSerial };
         }
 
         async Task<bool> SendPushMessage(object request, Guid installId)
@@ -2066,7 +2067,7 @@ namespace VesselViewMobile.Core.Cloud
             {
                 // This expects the "lat,lon" text that GetMetadata writes.
                 var latLong = locString.Split(',');
-                var oldLocation = new Position(double.Parse(latLong[0]), double.Parse(latLong[1]));
+                var oldLocation = new Position(double.Parse(latLong[0], CultureInfo.InvariantCulture), double.Parse(latLong[1], CultureInfo.InvariantCulture));
                 var newPlacemarks = await Geocoding.GetPlacemarksAsync(newLocation.Latitude, newLocation.Longitude);
                 var newPlacemark = newPlacemarks?.FirstOrDefault();
                 // If either reverse lookup returns no placemark, the result counts as "unchanged".
