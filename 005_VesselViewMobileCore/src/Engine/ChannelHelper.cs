@@ -262,6 +262,7 @@ namespace VesselViewMobile.Core.Engine
                 catch (Exception exc)
                 {
                     SystemLog.Instance.Info("Exception in EngineService.SetChannelConfig. Channel: " + _currentChannel.Name + " Message: " + exc.Message);
+                    ErrorInChannelSetup?.Invoke(this, new EventArgs());
                 }
             }
         }
