@@ -127,14 +127,17 @@ namespace VesselViewMobile.Core.Engine
                         ChannelDataItemPair pair = new ChannelDataItemPair();
                         pair.Channel = _channels[i];
 
-                        // When no data item matches the channel ID, pair.SCDataItem stays unset
-                        // and the Add below throws; the catch then stops the table build, leaving
-                        // only the channels added so far.
+                        // When no data item matches the channel ID, that channel is skipped and
+                        // the table build continues with the next one.
                         SmartCraftDataItem sc = GetSCDataitembyID(_channels[i].ID);
                         
                         if (sc != null)
                         {
                             pair.SCDataItem = sc;
+                        }
+                        else
+                        {
+                            continue;
                         }
 
                         // A duplicate UniversalId also throws here and ends the loop for all later
