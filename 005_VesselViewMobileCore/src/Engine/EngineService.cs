@@ -110,7 +110,7 @@ namespace VesselViewMobile.Core.Engine
             _channelDataItems = null;
             _channels = null;
             _config = null;
-            _engineDataHelper = null;
+            CleanupDataHelpers();
         }
 
         private async Task GetBLEConfigurations()
@@ -342,10 +342,9 @@ namespace VesselViewMobile.Core.Engine
         {
             _checkingCAN = false;
             ChangedEngines = e.ChangedEgEngines;
-            // profile is used here before its null check below, so a null profile throws at this
-            // point.
+            // With no current profile there are no engines to inspect here.
             IBoatProfile profile = DependencyService.Get<IProfileService>().Current;
-            int totalEngines = profile.NumberOfEngines;
+            int totalEngines = profile?.NumberOfEngines ?? 0;
             string[] engineSoftwareIds = new string[totalEngines];
             string[] engineCalibrationIds = new string[totalEngines];
 
@@ -374,7 +373,7 @@ namespace VesselViewMobile.Core.Engine
                 catch (Exception ex)
                 {
                     SystemLog.Instance.Error($"EngineService.CANHelper_ChangedEnginesCheck 1 msg: {ex.Message}");
-                    throw;
+                    _userVarHelper_UserVarBadDataDetected(this, EventArgs.Empty);
                 }
             }
             else
@@ -387,7 +386,7 @@ namespace VesselViewMobile.Core.Engine
                 catch (Exception ex)
                 {
                     SystemLog.Instance.Error($"EngineService.CANHelper_ChangedEnginesCheck 2 msg: {ex.Message}");
-                    throw;
+                    _userVarHelper_UserVarBadDataDetected(this, EventArgs.Empty);
                 }
             }
         }
@@ -447,7 +446,7 @@ namespace VesselViewMobile.Core.Engine
                     catch (Exception ex)
                     {
                         SystemLog.Instance.Error($"EngineService.ProcessCANCheckMessage 1 msg: {ex.Message}");
-                        throw;
+                        _channelHelper_ErrorInChannelSetup(this, EventArgs.Empty);
                     }
                 }
             }
@@ -463,7 +462,8 @@ namespace VesselViewMobile.Core.Engine
                 catch (Exception ex)
                 {
                     SystemLog.Instance.Error($"EngineService.ProcessCANCheckMessage 3 msg: {ex.Message}");
-                    throw;
+                    _checkingCAN = false;
+                    _userVarHelper_UserVarBadDataDetected(this, EventArgs.Empty);
                 }
             }
         }
