@@ -158,6 +158,7 @@ namespace VesselViewMobile.Core.Engine
 
       SystemLog.Instance.Info("ReadGeneralUserVars");
       _waitCancelToken = new CancellationTokenSource();
+      _currentUserVarIndex = 0;
       _readingGeneralUserVars = true;
       _setNotificaticationIndicate = true;
 
@@ -176,6 +177,7 @@ namespace VesselViewMobile.Core.Engine
 
       SystemLog.Instance.Info("ReadAllUserVars");
       _waitCancelToken = new CancellationTokenSource();
+      _currentUserVarIndex = 0;
       _readingUserVars = true;
       _setNotificaticationIndicate = true;
 
@@ -217,8 +219,8 @@ namespace VesselViewMobile.Core.Engine
 
     private async Task ReadNextUserVar()
     {
-      // The index is not reset here; a second read continues from the current index unless bad
-      // data or a disconnect has set it back to 0.
+      // The index is not reset here; a retried read continues from the current index unless
+      // ReadAllUserVars, bad data or a disconnect has set it back to 0.
       if (_readingUserVars || _readingGeneralUserVars)
       {
         if (_currentUserVarIndex < _workingSet.Count)
@@ -432,7 +434,7 @@ namespace VesselViewMobile.Core.Engine
         _didWrite = false;
 
         //increment and reset writing flag
-        _currentUserVarIndex++;
+        if (_readingUserVars || _readingGeneralUserVars) _currentUserVarIndex++;
         _currentUserVarSet = true;
         _tryCount = 0;
 
