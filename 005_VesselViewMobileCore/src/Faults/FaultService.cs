@@ -300,14 +300,15 @@ namespace VesselViewMobile.Core.Faults
                         }
                     }
                     _IsProcessingFault = false;
-                    // Reached only on success. On an exception the fault stays at the head of the
-                    // queue and is retried by the call below.
+                    // Reached only on success. On an exception the fault is taken off the queue in
+                    // the catch below, so later faults still run.
                     _workingList.Remove(fault);
                 }
                 catch (Exception ex)
                 {
                     SystemLog.Instance.Error($"FaultService.ProcessActiveFault msg: {ex.Message}");
                     _IsProcessingFault = false;
+                    _workingList.Remove(fault);
                 }
                 // Continues draining the queue, one recursive await per fault.
                 await ProcessWorkingFaults(isRefreshing);
@@ -318,7 +319,7 @@ namespace VesselViewMobile.Core.Faults
                 // alerted.
                 _IsProcessingFault = false;
                 _workingList.Remove(fault);
-                return;
+                await ProcessWorkingFaults(isRefreshing);
             }
         }
 
