@@ -55,9 +55,9 @@ namespace VesselViewMobile.Core.Maintenance
                 else
                 {
                     var addDays = 0;  // there is no minimum days on inspect intervals
-                    // Integer division drops part years, so an interval of 150 adds only one year;
-                    // days are floored at 0.
-                    inspectCalendarDaysRemaining = Math.Max(addDays, inspectedItem.DateOfService.AddYears(item.InspectInterval / 100).Subtract(DateTime.Today).Days); //days interval is really years*100, so days are entered in the percentage.
+                    // Whole years are added as years and any part year as days, so an interval of 150
+                    // adds one and a half years; days are floored at 0.
+                    inspectCalendarDaysRemaining = Math.Max(addDays, inspectedItem.DateOfService.AddYears(item.InspectInterval / 100).AddDays((item.InspectInterval % 100) * 3.65).Subtract(DateTime.Today).Days); //days interval is really years*100, so days are entered in the percentage.
                     // For example, inspected at 100 hours, interval 50, engine at 130 gives 20
                     // hours left.
                     inspectEngineHoursRemaining = Math.Max(0, (inspectedItem.HoursAtService + item.InspectInterval - engineHours));
@@ -74,7 +74,7 @@ namespace VesselViewMobile.Core.Maintenance
                     var addDays = 0;
                     // Same years-times-100 rule as the inspect interval; negative day counts
                     // become 0.
-                    replaceCalendarDaysRemaining = Math.Max(addDays, replacedItem.DateOfService.AddYears(item.ReplaceInterval / 100).Subtract(DateTime.Today).Days); //days interval is really years*100, so days are entered in the percentage.
+                    replaceCalendarDaysRemaining = Math.Max(addDays, replacedItem.DateOfService.AddYears(item.ReplaceInterval / 100).AddDays((item.ReplaceInterval % 100) * 3.65).Subtract(DateTime.Today).Days); //days interval is really years*100, so days are entered in the percentage.
                     replaceEngineHoursRemaining = Math.Max(0, (replacedItem.HoursAtService + item.ReplaceInterval - engineHours));
                 }
 
