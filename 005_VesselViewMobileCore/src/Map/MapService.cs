@@ -168,7 +168,19 @@ namespace VesselViewMobile.Core.Map
                 // search.
                 if (type == POIType.dealer)
                 {
-                    await GetDealerLocations(location);
+                    try
+                    {
+                        await GetDealerLocations(location);
+                        // Offline the cloud returns no dealers without throwing; as in MakePoiCall
+                        // the flag is cleared so a later call fetches them.
+                        if (!CrossConnectivity.Current.IsConnected)
+                            _POISet[type] = false;
+                    }
+                    catch (Exception ex)
+                    {
+                        SystemLog.Instance.Error($"Error getting dealer locations from cloud. Message: {ex.Message}");
+                        _POISet[type] = false;
+                    }
                 }
                 else
                 {
@@ -271,13 +283,14 @@ namespace VesselViewMobile.Core.Map
         }
 
         /// <summary>
-        /// When offline it returns with no log and no change to pins or flags. Any exception is
-        /// logged and clears the flag for the type.
+        /// When offline it returns with no log and no change to pins, and clears the flag for the
+        /// type. Any exception is logged and clears the flag for the type.
         /// </summary>
         private async Task MakePoiCall(string request, POIType poiType, Position location, bool allowAdditionalResults)
         {
             if (!CrossConnectivity.Current.IsConnected)
             { 
+                _POISet[poiType] = false;
                 return;
             }
             
