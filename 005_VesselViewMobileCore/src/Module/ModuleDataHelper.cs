@@ -178,7 +178,7 @@ namespace VesselViewMobile.Core.Module
                     {
                         return COMMAND_ERROR;
                     }
-                    if (_length > 20)
+                    if (4 + _length > 20)
                     {
                         return "more";
                     }
