@@ -286,6 +286,8 @@ namespace VesselViewMobile.Core.Module
                 } else {
                 // After 3 tries the read is abandoned and jumps straight to Completed, so nothing
                 // is saved and the completion message carries "False".
+                _tryCount = 0;
+                _readingCommands = false;
                 _moduleDataRead = false;
                 _state = ModuleStates.Completed;
                 await VerifyModuleIDData();
