@@ -310,8 +310,8 @@ namespace VesselViewMobile.Core.Performance
                                     // Averages are computed from the old counts, which are only
                                     // incremented afterwards; swapping the order would weight the
                                     // new sample wrongly.
-                                    var gph = Math.Round(GetStreamAverage(_performanceDataList[i].GPH, gphCurrent, _performanceDataList[i].GphAvgCount), 1);
-                                    var mph = Math.Round(GetStreamAverage(_performanceDataList[i].MPH, speedData.SpeedKph, _performanceDataList[i].MphAvgCount), 1);
+                                    var gph = GetStreamAverage(_performanceDataList[i].GPH, gphCurrent, _performanceDataList[i].GphAvgCount);
+                                    var mph = GetStreamAverage(_performanceDataList[i].MPH, speedData.SpeedKph, _performanceDataList[i].MphAvgCount);
                                     _performanceDataList[i].GphAvgCount += 1;
                                     _performanceDataList[i].MphAvgCount += 1;
 
