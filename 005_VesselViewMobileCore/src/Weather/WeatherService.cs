@@ -251,7 +251,7 @@ namespace VesselViewMobile.Core.Weather
         }
 
         /// <summary>
-        /// Reads _currentWeatherInfo directly, so this throws until the first request has run;
+        /// Reads _currentWeatherInfo directly, so fields are null until a snapshot exists;
         /// values are always in mph and °F regardless of user settings.
         /// </summary>
         public WeatherInfoBar BriefCurrentWeather
@@ -260,10 +260,10 @@ namespace VesselViewMobile.Core.Weather
             {
                 return new WeatherInfoBar()
                 {
-                    CurrentTemp = _currentWeatherInfo.CurrentTempF,
-                    WindSpeed = _currentWeatherInfo.WindSpeedMph,
-                    WindDirCompass = _currentWeatherInfo.WindDirCompass,
-                    WeatherIcon = _currentWeatherInfo.WeatherIcon,
+                    CurrentTemp = _currentWeatherInfo?.CurrentTempF,
+                    WindSpeed = _currentWeatherInfo?.WindSpeedMph,
+                    WindDirCompass = _currentWeatherInfo?.WindDirCompass,
+                    WeatherIcon = _currentWeatherInfo?.WeatherIcon ?? default,
                     OptionalHeading = ""
                 };
             }
