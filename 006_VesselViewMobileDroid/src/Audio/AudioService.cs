@@ -25,10 +25,12 @@ namespace VesselViewMobile.Droid.Audio
             {
                 // The player disposes itself when playback ends. Starting a new sound replaces the
                 // field without stopping the player already running.
+                var player = _mediaPlayer;
                 _mediaPlayer.Completion += (sender, args) =>
                 {
-                    _mediaPlayer?.Dispose();
-                    _mediaPlayer = null;
+                    player.Dispose();
+                    if (_mediaPlayer == player)
+                        _mediaPlayer = null;
                 };
             }
             // Always true, even when the player could not be created.
