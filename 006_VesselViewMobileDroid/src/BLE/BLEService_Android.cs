@@ -366,6 +366,7 @@ namespace VesselViewMobile.Droid.BLE
             BLECharacteristicData data = new BLECharacteristicData();
             data.UUID = characteristic.Uuid.ToString();
             data.Data = characteristic.GetValue();
+            _lastDataRecieved = DateTime.Now;
 
             MessagingCenter.Send<IBLEDeviceService, BLECharacteristicData>(this, BLEDeviceConstants.BLE_CHARACTERISTIC_CHANGED, data);
         }
@@ -517,6 +518,10 @@ namespace VesselViewMobile.Droid.BLE
             // Held only while the disconnect runs and read through ShowDisconnectAlert; it is
             // always restored to true on exit.
             _showDisconnectAlert = showAlert;
+            if (!_longReconnect)
+            {
+                StopWatchdog();
+            }
 
             if (_targetGatt != null)
             {
@@ -817,6 +822,9 @@ namespace VesselViewMobile.Droid.BLE
                 _softReconnectCount = 0;
                 _reconnecting = false;
                 await LongReconnect();
+                // The hard reconnect gets a full watchdog period too, as the soft path does.
+                _lastDataRecieved = DateTime.Now;
+                return;
             }
 
             // Soft Reconnect
