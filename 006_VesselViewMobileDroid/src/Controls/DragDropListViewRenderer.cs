@@ -40,9 +40,9 @@ namespace VesselViewMobile.Droid.Controls
                 // identified.
                 // Add a reference to the list to map - since we can't pass the list.
                 Control.Id = Control.GetHashCode();
-                // Dictionary.Add throws when the key is already present. ItemsSource must
+                // An existing entry for the same key is replaced. ItemsSource must
                 // implement IList or the cast throws.
-                ListMap.Add(Control.Id.ToString(), (System.Collections.IList)((ListView) Element).ItemsSource);
+                ListMap[Control.Id.ToString()] = (System.Collections.IList)((ListView) Element).ItemsSource;
             }
         }
 
