@@ -76,6 +76,7 @@ namespace VesselViewMobile.Droid.Controls
             if (view.ResizeTextMaxLines != -1)
             {
                 control.SetMaxLines(view.ResizeTextMaxLines);
+                control.LayoutChange -= OnLayoutChanged;
                 control.LayoutChange += OnLayoutChanged;
             }
 
@@ -213,7 +214,10 @@ namespace VesselViewMobile.Droid.Controls
         protected override void OnVisibilityChanged(Android.Views.View changedView, [Android.Runtime.GeneratedEnum] ViewStates visibility)
         {
             base.OnVisibilityChanged(changedView, visibility);
-            this.Control.Text = this.Element.Text;
+            if (this.Element.FormattedText == null)
+            {
+                this.Control.Text = this.Element.Text;
+            }
         }
     }
 }
