@@ -40,13 +40,17 @@ namespace VesselViewMobile.Droid.BLE
             {
                 var res = new List<(string androidPermission, bool isRuntime)>();
 
-                res.Add(
-                    (Android.Manifest.Permission.BluetoothScan, true)
-                );
+                // These permissions exist from Android 12; earlier versions grant Bluetooth at install.
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.S)
+                {
+                    res.Add(
+                        (Android.Manifest.Permission.BluetoothScan, true)
+                    );
 
-                res.Add(
-                    (Android.Manifest.Permission.BluetoothConnect, true)
-                );
+                    res.Add(
+                        (Android.Manifest.Permission.BluetoothConnect, true)
+                    );
+                }
 
                 // Both entries are runtime permissions, so both must be granted for the status to
                 // be Granted.

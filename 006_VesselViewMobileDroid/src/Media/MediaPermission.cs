@@ -19,7 +19,10 @@ namespace VesselViewMobile.Droid.Media
 
                 // Marked as a runtime permission, so the user is prompted instead of the
                 // permission being granted at install.
-                result.Add((global::Android.Manifest.Permission.ReadMediaImages, true));
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Tiramisu)
+                    result.Add((global::Android.Manifest.Permission.ReadMediaImages, true));
+                else
+                    result.Add((global::Android.Manifest.Permission.ReadExternalStorage, true));
 
                 return result.ToArray();
             }

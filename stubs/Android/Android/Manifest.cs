@@ -9,6 +9,7 @@ namespace Android
             public const string BluetoothScan = "android.permission.BLUETOOTH_SCAN";
             public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
             public const string ReadMediaImages = "android.permission.READ_MEDIA_IMAGES";
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
         }
     }
 }
