@@ -417,9 +417,9 @@ namespace VesselViewMobile.Droid.Media
                 int halfHeight = height / 2;
                 int halfWidth = width / 2;
 
-                // Double inSampleSize while both halved dimensions stay larger
-                // than the requested height and width.
-                while (halfHeight / inSampleSize > reqHeight && halfWidth / inSampleSize > reqWidth)
+                // Double inSampleSize while both halved dimensions stay at least as large
+                // as the requested height and width.
+                while (halfHeight / inSampleSize >= reqHeight && halfWidth / inSampleSize >= reqWidth)
                 {
                     inSampleSize *= 2;
                 }
