@@ -29,6 +29,10 @@ namespace VesselViewMobile.UI.Features.Checklists
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            if (_vm == null)
+                _vm = BindingContext as CheckListDetailViewModel;
+            if (Content == null && _vm != null)
+                BuildUI();
             MetricsManager.TrackEvent(eEventCategory.navigation, "Checklist Items Page");
         }
 
