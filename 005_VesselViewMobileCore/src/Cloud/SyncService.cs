@@ -160,7 +160,10 @@ namespace VesselViewMobile.Core.Cloud
                         if (dayLists.Any())
                         {
                             foreach (var dayList in dayLists)
+                            {
                                 dayList.SetIsDeleted(true);
+                                dayList.SetIsSynced(false);
+                            }
                         }
                     }
                 }
@@ -204,6 +207,7 @@ namespace VesselViewMobile.Core.Cloud
                                     if (!list.IsDeleted && allDaysList.All(x => x.Parent?.Id != list.Id))
                                     {
                                         list.SetIsDeleted(true);
+                                        list.SetIsSynced(false);
                                         foreach (var item in list.MasterListItems)
                                             item.SetIsDeleted(true);
                                         _reSyncRequired = true;

@@ -271,6 +271,7 @@ namespace VesselViewMobile.UI.Features.Checklists
         public void RemoveList(IMasterChecklist checkList)
         {
             checkList.SetIsDeleted(true);
+            checkList.SetIsSynced(false);
            foreach(var item in checkList.MasterListItems)
             {
                 item.SetIsDeleted(true);
