@@ -37,6 +37,9 @@ namespace VesselViewMobile.UI.Features.Engine
             // OnDisappearing sets Content to null, so the UI is rebuilt if the page appears again.
             if (Content == null)
             {
+                // OnDisappearing also drops _vm; BindingContext still holds it. A new view model
+                // would add a second page when the argument is -1.
+                _vm = BindingContext as EngineDataSelectionViewModel;
                 BuildUi();
             }
         }
