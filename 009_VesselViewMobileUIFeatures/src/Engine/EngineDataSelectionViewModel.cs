@@ -174,7 +174,7 @@ namespace VesselViewMobile.UI.Features.Engine
             {
                 // The new id is one past the highest stored id. For example, ids 1, 2 and 5 give
                 // 6.
-                int newId = _sensorPages.Max(x => x.PageId) + 1;
+                int newId = _sensorPages.Select(x => x.PageId).DefaultIfEmpty(0).Max() + 1;
                 _pageId = newId;
                 // A new page starts with RPM, coolant temperature and battery already selected.
                 SensorPage newPage = new SensorPage() { PageId = _pageId, Title = AppResources.MyData };
@@ -283,7 +283,7 @@ namespace VesselViewMobile.UI.Features.Engine
         {
             EngineSensorItem item = o as EngineSensorItem;
 
-            if (item == null || !item.Enabled)
+            if (item == null || !item.Enabled || _currentSensorPage == null)
                 return;
 
 
@@ -323,6 +323,9 @@ namespace VesselViewMobile.UI.Features.Engine
         /// </summary>
         public void SaveActiveSensors(bool sendUpdateMessage)
         {
+            if (_currentSensorPage == null)
+                return;
+
             List<OptionalSensors> activeList = new List<OptionalSensors>();
 
             foreach (EngineSensorItem o in Options.Where(x => x.Checked))
