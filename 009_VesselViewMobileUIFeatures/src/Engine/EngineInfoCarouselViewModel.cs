@@ -373,7 +373,7 @@ namespace VesselViewMobile.UI.Features.Engine
                 Pages.Remove(vm);
                 // After removing a sensor page, an absent add page gives -1 and is reinserted just
                 // before the detail page. Example: [s1, s2, detail] becomes [s1, s2, add, detail].
-                if (Pages.IndexOf(_addPageVm) < 1)
+                if (Pages.IndexOf(_addPageVm) < 0)
                 {
                     Pages.Insert(Pages.Count - 1, _addPageVm);
                 }
