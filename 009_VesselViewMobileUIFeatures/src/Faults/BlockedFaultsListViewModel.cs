@@ -243,7 +243,6 @@ namespace VesselViewMobile.UI.Features.Faults
             catch (Exception ex)
             {
                 SystemLog.Instance.Error("SavedFaultsListViewModel.RefreshFaultData() msg: " + ex.Message);
-                throw;
             }
         }
         /// <summary>

@@ -288,9 +288,8 @@ namespace VesselViewMobile.UI.Features.Faults
             {
                 SystemLog.Instance.Error(
                     $"{nameof(SavedFaultsListViewModel)}.{nameof(RefreshFaultData)}() msg: {e.Message}");
-                // The exception is rethrown, so OnRefreshCommandExecute stops before
-                // GetSavedFaults and IsRefreshing stays true.
-                throw;
+                // The exception is only logged, so OnRefreshCommandExecute still reloads the
+                // saved faults and resets IsRefreshing.
             }
 
         }
