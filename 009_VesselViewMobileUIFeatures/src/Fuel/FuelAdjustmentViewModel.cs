@@ -165,6 +165,7 @@ namespace VesselViewMobile.UI.Features.Fuel
         private void Page_Appearing(object sender, EventArgs e)
         {
             SubscribeToMessages();
+            _subtract = false;
             GetCurrentEngineData();
             Operation = ADDITION;
             ShowOperation = true;
@@ -332,6 +333,7 @@ namespace VesselViewMobile.UI.Features.Fuel
             try
             {
                 _subtract = false;
+                CalculateAdjustment();
                 Operation = ADDITION;
                 ShowOperation = true;
             }
@@ -360,6 +362,7 @@ namespace VesselViewMobile.UI.Features.Fuel
                 // bound views refresh even when it was already shown.
                 ShowOperation = false;
                 _subtract = true;
+                CalculateAdjustment();
                 Operation = SUBTRACTION;
                 ShowOperation = true;
             }
