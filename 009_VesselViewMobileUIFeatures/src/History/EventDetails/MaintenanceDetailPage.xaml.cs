@@ -25,11 +25,11 @@ namespace VesselViewMobile.UI.Features.History.EventDetails
             InitializeComponent();
             EditButton.Command = new Command(async () =>
             {
-                // DateTimeOffset.DateTime has Unspecified kind, which ToLocalTime treats as UTC.
+                // LocalDateTime applies the stored offset and gives the local clock time.
                 MaintenanceEditViewModel viewModel = new MaintenanceEditViewModel()
                 {
                 LogEntry = log,
-				EditableDate = log.DateOfService.DateTime.ToLocalTime(),
+				EditableDate = log.DateOfService.LocalDateTime,
                 EditableHours = log.HoursAtService.ToString(),
                 EditableNotes = log.Notes
                 };
