@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -12,6 +13,8 @@ namespace VesselViewMobile.UI.Features.History
         /// </summary>
         public static int HEADER_HEIGHT_REQUEST = 45;
         private int _heightRequest;
+        private HistoryMonth _subscribedMonth;
+        private PropertyChangedEventHandler _monthPropertyChanged;
 
         public TimelineMonthMultiColumnView()
         {
@@ -50,6 +53,11 @@ namespace VesselViewMobile.UI.Features.History
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            if (_subscribedMonth != null)
+            {
+                _subscribedMonth.PropertyChanged -= _monthPropertyChanged;
+                _subscribedMonth = null;
+            }
             if (BindingContext == null)
             {
                 return;
@@ -92,7 +100,7 @@ namespace VesselViewMobile.UI.Features.History
                 DatesList.HeightRequest = 0;
             }
 
-            (BindingContext as HistoryMonth).PropertyChanged += (sender, args) =>
+            _monthPropertyChanged = (sender, args) =>
             {
                 if (args.PropertyName == nameof(HistoryMonth.Expanded))
                 {
@@ -108,6 +116,8 @@ namespace VesselViewMobile.UI.Features.History
                     }
                 }
             };
+            _subscribedMonth = BindingContext as HistoryMonth;
+            _subscribedMonth.PropertyChanged += _monthPropertyChanged;
         }
 
         private int CalculateHeightRequest()
