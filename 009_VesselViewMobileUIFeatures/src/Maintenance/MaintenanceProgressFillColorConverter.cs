@@ -14,7 +14,7 @@ namespace VesselViewMobile.UI.Features.Maintenance
 
             // A null or non-integer value parses as 0 and gets the red colour; decimals like
             // "12.5" also fail to parse and fall to 0.
-            int.TryParse(value.ToString(),out var cellValue);
+            int.TryParse(value?.ToString(),out var cellValue);
             if (cellValue <= 10)
             {
                 return VVOrange;
