@@ -323,7 +323,7 @@ namespace VesselViewMobile.UI.Features.Map
         public Command ClearMapCommand => new Command(() =>
         {
             _pins.Clear();
-            _circles.Clear();
+            _circles?.Clear();
         });
 
         public Command<TKRoute> RouteCalculationFinishedCommand => new Command<TKRoute>(r =>
@@ -733,7 +733,7 @@ namespace VesselViewMobile.UI.Features.Map
         /// </summary>
         private void CurrentPositionChanged(Position p)
         {
-            if (_currentLoc != null)
+            if (_currentLoc != null && _currentLoc.DefaultPinColor != Color.Green)
                 if (Pins.Contains(_currentLoc))
                     Pins.Remove(_currentLoc);
 
