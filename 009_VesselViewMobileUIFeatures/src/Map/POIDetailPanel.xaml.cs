@@ -25,9 +25,9 @@ namespace VesselViewMobile.UI.Features.Map
 			    MetricsManager.TrackEvent(eEventCategory.POIPin, "POI Pin Action", new System.Collections.Generic.Dictionary<string, string> { {"Action", "Navigate"}});
                 if (BindingContext is PoiPinWithPhone pin)
 				{
-					// Produces "latitude,longitude", e.g. "45.5,-122.6", using the current
+					// Produces "latitude,longitude", e.g. "45.5,-122.6", using the invariant
 					// culture's number format.
-					var latLong = $"{pin.Position.Latitude},{pin.Position.Longitude}";
+					var latLong = FormattableString.Invariant($"{pin.Position.Latitude},{pin.Position.Longitude}");
 					var locationEncoded = Uri.EscapeUriString(pin.Location);
 
 					string nativeLink;
