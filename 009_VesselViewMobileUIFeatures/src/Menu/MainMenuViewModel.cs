@@ -857,7 +857,7 @@ namespace VesselViewMobile.UI.Features.Menu
                 if ((position.Latitude != 0) && (position.Longitude != 0))
                 {
                     url =
-                        $"https://www.boat-engines.example/en/us/find-a-dealer/?latitude={position.Latitude}&longitude={position.Longitude}&q=Your%20Location";
+                        FormattableString.Invariant($"https://www.boat-engines.example/en/us/find-a-dealer/?latitude={position.Latitude}&longitude={position.Longitude}&q=Your%20Location");
                 }
             }
             catch (Exception)
