@@ -42,6 +42,12 @@ namespace VesselViewMobile.UI.Features.Module
         protected async override void OnAppearing()
         {
             base.OnAppearing();
+            if (Content == null)
+            {
+                _vm = new ConnectedModulesListViewModel();
+                BindingContext = _vm;
+                BuildUI();
+            }
             await _vm.StartScan();
         }
 
@@ -50,8 +56,8 @@ namespace VesselViewMobile.UI.Features.Module
             base.OnDisappearing();
             _vm.StopScan();
             _vm.UnsubscribeFromMessages();
-            // The content is dropped when the page disappears, but BuildUI runs only in the
-            // constructor, so returning to this same page instance shows it empty.
+            // The content is dropped when the page disappears; OnAppearing rebuilds it with a
+            // new view model when this same page instance is shown again.
             Content = null;
             GC.Collect();
         }
