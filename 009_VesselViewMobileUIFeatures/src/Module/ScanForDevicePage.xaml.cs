@@ -37,6 +37,14 @@ namespace VesselViewMobile.UI.Features.Module
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+
+            if (Content == null)
+            {
+                // OnDisappearing unsubscribed the old view model; a new one subscribes again.
+                _vm = new ScanForDeviceViewModel();
+                BindingContext = _vm;
+                BuildUI();
+            }
             
             // Runs on every return to the page, paired with the stop in OnDisappearing.
             await _vm.StartScan();
