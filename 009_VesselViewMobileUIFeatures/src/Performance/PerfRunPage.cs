@@ -30,6 +30,14 @@ namespace VesselViewMobile.UI.Features.Performance
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            if (Content == null)
+            {
+                // StopPerformance in OnDisappearing dropped the GPS subscription; a new view model
+                // subscribes again and keeps the chosen target speed.
+                _vm = new PerfRunViewModel { SpeedThreshold = _vm.SpeedThreshold };
+                BindingContext = _vm;
+                BuildUI();
+            }
             MetricsManager.TrackEvent(eEventCategory.Performance, "Performance Page");
             var loc = DependencyService.Get<ILocationService>();
             if (!loc.IsLocationStarted)
