@@ -108,9 +108,9 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
             var latitude = dealer.Latitude;
             var longitude = dealer.Longitude;
 
-            // Uses current-culture formatting; in cultures that use a decimal comma, "12,5" would
-            // make the coordinate pair ambiguous.
-            string locationParam = String.Format("{0},{1}", latitude, longitude);
+            // Uses invariant-culture formatting so the decimal separator is always a dot and the
+            // comma only separates the coordinate pair.
+            string locationParam = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", latitude, longitude);
             string queryParam = "";
             string url;
 

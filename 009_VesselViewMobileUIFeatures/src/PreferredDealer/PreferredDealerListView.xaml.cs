@@ -140,7 +140,7 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
             var tapGesteru = (TapGestureRecognizer)((Image)sender).GestureRecognizers[0];
             DisplayDealer dealer = (DisplayDealer)tapGesteru.CommandParameter;
             // Example: latitude 12.5 and longitude -3.25 give "12.5,-3.25".
-            var coordsStr = $"{dealer.Latitude},{dealer.Longitude}";
+            var coordsStr = FormattableString.Invariant($"{dealer.Latitude},{dealer.Longitude}");
             var address = Uri.EscapeUriString(dealer.DisplayAddress);
 
             string url;
