@@ -13,6 +13,7 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
     public class DealerListPage : ContentPage
     {
         private readonly DealerListViewModel _vm;
+        private bool _returningFromDetail;
 
         public DealerListPage(DealerListViewModel vm)
         {
@@ -41,8 +42,9 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
             }
 
             // Returning from the detail page leaves the list as it was, with no refresh.
-            if (Navigation.NavigationStack.Last() is DealerDetailPage)
+            if (_returningFromDetail)
             {
+                _returningFromDetail = false;
                 return;
             }
 
@@ -57,6 +59,7 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
             // no rebuild.
             if (page is ContentPage contentPage && contentPage.Content is DealerDetailView)
             {
+                _returningFromDetail = true;
                 return;
             }
 
