@@ -107,7 +107,7 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
         {
             var tapped = (TapGestureRecognizer)((Image)sender).GestureRecognizers[0];
             var displayDealerDirections = (DisplayDealer)tapped.CommandParameter;
-            var loc = string.Format("{0},{1}", displayDealerDirections.Latitude, displayDealerDirections.Longitude);
+            var loc = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", displayDealerDirections.Latitude, displayDealerDirections.Longitude);
             // drivemode is always empty here, so the Android query always uses the coordinates.
             // For example, 43.1 and -88.2 give "geo:0,0?q=43.1,-88.2(Name)".
             var drivemode = "";
@@ -167,8 +167,9 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
             // "Yes" stores contact permission on the record that was just saved. "No" leaves it as
             // created.
             ModalAlertPage popup = new ModalAlertPage(" ", string.Format(Globalization.Resx.AppResources.AllowDealerToContactYou, dealer.Name),
-                            Globalization.Resx.AppResources.Yes, () => {
+                            Globalization.Resx.AppResources.Yes, async () => {
                                 preferredDealer.SetContactPermission(true);
+                                await DependencyService.Get<Core.Cloud.ISyncService>().SyncPreferredDealers(false);
                             }, Globalization.Resx.AppResources.No);
             await PopupNavigation.Instance.PushAsync(popup);
             await DependencyService.Get<Core.Cloud.ISyncService>().SyncPreferredDealers(false);
@@ -190,8 +191,8 @@ namespace VesselViewMobile.UI.Features.PreferredDealer
                                 preferredDealer.SetIsSynced(false);
                                 dealer.IsPreferredDealer = false;
                                 MessagingCenter.Send<ContentView, string>(this, "PREFERRED_DEALER_UPDATE", dealer.Id);
+                                await DependencyService.Get<Core.Cloud.ISyncService>().SyncPreferredDealers(false);
                             }, Globalization.Resx.AppResources.Cancel));
-            await DependencyService.Get<Core.Cloud.ISyncService>().SyncPreferredDealers(false);
         }
     }
 }
