@@ -443,6 +443,7 @@ namespace VesselViewMobile.UI.Features.Speed
             locService.ResetPeakSpeed();
             locService.ResetAverageSpeed();
             PeakSpeed = "0";
+            _peakSpeedMph = "0";
             AverageSpeed = "0";
             // An empty string makes HasRPM false, which hides the RPM at peak.
             RPMAtPeak = "";
