@@ -25,6 +25,14 @@ namespace VesselViewMobile.UI.Features.Speed
         {
             base.OnAppearing();
 
+            if (Content == null)
+            {
+                _vm = BindingContext as SpeedInfoViewModel;
+                // The first load's x:Names are still registered on the page; a second load would throw.
+                ClearValue(NameScope.NameScopeProperty);
+                InitializeComponent();
+            }
+
             MetricsManager.TrackEvent(eEventCategory.Page, "Moment Page", new Dictionary<string, string>()
             {
                 { "Type", "Speed" }
