@@ -55,11 +55,13 @@ namespace VesselViewMobile.UI.Controls.Common
 
         private async Task TapCommand()
         {
+            var acquired = false;
             try
             {
                 if (_canExecute)
                 {
                     _canExecute = false;
+                    acquired = true;
                     // Taken on each tap, so the colour restored is the one in force when that tap
                     // began.
                     _ogColor = BackgroundColor;
@@ -83,13 +85,16 @@ namespace VesselViewMobile.UI.Controls.Common
             }
             finally
             {
-                // Runs for rejected taps too; the flag clears 500 ms after the animation and
-                // command finish, so roughly 650 ms after an accepted tap.
-                await Task.Run(async () =>
+                // Runs only for the tap that took the lock; the flag clears 500 ms after the
+                // animation and command finish, so roughly 650 ms after an accepted tap.
+                if (acquired)
                 {
-                    await Task.Delay(500);
-                    _canExecute = true;
-                });
+                    await Task.Run(async () =>
+                    {
+                        await Task.Delay(500);
+                        _canExecute = true;
+                    });
+                }
             }
         }
 
