@@ -587,16 +587,25 @@ namespace XamSvg
 
 			if (!cancel.IsCancellationRequested && result != null)
 			{
-				// The state drawables are assigned before SetImageDrawable. That call ends in
-				// ConfigureBounds, which sizes the selected and disabled drawables only if they
-				// are already set.
-				ImageDisabledDrawable = result.Item3;
-				ImageSelectedDrawable = result.Item2;
-				var shouldRequestLayout = SetImageDrawable(result.Item1);
-				// The direction is pushed again here because the new drawables were created
-				// without it.
-				UpdateLayoutDirection();
-				InvalidateIfNeeded(shouldRequestLayout, cancel);
+				Action install = () =>
+				{
+					if (cancel.IsCancellationRequested)
+						return;
+					// The state drawables are assigned before SetImageDrawable. That call ends in
+					// ConfigureBounds, which sizes the selected and disabled drawables only if they
+					// are already set.
+					ImageDisabledDrawable = result.Item3;
+					ImageSelectedDrawable = result.Item2;
+					var shouldRequestLayout = SetImageDrawable(result.Item1);
+					// The direction is pushed again here because the new drawables were created
+					// without it.
+					UpdateLayoutDirection();
+					InvalidateIfNeeded(shouldRequestLayout, cancel);
+				};
+				if (Looper.MyLooper() == Looper.MainLooper)
+					install();
+				else
+					Post(install);
 			}
 		}
 

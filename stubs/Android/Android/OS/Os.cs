@@ -1,5 +1,5 @@
 // Stand-in for Android.OS (Mono.Android): the device build, the process, storage folders and the
-// vibrator of the phone this machine plays (Android 13, API 33).
+// vibrator and the UI thread's looper of the phone this machine plays (Android 13, API 33).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +34,14 @@ namespace Android.OS
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
             public static string Release => "13";
         }
+    }
+
+    /// <summary>A thread's message loop; only the UI thread (the host's main looper) has one.</summary>
+    public class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
+
+        public static Looper MyLooper() => Xamarin.Forms.Platform.Android.MainLooper.IsMainThread ? MainLooper : null;
     }
 
     public static class Process
