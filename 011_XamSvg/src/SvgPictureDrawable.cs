@@ -124,15 +124,15 @@ namespace XamSvg
 
 			int checkpoint = canvas.Save();
 
-			// Mirroring flips horizontally about the bounds width: x becomes width minus x.
+			// Mirroring flips horizontally about the bounds: x becomes left plus right minus x.
 			if (isMirrored)
 			{
 				this.matrix.Reset();
-				this.matrix.PostTranslate((float)lastBound.Width(), 0);
+				this.matrix.PostTranslate((float)(lastBound.Left + lastBound.Right), 0);
 				this.matrix.PreScale(-1, 1);
-				// Setting the canvas matrix replaces any transform the caller had already applied;
+				// The flip is combined with any transform the caller had already applied;
 				// RestoreToCount below puts it back.
-				canvas.Matrix = this.matrix;
+				canvas.Concat(this.matrix);
 			}
 
 			// Below API 28 a hardware canvas does not render Picture commands, so the picture is

@@ -109,6 +109,9 @@ namespace Android.Graphics
             }
         }
 
+        /// <summary>Applies the matrix before the current transform; only its translation is kept.</summary>
+        public void Concat(Matrix matrix) => Translate(matrix?.C ?? 0, matrix?.F ?? 0);
+
         public void DrawColor(Color color)
         {
         }
