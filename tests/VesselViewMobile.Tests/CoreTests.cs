@@ -80,7 +80,7 @@ namespace VesselViewMobile.Tests
         }
 
         /// <summary>
-        /// Stands for the engine page (part 009, not built yet): once the engine service has set
+        /// Stands for the engine page: once the engine service has set
         /// up the data channels, the page reports that it has set itself up, and the engine
         /// service then turns broadcasting and the fault service on.
         /// </summary>

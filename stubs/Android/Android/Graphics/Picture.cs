@@ -1,5 +1,5 @@
 // Stand-in for Android.Graphics' Picture, RectF and ColorFilter, and the Canvas, Paint, Matrix, Rect,
-// Bitmap and Color members the SVG views (011) call. Drawing is the renderer's business: a Picture
+// Bitmap and Color members the SVG views (XamSvg.Droid) call. Drawing is the renderer's business: a Picture
 // records nothing and drawing it leaves the pixels as they are.
 using System;
 

@@ -1,6 +1,6 @@
-// Stand-in for the Android.Views members custom views (011/012) use: measuring, size changes,
-// pressed/selected/enabled state, padding, layout direction, gravity, clicks and touch, and the
-// drawables a view shows. Drawing is the renderer's business and is not rebuilt.
+// Stand-in for the Android.Views members custom views (XamSvg.Droid, XamSvg.XamForms.Droid) use:
+// measuring, size changes, pressed/selected/enabled state, padding, layout direction, gravity, clicks
+// and touch, and the drawables a view shows. Drawing is the renderer's business and is not rebuilt.
 using System;
 using System.Collections.Generic;
 using Android.Content;

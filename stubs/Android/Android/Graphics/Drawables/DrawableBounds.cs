@@ -1,4 +1,4 @@
-// Stand-in for the Android.Graphics.Drawables.Drawable members custom drawables (011) use: bounds,
+// Stand-in for the Android.Graphics.Drawables.Drawable members custom drawables (XamSvg.Droid) use: bounds,
 // state, intrinsic size and the callback to the view that shows the drawable. Drawing is the
 // renderer's business.
 using System;
