@@ -39,7 +39,7 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 			// The moment's Id is copied to RealmId, so the server record stays tied to the local
 			// one. MomentType is sent as the enum's integer value, so renumbering the enum changes
 			// what is sent.
-			var foo = new FishMomentViewModel()
+			return new FishMomentViewModel()
 			{
 				Description = fish.Description,
 				FishSize = fish.FishSize,
@@ -53,7 +53,6 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 				TimeStamp = fish.TimeStamp.DateTime,
 				LastModifiedDate = fish.LastModifiedDate
 			};
-			return foo;
 		}
 		#endregion
 
@@ -78,7 +77,7 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 
 		public static GeoMomentViewModel MapToViewModel(this IMoment geo)
 		{
-			var foo = new GeoMomentViewModel()
+			return new GeoMomentViewModel()
 			{
 				Description = geo.Description,
 				ImagePath = geo.ImagePath,
@@ -90,7 +89,6 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 				TimeStamp = geo.TimeStamp.DateTime,
 				LastModifiedDate = geo.LastModifiedDate
 			};
-			return foo;
 		}
 		#endregion
 
@@ -110,7 +108,7 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 
 		public static HazardMomentViewModel MapToViewModel(this IHazardMoment haz)
 		{
-			var foo = new HazardMomentViewModel()
+			return new HazardMomentViewModel()
 			{
 				Description = haz.Description,
 				ImagePath = haz.ImagePath,
@@ -124,7 +122,6 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 				BuoyText = haz.BuoyText,
 				LastModifiedDate = haz.LastModifiedDate
 			};
-			return foo;
 		}
 		#endregion
 
@@ -144,7 +141,7 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 
 		public static PhotoMomentViewModel MapToViewModel(this IPhotoMoment photo)
 		{
-			var foo = new PhotoMomentViewModel()
+			return new PhotoMomentViewModel()
 			{
 				Description = photo.Description,
 				ImagePath = photo.ImagePath,
@@ -157,7 +154,6 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 				Tags = photo.Tags, 
 				LastModifiedDate = photo.LastModifiedDate
 			};
-			return foo;
 		}
 		#endregion
 
@@ -177,7 +173,7 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 
 		public static SpeedMomentViewModel MapToViewModel(this ISpeedMoment speed)
 		{
-			var foo = new SpeedMomentViewModel()
+			return new SpeedMomentViewModel()
 			{
 				Description = speed.Description,
 				ImagePath = speed.ImagePath,
@@ -191,7 +187,6 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 				RPMAtPeakSpeed = speed.RPMAtPeakSpeed,
 				LastModifiedDate = speed.LastModifiedDate
 			};
-			return foo;
 		}
 		#endregion
 
@@ -215,7 +210,7 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 		/// </summary>
 		public static FuelMomentViewModel MapToViewModel(this IFuelMoment fuel)
 		{
-			var foo = new FuelMomentViewModel()
+			return new FuelMomentViewModel()
 			{
 				Description = fuel.Description,
 				ImagePath = fuel.ImagePath,
@@ -231,7 +226,6 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 				BoatProfileId = fuel.CloudBoatProfileId ,
 				LastModifiedDate = fuel.LastModifiedDate
 			};
-			return foo;
 		}
 		#endregion
 	}

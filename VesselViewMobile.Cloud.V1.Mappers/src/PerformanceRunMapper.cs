@@ -14,7 +14,7 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 		/// </summary>
 		public static PerformanceRunViewModel MapToViewModel(this IPerformanceRun run)
 		{
-			var foo = new PerformanceRunViewModel()
+			return new PerformanceRunViewModel()
 			{
 				UserId = run.UserId, 
 				IsDeleted = run.IsDeleted, 
@@ -27,8 +27,6 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 				Time = run.Time, 
 				LastModifiedDate = run.LastModifiedDate
 			};
-
-			return foo;
 		}
 
 		/// <summary>
