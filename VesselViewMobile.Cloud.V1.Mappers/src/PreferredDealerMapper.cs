@@ -10,36 +10,36 @@ namespace VesselViewMobile.Cloud.V1.Mappers
 		/// <summary>
 		/// The dealer Id fills both RealmId and DealerId.
 		/// </summary>
-		public static PreferredDealerViewModel MapToViewModel(this IPreferredDealer _dealer)
+		public static PreferredDealerViewModel MapToViewModel(this IPreferredDealer dealer)
 		{
             return new PreferredDealerViewModel
             {
-                RealmId = _dealer.Id,
-                DealerId = _dealer.Id,
-                Address = _dealer.Address,
-                City = _dealer.City,
-                Country = _dealer.Country,
-                Latitude = (decimal)_dealer.Latitude,
-                Longitude = (decimal)_dealer.Longitude,
-                Name = _dealer.Name,
-                Phone = _dealer.Phone,
-                Postal = _dealer.Postal,
-                State = _dealer.State,
-                Url = _dealer.Url,
-                ContactPermission = _dealer.ContactPermission,
-                IsDeleted = _dealer.IsDeleted,
-                LastModifiedDate = _dealer.LastModifiedDate
+                RealmId = dealer.Id,
+                DealerId = dealer.Id,
+                Address = dealer.Address,
+                City = dealer.City,
+                Country = dealer.Country,
+                Latitude = (decimal)dealer.Latitude,
+                Longitude = (decimal)dealer.Longitude,
+                Name = dealer.Name,
+                Phone = dealer.Phone,
+                Postal = dealer.Postal,
+                State = dealer.State,
+                Url = dealer.Url,
+                ContactPermission = dealer.ContactPermission,
+                IsDeleted = dealer.IsDeleted,
+                LastModifiedDate = dealer.LastModifiedDate
             };
         }
 
 		/// <summary>
 		/// A null list throws on the loop; an empty list gives an empty result.
 		/// </summary>
-		public static List<PreferredDealerViewModel> MapToViewModel(this List<IPreferredDealer> _dealers)
+		public static List<PreferredDealerViewModel> MapToViewModel(this List<IPreferredDealer> dealers)
 		{
 			var response = new List<PreferredDealerViewModel>();
 
-			foreach (var d in _dealers)
+			foreach (var d in dealers)
 			{
 				response.Add(d.MapToViewModel());
 			}
