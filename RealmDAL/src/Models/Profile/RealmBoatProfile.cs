@@ -151,25 +151,25 @@ namespace RealmDAL.Models.Profile
             var maintRepo = new RealmRepository<RealmMaintenanceLogEntry>();
             // Children are removed first because they are found through this.Id, which cannot be
             // read once the profile itself is removed.
-            foreach (var fault in maintRepo.FindBy(f => f.ProfileId == this.Id))
-                fault.Remove();
+            foreach (var logEntry in maintRepo.FindBy(f => f.ProfileId == this.Id))
+                logEntry.Remove();
 
             var engInfoRepo = new RealmRepository<RealmEngineInfo>();
-            foreach (var fault in engInfoRepo.FindBy(f => f.ProfileId == this.Id))
-                fault.Remove();
+            foreach (var engine in engInfoRepo.FindBy(f => f.ProfileId == this.Id))
+                engine.Remove();
 
             var moduleRepo = new RealmRepository<RealmModuleData>();
-            foreach (var fault in moduleRepo.FindBy(f => f.ProfileId == this.Id))
-                fault.Remove();
+            foreach (var module in moduleRepo.FindBy(f => f.ProfileId == this.Id))
+                module.Remove();
 
             var perfRepo = new RealmRepository<RealmPerformanceRun>();
-            foreach (var fault in perfRepo.FindBy(f => f.ProfileId == this.Id))
-                fault.Remove();
+            foreach (var run in perfRepo.FindBy(f => f.ProfileId == this.Id))
+                run.Remove();
 
             var fuelMomentRepo = new RealmRepository<RealmFuelMoment>();
             // Fuel moments link to the profile through RealmBoatProfileId rather than ProfileId.
-            foreach (var fault in fuelMomentRepo.FindBy(f => f.RealmBoatProfileId == this.Id))
-                fault.Remove();
+            foreach (var moment in fuelMomentRepo.FindBy(f => f.RealmBoatProfileId == this.Id))
+                moment.Remove();
 
             // After this call the object is no longer managed, and its properties must not be
             // read.
