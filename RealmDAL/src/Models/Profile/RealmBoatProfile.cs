@@ -91,9 +91,9 @@ namespace RealmDAL.Models.Profile
         {
             get
             {
-                var moduleRepo = new RealmRepository<RealmDAL.Models.Profile.RealmEngineInfo>();
+                var engineRepo = new RealmRepository<RealmDAL.Models.Profile.RealmEngineInfo>();
 
-                return moduleRepo
+                return engineRepo
                     .FindBy(ei => ei.ProfileId == Id)
                     .Any(eng => eng.Runtime > 0);
             }
