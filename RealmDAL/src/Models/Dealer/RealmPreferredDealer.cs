@@ -74,9 +74,7 @@ namespace RealmDAL.Models.Dealer
                 this.IsSynced = false;
                 // The edit time is stored as UTC ticks so times from different devices and time
                 // zones compare directly.
-                var datetime = DateTime.Now;
-                datetime = datetime.ToUniversalTime();
-                this.LastModifiedDate = datetime.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
 
@@ -141,9 +139,7 @@ namespace RealmDAL.Models.Dealer
             this.Realm.Write(() =>
             {
                 this.UserId = value;
-                var datetime = DateTime.Now;
-                datetime = datetime.ToUniversalTime();
-                this.LastModifiedDate = datetime.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
             MessagingCenter.Send<RealmPreferredDealer, string>(this, "PreferredDealerUpdated", this.Id);
         }
@@ -153,9 +149,7 @@ namespace RealmDAL.Models.Dealer
             this.Realm.Write(() =>
             {
                 this.IsDeleted = value;
-                var datetime = DateTime.Now;
-                datetime = datetime.ToUniversalTime();
-                this.LastModifiedDate = datetime.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
 
             MessagingCenter.Send<RealmPreferredDealer, string>(this, "PreferredDealerUpdated", this.Id);
@@ -169,9 +163,7 @@ namespace RealmDAL.Models.Dealer
             this.Realm.Write(() =>
             {
                 this.IsSynced = value;
-                var datetime = DateTime.Now;
-                datetime = datetime.ToUniversalTime();
-                this.LastModifiedDate = datetime.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
 
             MessagingCenter.Send<RealmPreferredDealer, string>(this, "PreferredDealerUpdated", this.Id);

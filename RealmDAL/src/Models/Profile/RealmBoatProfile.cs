@@ -187,8 +187,7 @@ namespace RealmDAL.Models.Profile
                 ActiveSensors = activeSensors;
 
                 // Set the Date Properties
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -201,8 +200,7 @@ namespace RealmDAL.Models.Profile
                 BoatHouseBulletinTopSpeed = topSpeed;
                 BoatHouseBulletinTopSpeedRPM = topSpeedRPM;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -212,8 +210,7 @@ namespace RealmDAL.Models.Profile
             {
                 FuelOnboard = fuel;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -224,8 +221,7 @@ namespace RealmDAL.Models.Profile
             {
                 FuelRemaining = fuel;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -236,8 +232,7 @@ namespace RealmDAL.Models.Profile
             {
                 FuelUsed = fuel;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -248,8 +243,7 @@ namespace RealmDAL.Models.Profile
             {
                 OfflineFuel = fuel;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -260,8 +254,7 @@ namespace RealmDAL.Models.Profile
             {
                 FuelUsedResetPending = resetPending;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -272,8 +265,7 @@ namespace RealmDAL.Models.Profile
             {
                 IsOfflineFuelAdded = fuelAdded;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -284,8 +276,7 @@ namespace RealmDAL.Models.Profile
             {
                 AverageFuelFlow = fuelFlow;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -296,8 +287,7 @@ namespace RealmDAL.Models.Profile
             {
                 BoatName = name;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -307,8 +297,7 @@ namespace RealmDAL.Models.Profile
             Realm.Write(() =>
             {
                 NumberOfEngines = engines;
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -319,8 +308,7 @@ namespace RealmDAL.Models.Profile
             {
                 ModuleId = moduleId;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
                 IsSynced = false;
             });
         }
@@ -516,8 +504,7 @@ namespace RealmDAL.Models.Profile
             {
                 UserId = value;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
         /// <summary>
@@ -530,8 +517,7 @@ namespace RealmDAL.Models.Profile
             {
                 IsDeleted = value;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
 
             // Deleting the lot owned objects when this one is deleted.
@@ -584,8 +570,7 @@ namespace RealmDAL.Models.Profile
             {
                 IsSynced = value;
 
-                var ticks = DateTime.Now.ToUniversalTime();
-                LastModifiedDate = ticks.Ticks;
+                LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
 

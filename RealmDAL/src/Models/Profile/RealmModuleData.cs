@@ -101,9 +101,7 @@ namespace RealmDAL.Models.Profile
                 this.UserId = value;
                 // Ticks of the current UTC time. For example, midnight UTC on 1 Jan 2020 is
                 // 637134336000000000.
-                var date = DateTime.Now;
-                date = date.ToUniversalTime();
-                this.LastModifiedDate = date.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
 
@@ -116,9 +114,7 @@ namespace RealmDAL.Models.Profile
             Realm.Write(() =>
             {
                 this.IsDeleted = value;
-                var date = DateTime.Now;
-                date = date.ToUniversalTime();
-                this.LastModifiedDate = date.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
 
@@ -131,9 +127,7 @@ namespace RealmDAL.Models.Profile
             Realm.Write(() =>
             {
                 this.IsSynced = value;
-                var date = DateTime.Now;
-                date = date.ToUniversalTime();
-                this.LastModifiedDate = date.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
 

@@ -80,9 +80,7 @@ namespace RealmDAL.Models.Profile.Maintenance
             Realm.Write(() =>
             {
                 this.UserId = value;
-                var date = DateTime.Now;
-                date = date.ToUniversalTime();
-                this.LastModifiedDate = date.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
 
@@ -95,9 +93,7 @@ namespace RealmDAL.Models.Profile.Maintenance
             Realm.Write(() =>
             {
                 this.IsDeleted = value;
-                var date = DateTime.Now;
-                date = date.ToUniversalTime();
-                this.LastModifiedDate = date.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
 
@@ -113,9 +109,7 @@ namespace RealmDAL.Models.Profile.Maintenance
                 this.IsSynced = value;
                 // Marking an item as synced also moves LastModifiedDate to now, so the stored time
                 // is later than the cloud's time.
-                var date = DateTime.Now;
-                date = date.ToUniversalTime();
-                this.LastModifiedDate = date.Ticks;
+                this.LastModifiedDate = DateTime.Now.ToUniversalTime().Ticks;
             });
         }
 
