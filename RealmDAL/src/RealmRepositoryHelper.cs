@@ -320,7 +320,7 @@ namespace RealmDAL
         /// </summary>
         public IMasterChecklist GetChecklistByName(string checklistName)
         {
-            return new RealmRepository<RealmMasterChecklist>().FindBy(n => n.Name == checklistName && !n.IsDeleted).FirstOrDefault() as IMasterChecklist;
+            return new RealmRepository<RealmMasterChecklist>().FindBy(n => n.Name == checklistName && !n.IsDeleted).FirstOrDefault();
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace VesselViewMobile.Cloud.V1.Mappers
                 DateOfService = log.DateOfService.DateTime,
                 DealerName = log.DealerName,
                 EngineId = log.EngineId,
-                HoursAtService = (decimal)log.HoursAtService,
+                HoursAtService = log.HoursAtService,
                 IsDeleted = log.IsDeleted,
                 RealmBoatProfileId = log.ProfileId,
                 Notes = log.Notes,

@@ -50,8 +50,7 @@ namespace VesselViewMobile.Shared.Data
 
             if (typeof(K) == typeof(DateTime))
             {
-                // Boxing to object lets a generic K reach Convert.ToDateTime.
-                DateTime DATE_TIME = Convert.ToDateTime((object)key);
+                DateTime DATE_TIME = Convert.ToDateTime(key);
                 KeyViewDate = DATE_TIME.ToString(DeviceTimeFormat);
             }
 

@@ -48,7 +48,7 @@ namespace RealmDAL.Models.ConnectedModules
             {
                 _repo = new RealmRepository<RealmDeviceInfo>();
             }
-            _repo.Save(this as RealmDeviceInfo);
+            _repo.Save(this);
         }
 
         public void Remove()
@@ -57,7 +57,7 @@ namespace RealmDAL.Models.ConnectedModules
             {
                 _repo = new RealmRepository<RealmDeviceInfo>();
             }
-            _repo.Remove(this as RealmDeviceInfo);
+            _repo.Remove(this);
         }
 
         private void EstimateRSSIDistance()
