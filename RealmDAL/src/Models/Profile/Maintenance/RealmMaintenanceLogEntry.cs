@@ -155,10 +155,10 @@ namespace RealmDAL.Models.Profile.Maintenance
                 else
                 {
                     var factory = new RealmObjectFactory();
-                    var subrecord = factory.CreateItemLogEntry(this, itemlog.Replaced, itemlog.Inspected,
+                    var newRecord = factory.CreateItemLogEntry(this, itemlog.Replaced, itemlog.Inspected,
                         itemlog.MaintenanceItemType, userId, DateTime.Now.ToUniversalTime().Ticks);
-                    subrecord.SetDataFromCloud(userId, itemlog);
-                    subrecord.Save();
+                    newRecord.SetDataFromCloud(userId, itemlog);
+                    newRecord.Save();
                 }
             }
         }
