@@ -64,9 +64,7 @@ namespace RealmDAL.Models.ConnectedModules
         {
             // Log-distance estimate with -54 as the strength at one unit and 25 as ten times the
             // path-loss exponent of 2.5. Example: RSSI -79 gives 10^1 = 10; RSSI -54 gives 1.
-            double mDistance = Math.Pow(10, (RSSI - -54d) / (-25d));
-
-            Distance = mDistance;
+            Distance = Math.Pow(10, (RSSI - -54d) / (-25d));
         }
 
         [Preserve]
