@@ -48,7 +48,7 @@ namespace RealmDAL.Models.ConnectedModules
             {
                 _repo = new RealmRepository<RealmDeviceInfo>();
             }
-            _repo.Save(this as RealmDeviceInfo);
+            _repo.Save(this);
         }
 
         public void Remove()
@@ -57,16 +57,14 @@ namespace RealmDAL.Models.ConnectedModules
             {
                 _repo = new RealmRepository<RealmDeviceInfo>();
             }
-            _repo.Remove(this as RealmDeviceInfo);
+            _repo.Remove(this);
         }
 
         private void EstimateRSSIDistance()
         {
             // Log-distance estimate with -54 as the strength at one unit and 25 as ten times the
             // path-loss exponent of 2.5. Example: RSSI -79 gives 10^1 = 10; RSSI -54 gives 1.
-            double mDistance = Math.Pow(10, (RSSI - -54d) / (-25d));
-
-            Distance = mDistance;
+            Distance = Math.Pow(10, (RSSI - -54d) / (-25d));
         }
 
         [Preserve]
