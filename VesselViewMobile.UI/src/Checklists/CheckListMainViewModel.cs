@@ -108,8 +108,7 @@ namespace VesselViewMobile.UI.Features.Checklists
             /// Must do this here with a new instance
             /// as the task in the checklist view 
             /// will not be guaranteed to run before
-            /// this constructor. This used to correct
-            /// issue #457...
+            /// this constructor.
             /// 
             /// 
             var initialData =
