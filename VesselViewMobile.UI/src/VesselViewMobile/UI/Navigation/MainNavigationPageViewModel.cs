@@ -240,7 +240,7 @@ namespace VesselViewMobile.UI.Navigation
 
         public MainNavigationPageViewModel()
         {
-            // STEP1: Initial page setup
+            // Initial page setup
             string legalFlag = DependencyService.Get<IRepositoryHelper>().GetProperty("AcceptedLegal");
 
             // Services start only once the legal screen is not required or has already been
@@ -283,13 +283,13 @@ namespace VesselViewMobile.UI.Navigation
 
             MessagingCenter.Subscribe<IBLEService, string>(this, BLEConstants.BLE_STATE_CHANGED, (sender, arg) =>
             {
-                // STEP 4: Update the UI based on the BLE state change. Usually to show something an overlay.
+                // Update the UI based on the BLE state change. Usually to show something an overlay.
                 this.OnBleStateChanged(arg);
             });
 
             MessagingCenter.Subscribe<IEngineService, ActiveEngines>(this, BLEConstants.ENGINE_DATA_ACTIVE_ENGINES_CHANGED, (sender, payload) =>
             {
-                // STEP 7: Control the Engine data visibility based on which engines are on.
+                // Control the Engine data visibility based on which engines are on.
                 this.OnEngineActiveEngineUpdate(payload);
             });
 
