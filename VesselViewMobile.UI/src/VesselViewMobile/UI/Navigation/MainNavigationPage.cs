@@ -808,7 +808,7 @@ namespace VesselViewMobile.UI.Navigation
         /// </summary>
         public void OnEngineTapped()
         {
-            _vm.SetCurrentPage(0);
+            _vm.SetCurrentPage((int)MainViews.Engine);
         }
         public bool PlusVisible
         {
@@ -855,7 +855,7 @@ namespace VesselViewMobile.UI.Navigation
         }
         public void OnMapTapped()
         {
-            _vm.SetCurrentPage(1);
+            _vm.SetCurrentPage((int)MainViews.Map);
         }
         public ICommand HistoryTapCommand
         {
@@ -866,7 +866,7 @@ namespace VesselViewMobile.UI.Navigation
         }
         public void OnHistoryTapped()
         {
-            _vm.SetCurrentPage(2);
+            _vm.SetCurrentPage((int)MainViews.History);
         }
         public ICommand ChecklistTapCommand
         {
@@ -877,7 +877,7 @@ namespace VesselViewMobile.UI.Navigation
         }
         public void OnChecklistTapped()
         {
-            _vm.SetCurrentPage(3);
+            _vm.SetCurrentPage((int)MainViews.Checklist);
         }
 
         public ICommand PicMomentTapCommand { get; set; }
