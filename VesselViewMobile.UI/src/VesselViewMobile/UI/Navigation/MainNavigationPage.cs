@@ -605,16 +605,16 @@ namespace VesselViewMobile.UI.Navigation
                        // when closing (_delta 0.25).
                        _offset = _seconds + _delta;
 
-                        // fiftime grows from 0 to _frac while opening and shrinks from _frac to 0
+                        // openTime grows from 0 to _frac while opening and shrinks from _frac to 0
                         // while closing, so the height curve plays in reverse on close.
-                        var fiftime = 0.0;
+                        var openTime = 0.0;
                        if (_delta == _frac)
                        {
-                           fiftime = Math.Abs(_frac - _seconds);
+                           openTime = Math.Abs(_frac - _seconds);
                        }
                        if (_delta == 0)
                        {
-                           fiftime = _seconds;
+                           openTime = _seconds;
                        }
 
                         // Maps _offset to a spread between 0 and 0.25. Opening gives 0 at _offset
@@ -628,12 +628,12 @@ namespace VesselViewMobile.UI.Navigation
                         // A per-button factor between 0 and 4. For i = 0 it is (sin(-0.975) + 1) *
                         // 2, about 0.34. Later buttons get larger values and rise higher.
                         var time = ((float)Math.Sin(0.65f * (i - 1.5f)) + 1f) * 2f;
-                        // The acos argument is time * 0.5 * (fiftime / _frac) - 1. It stays within
-                        // [-1, 1] because time is at most 4 and fiftime is at most _frac.
+                        // The acos argument is time * 0.5 * (openTime / _frac) - 1. It stays within
+                        // [-1, 1] because time is at most 4 and openTime is at most _frac.
                         // sin(acos(z)) is sqrt(1 - z*z), so the lift is between 0 and 0.55.
-                        var primeTime = 0.55 * Math.Sin(Math.Acos(time * 0.5 * (fiftime / _frac) - 1));
+                        var primeTime = 0.55 * Math.Sin(Math.Acos(time * 0.5 * (openTime / _frac) - 1));
 
-                        var gravity = (float)Math.Min(0, 5 * Math.Pow(5 * (float)fiftime, 5));
+                        var gravity = (float)Math.Min(0, 5 * Math.Pow(5 * (float)openTime, 5));
 
                         // Spreads the buttons across the proportional width by index, so each
                         // button gets its own horizontal share of the fan.
