@@ -237,7 +237,7 @@ namespace VesselViewMobile.UI.Features.History
                 .Concat(GetMaintenanceLogs(DateTimeOffset.MinValue, before).Select(l => l.DateOfService.LocalDateTime))
                 .Concat(GetChecklists(DateTimeOffset.MinValue, before).Select(c => c.Date.DateTime))
                 .ToList();
-            _newestOlderEvent = olderStamps.Any() ? olderStamps.Max() : (DateTime?)null;
+            _newestOlderEvent = olderStamps.Any() ? olderStamps.Max() : null;
             HasMoreEvents = _newestOlderEvent.HasValue;
 
             AllLoadedEvents.Replace(events.OrderByDescending(e => e));

@@ -172,7 +172,7 @@ namespace VesselViewMobile.UI.Features.Module
                     // Puts the setup page under the current top page and then pops, so the user
                     // lands on setup with this screen gone from the back stack.
                     var numberOfPages = Application.Current.MainPage.Navigation.NavigationStack.Count - 1;
-                    Application.Current.MainPage.Navigation.InsertPageBefore(setupPage as Page, Application.Current.MainPage.Navigation.NavigationStack[numberOfPages]);
+                    Application.Current.MainPage.Navigation.InsertPageBefore(setupPage, Application.Current.MainPage.Navigation.NavigationStack[numberOfPages]);
                     await Application.Current.MainPage.Navigation.PopAsync();
                 }
                 else
@@ -199,7 +199,7 @@ namespace VesselViewMobile.UI.Features.Module
                 // Same swap as in the connect flow: scan page inserted below the top page, then
                 // the top is popped.
                 var numberOfPages = Application.Current.MainPage.Navigation.NavigationStack.Count - 1;
-                Application.Current.MainPage.Navigation.InsertPageBefore(scan as Page, Application.Current.MainPage.Navigation.NavigationStack[numberOfPages]);
+                Application.Current.MainPage.Navigation.InsertPageBefore(scan, Application.Current.MainPage.Navigation.NavigationStack[numberOfPages]);
                 await Application.Current.MainPage.Navigation.PopAsync();
             }
             else

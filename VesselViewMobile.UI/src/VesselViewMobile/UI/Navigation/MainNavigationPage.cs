@@ -236,9 +236,9 @@ namespace VesselViewMobile.UI.Navigation
                     if ((isCurrentPage) || _justLoggedIn)
                     {
                         // START EASY CONNECT
-                        MessagingCenter.Send((MainNavigationPage)this, "EasyConnectRunning");
+                        MessagingCenter.Send(this, "EasyConnectRunning");
                         await _vm.TryConnectToLastModule();
-                        MessagingCenter.Send((MainNavigationPage)this, "EasyConnectComplete");
+                        MessagingCenter.Send(this, "EasyConnectComplete");
                     }
                 }
             });
@@ -1025,9 +1025,9 @@ namespace VesselViewMobile.UI.Navigation
                 if ((isCurrentPage) || _justLoggedIn)
                 {
                     // START EASY CONNECT
-                    MessagingCenter.Send((MainNavigationPage)this, "EasyConnectRunning");
+                    MessagingCenter.Send(this, "EasyConnectRunning");
                     await _vm.TryConnectToLastModule();
-                    MessagingCenter.Send((MainNavigationPage)this, "EasyConnectComplete");
+                    MessagingCenter.Send(this, "EasyConnectComplete");
                     _alreadyEasyConnected = true;
                 }
             }
