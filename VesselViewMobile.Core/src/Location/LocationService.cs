@@ -269,7 +269,7 @@ namespace VesselViewMobile.Core.Location
             // Trapezoid rule: average of the two speeds in mph times hours gives miles.
             var avgSpeed = (pos.Speed + _currentGLP.Speed) / 2.0;
             var distanceinMiles = avgSpeed * timeInHours; //dur in hours
-            var distanceInKm = avgSpeed * timeInHours * 1.60934;
+            var distanceInKm = avgSpeed * timeInHours * KM_IN_MILE;
 
             CompareDistances(distanceInKm, distanceinMiles);
         }
