@@ -400,9 +400,7 @@ namespace VesselViewMobile.Core.Location
         private void CompareDistances(double newkm, double newmi)
         {
             //calculate total distance
-            var newKMdistance = _totalDistanceInMI + newmi;
-            // Despite their names, both locals hold the new total in miles.
-            var newMIdistance = newKMdistance;
+            var newMIdistance = _totalDistanceInMI + newmi;
 
             // The thresholds are given in feet and turned into miles; for example, 5280 feet adds
             // one mile.
@@ -411,14 +409,14 @@ namespace VesselViewMobile.Core.Location
             var fourthCutOff = _totalDistanceInMI + _longtDist / FEET_IN_MILE;
 
             //send messsages if needed
-            if (newKMdistance > firstCutOff)
+            if (newMIdistance > firstCutOff)
             {
                 // The threshold is measured from the current total, so this fires only when one
                 // step passes the short distance, not when the running total does.
                 MessagingCenter.Send<ILocationService, GeoLocationPosition>(this, LocationConstants.GEOLOCATION_SHORT_DISTANCE_UPDATED, _currentGLP);
 
             }
-            if (newKMdistance > fourthCutOff)
+            if (newMIdistance > fourthCutOff)
             {
                 MessagingCenter.Send<ILocationService, GeoLocationPosition>(this, LocationConstants.GEOLOCATION_LONG_DISTANCE_UPDATED, _currentGLP);
             }
@@ -427,7 +425,7 @@ namespace VesselViewMobile.Core.Location
             //results get more accurate by incrementing on km instead of miles, but it doesnt make any difference
             _totalDistanceInKM += newkm;
             // Updated last because the thresholds above are measured from the old total.
-            _totalDistanceInMI = newKMdistance;
+            _totalDistanceInMI = newMIdistance;
 
         }
         #endregion
