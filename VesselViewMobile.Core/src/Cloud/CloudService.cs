@@ -1144,14 +1144,14 @@ namespace VesselViewMobile.Core.Cloud
                     MessagingCenter.Send(this as ISyncErrorSender, SyncConstants.BOAT_PROFILE_SYNC_ERROR);
                     return profiles;
                 }
-                var pj = new PhoneInfo();
+                var phoneInfo = new PhoneInfo();
 
                 var url = $"{MERCURY_CLOUD_URL}/BoatProfileService/v1/BoatProfiles/Sync";
                 var request = new SyncBoatProfilesRequest
                 {
                     UserId = UserId,
                     Device = _deviceId,
-                    OS = pj?.Os,
+                    OS = phoneInfo?.Os,
                     Data = BoatProfileMapper.MapToBoatProfileData(boatProfiles)
                 };
 
