@@ -130,7 +130,7 @@ namespace VesselViewMobile.Core.Cloud
         {
             // This is set when local default checklists are retired because the cloud sent a named
             // one. It triggers one more full pass so that those deletions are uploaded too.
-            bool _reSyncRequired = false;
+            bool reSyncRequired = false;
             try
             {
                 MessagingCenter.Send<ISyncService>(this, SyncConstants.CHECKLISTS_SYNC_START);
@@ -210,7 +210,7 @@ namespace VesselViewMobile.Core.Cloud
                                         list.SetIsSynced(false);
                                         foreach (var item in list.MasterListItems)
                                             item.SetIsDeleted(true);
-                                        _reSyncRequired = true;
+                                        reSyncRequired = true;
                                     }
                                 }
                             }
@@ -233,7 +233,7 @@ namespace VesselViewMobile.Core.Cloud
 
             // The method recurses until a pass retires nothing. Day checklists are synced after
             // every pass. Only the final pass sends the complete and calendar refresh messages.
-            if (_reSyncRequired)
+            if (reSyncRequired)
             {
                 await SyncChecklists(forceSync);
             }

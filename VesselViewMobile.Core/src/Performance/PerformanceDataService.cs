@@ -283,7 +283,7 @@ namespace VesselViewMobile.Core.Performance
                 {
                     if (engineOn)
                     {
-                        var _locationService = DependencyService.Get<ILocationService>();
+                        var locationService = DependencyService.Get<ILocationService>();
                         // The first engine's RPM and run time pick the band; fuel flow is summed
                         // over all engines.
                         var rpmData = newData[0];
@@ -299,7 +299,7 @@ namespace VesselViewMobile.Core.Performance
                                 if (_performanceDataList[i].Rpm - 250 < rpmData.RPM &&
                                     _performanceDataList[i].Rpm + 250 >= rpmData.RPM)
                                 {
-                                    GeoLocationPosition speedData = _locationService.GetCurrentSpeedData();
+                                    GeoLocationPosition speedData = locationService.GetCurrentSpeedData();
                                     // Speed is in km/h, although the band field is named MPH.
                                     if (speedData.SpeedKph > _peakSpeed)
                                     {

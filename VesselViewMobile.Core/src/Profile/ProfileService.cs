@@ -74,14 +74,14 @@ namespace VesselViewMobile.Core.Profile
 		{
 			profile.Save();
 
-			ICloudService _cloudService = DependencyService.Get<ICloudService>();
+			ICloudService cloudService = DependencyService.Get<ICloudService>();
 			// Four engine records, positions 1 to 4, are created with one shared UTC tick
 			// timestamp; the engine setters below assume all four exist.
 			var timestamp = DateTime.Now.ToUniversalTime().Ticks;
-			_dataObjectFactory.CreateEngineInfo(profile.Id, 1, _cloudService.UserId, timestamp).Save();
-			_dataObjectFactory.CreateEngineInfo(profile.Id, 2, _cloudService.UserId, timestamp).Save();
-			_dataObjectFactory.CreateEngineInfo(profile.Id, 3, _cloudService.UserId, timestamp).Save();
-			_dataObjectFactory.CreateEngineInfo(profile.Id, 4, _cloudService.UserId, timestamp).Save();
+			_dataObjectFactory.CreateEngineInfo(profile.Id, 1, cloudService.UserId, timestamp).Save();
+			_dataObjectFactory.CreateEngineInfo(profile.Id, 2, cloudService.UserId, timestamp).Save();
+			_dataObjectFactory.CreateEngineInfo(profile.Id, 3, cloudService.UserId, timestamp).Save();
+			_dataObjectFactory.CreateEngineInfo(profile.Id, 4, cloudService.UserId, timestamp).Save();
 
 			// A new profile becomes current at once, without waiting for a device lookup.
 			_currentProfileId = profile.Id;
@@ -198,8 +198,8 @@ namespace VesselViewMobile.Core.Profile
 			// and any failure is not observed here.
 			Task.Run(async () =>
 			{
-				var _cloudService = DependencyService.Get<ICloudService>();
-				await _cloudService.CheckPushDataForUpdate();
+				var cloudService = DependencyService.Get<ICloudService>();
+				await cloudService.CheckPushDataForUpdate();
 			});
 		}
 
