@@ -18,7 +18,6 @@ using IOFileWriter = Java.IO.FileWriter;
 using IOIOException = Java.IO.IOException;
 using Application = Android.App.Application;
 using JavaSystem = Java.Lang.JavaSystem;
-using IOWriter = Java.IO.Writer;
 
 [assembly: Xamarin.Forms.Dependency(typeof(VesselViewMobile.Droid.Device.NotificationFunctions_Android))]
 
@@ -184,7 +183,7 @@ namespace VesselViewMobile.Droid.Device
                     sdkm.CreateNewFile();
                 }
                 IOFileWriter file = new IOFileWriter(sdkm, true);  //true will be same as Context.MODE_APPEND
-                IOBufferedWriter writer = new IOBufferedWriter((IOWriter)file);
+                IOBufferedWriter writer = new IOBufferedWriter(file);
                 writer.Write(logMessageTag + " " + logMessage + System.Environment.NewLine);
                 writer.Close();
 
