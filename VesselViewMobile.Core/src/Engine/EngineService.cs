@@ -357,13 +357,12 @@ namespace VesselViewMobile.Core.Engine
                 engineCalibrationIds[x] = engineInfo.CalibrationId;
             }
 
-            // Despite its name, this flag is true when some id is unusable, and being true forces
-            // a full read.
-            bool validEngineCount = IsEngineSoftwareIdsNullOrZeroOrEngineCalibrationIdsNullOrZero(engineSoftwareIds, engineCalibrationIds);
+            // Some id being unusable forces a full read.
+            bool hasUnusableId = IsEngineSoftwareIdsNullOrZeroOrEngineCalibrationIdsNullOrZero(engineSoftwareIds, engineCalibrationIds);
 
-            if ((profile != null && !profile.IsSetupComplete) || (ChangedEngines?.Changed ?? true) || validEngineCount)
+            if ((profile != null && !profile.IsSetupComplete) || (ChangedEngines?.Changed ?? true) || hasUnusableId)
             {
-                string addtlMessageMsg = (validEngineCount ? " Engine SoftwareIds or CalibrationIds are also null or zero." : "");
+                string addtlMessageMsg = (hasUnusableId ? " Engine SoftwareIds or CalibrationIds are also null or zero." : "");
                 string msg = (profile != null && profile.IsSetupComplete ? $"Engine parameters have changed! Read all engine data.{addtlMessageMsg}" : $"Profile incomplete. Read all engine data.{addtlMessageMsg}");
                 SystemLog.Instance.Info(msg);
                 try
@@ -396,9 +395,9 @@ namespace VesselViewMobile.Core.Engine
             // An id is unusable if it is blank, made only of '0' characters (such as "0000"), or
             // equal to "Failure". The result is true if any software or calibration id is
             // unusable.
-            bool validEngineCount = softwareIds.Any(t => string.IsNullOrWhiteSpace(t) || t.ToCharArray().All(c => c == '0') || t == "Failure");
-            validEngineCount |= calibrationIds.Any(t => string.IsNullOrWhiteSpace(t) || t.ToCharArray().All(c => c == '0') || t == "Failure");
-            return validEngineCount;
+            bool hasUnusableId = softwareIds.Any(t => string.IsNullOrWhiteSpace(t) || t.ToCharArray().All(c => c == '0') || t == "Failure");
+            hasUnusableId |= calibrationIds.Any(t => string.IsNullOrWhiteSpace(t) || t.ToCharArray().All(c => c == '0') || t == "Failure");
+            return hasUnusableId;
         }
 
         /// <summary>
