@@ -425,9 +425,9 @@ namespace VesselViewMobile.Core.Engine
         /// disconnects so the user can start all engines; otherwise it proceeds straight to channel
         /// setup. When all engines are active, it checks whether they changed.
         /// </summary>
-        private async Task ProcessCANCheckMessageAsync(ActiveEngineData ActiveEngineData)
+        private async Task ProcessCANCheckMessageAsync(ActiveEngineData activeEngineData)
         {
-            if (ActiveEngineData.ActiveEngines.Count < ActiveEngineData.NumberOfEngines)
+            if (activeEngineData.ActiveEngines.Count < activeEngineData.NumberOfEngines)
             {
                 IBoatProfile profile = DependencyService.Get<IProfileService>().Current;
 
