@@ -1,5 +1,5 @@
 // Stand-in for the Xamarin.Forms.Platform.Android pieces a renderer that is itself the native view
-// (a "fast" renderer, 012) and an image source handler use: IVisualElementRenderer, the tracker that
+// (a "fast" renderer, as in XamSvg.XamForms.Droid) and an image source handler use: IVisualElementRenderer, the tracker that
 // places the view at its element's bounds, PlatformEffect, IImageSourceHandler and view ids.
 using System;
 using System.ComponentModel;
