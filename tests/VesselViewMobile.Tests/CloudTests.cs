@@ -116,6 +116,7 @@ namespace VesselViewMobile.Tests
                 Assert.False(Cloud.IsUserAuthenticated);
                 Assert.Equal("", Cloud.UserId);
                 Assert.False(await Cloud.UpdateUserProfile("Nobody", "Signed-in", false));
+                Assert.Equal("", Cloud.UserProvider);
 
                 // Signing in again loads the edited profile from the server.
                 Assert.Equal((true, "success"), await Cloud.LoginAsync());

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using GenericDataAccess;
 using GenericDataAccess.Profile;
 using Newtonsoft.Json;
 using RealmDAL;
+using RealmDAL.Models.Profile.Maintenance;
 using VesselViewMobile.Core.Behaviors;
 using VesselViewMobile.Core.Bluetooth;
 using VesselViewMobile.Core.Engine;
@@ -15,12 +17,14 @@ using VesselViewMobile.Core.Faults;
 using VesselViewMobile.Core.Faults.Models;
 using VesselViewMobile.Core.Fuel;
 using VesselViewMobile.Core.Maintenance;
+using VesselViewMobile.Core.Module;
 using VesselViewMobile.Core.Performance;
 using VesselViewMobile.Core.Performance.Models;
 using VesselViewMobile.Core.Profile;
 using VesselViewMobile.Core.Reports;
 using VesselViewMobile.Core.Settings;
 using VesselViewMobile.Shared.BLE;
+using VesselViewMobile.Shared.BLE.Models;
 using VesselViewMobile.Core.Engine.Enums;
 using VesselViewMobile.Globalization.Resx;
 using VesselViewMobile.UI.Features.Engine;
@@ -278,6 +282,47 @@ namespace VesselViewMobile.Tests
             // The other engine has no log, so its belt counts from zero hours.
             var otherEngine = MaintenanceIntervalCalculator.GetAllMaintenanceIntervals(130, 2).Single(i => i.Item.ShortName == "Belt");
             Assert.Equal(0, otherEngine.InspectEngineHoursRemaining);
+
+            // An item looked at every half year (interval 50), logged today, is due in half a year.
+            var wax = new RealmMaintenanceItem { ShortName = "Hull Wax", LongName = "Hull Wax", InspectInterval = 50, ReplaceInterval = -1 };
+            wax.Save();
+            var waxed = factory.CreateMaintenanceLogEntry(DateTime.Today, "hull waxed", 130, 1, boat.Id, "", DateTime.UtcNow.Ticks);
+            waxed.Save();
+            try
+            {
+                factory.CreateItemLogEntry(waxed, false, true, "Hull Wax", "", DateTime.UtcNow.Ticks).Save();
+                var due = MaintenanceIntervalCalculator.GetAllMaintenanceIntervals(130, 1).Single(i => i.Item.ShortName == "Hull Wax");
+                Assert.Equal(182, due.InspectCalendarDaysRemaining);
+            }
+            finally
+            {
+                waxed.Remove();
+                wax.Remove();
+            }
+        }
+
+        [Fact]
+        public void AModuleTextSentOnTwoPagesIsReadWhole()
+        {
+            // 18 bytes: the first page holds the page, the command, the length and 16 of them.
+            var text = Encoding.UTF8.GetBytes("WM-SERIAL-20391-AB");
+            var first = new byte[] { 0, (byte)ModuleCommands.GetWirelessModuleSerialNumber, (byte)text.Length, 0 }.Concat(text.Take(16)).ToArray();
+            var second = new byte[] { 1 }.Concat(text.Skip(16)).ToArray();
+
+            Assert.Equal("more", ModuleDataHelper.ProcessCommand(new BLECharacteristicData { Data = first }));
+            Assert.Equal("WM-SERIAL-20391-AB", ModuleDataHelper.ProcessCommand(new BLECharacteristicData { Data = second }));
+        }
+
+        [Fact]
+        public void AChangeOnACharacteristicNoPartOfTheAppListensToIsLetPass()
+        {
+            DependencyService.Get<IBLEService>();
+            DependencyService.Get<IBLEMessageBroker>();
+            var phone = DependencyService.Get<IBLEDeviceService>();
+            // The device name, which no service of the app registers.
+            var change = new BLECharacteristicData { UUID = "00002a00-0000-1000-8000-00805f9b34fb", Data = new byte[] { 0x56 } };
+
+            Assert.Null(Record.Exception(() => MessagingCenter.Send(phone, BLEDeviceConstants.BLE_CHARACTERISTIC_CHANGED, change)));
         }
 
         [Fact]

@@ -77,8 +77,11 @@ namespace VesselViewMobile.Tests
             await Main(() => day.ClearCommand.Execute(null));
             Assert.False(await Main(ticked));
 
+            // Deleted after a sync: the deletion is left for the next sync to send.
+            await Main(() => list.SetIsSynced(true));
             await Main(() => lists.RemoveList(list));
             Assert.DoesNotContain(lists.CheckLists, l => l.Name == "Launch Day");
+            Assert.False(await Main(() => list.IsSynced));
 
             // The AIS page makes its checklist the first time only.
             await Main(() => new AISViewModel());

@@ -7,6 +7,7 @@ using Android.Content;
 using Android.Locations;
 using GenericDataAccess;
 using GenericDataAccess.Dealer;
+using GenericDataAccess.Moments;
 using GenericDataAccess.Performance;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -211,6 +212,30 @@ namespace VesselViewMobile.Tests
             await Device.InvokeOnMainThreadAsync(page.SendAppearing);
 
             Assert.Equal(("33.5", "22.4"), (speed.PeakSpeed, speed.AverageSpeed));
+
+            // Reset, then a moment kept from its page, shown again after another page: it keeps
+            // the peak the page shows, none.
+            await Shown();
+            IMoment saved = null;
+            MessagingCenter.Subscribe<SpeedInfoViewModel, IMoment>(this, "new moment", (sender, moment) => saved = moment);
+            try
+            {
+                await Main(() => speed.ResetPeakCommand.Execute(null));
+                await Main(() => speed.MomentCommand.Execute(null));
+                await Until(() => Top is SpeedMomentPage);
+                var form = await Main(() => Top);
+                await Main(() => { form.SendAppearing(); form.SendDisappearing(); form.SendAppearing(); });
+                var save = await Main(() => All(form).OfType<ContentViewButton>().Single(b => b == form.FindByName<ContentViewButton>("SaveButton")));
+                // A touch on it fires each of its tap recognizers.
+                await Main(() => save.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(tap => tap.SendTapped(save)));
+                await Until(() => saved != null);
+                Assert.Equal("0", ((ISpeedMoment)saved).PeakSpeed);
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<SpeedInfoViewModel, IMoment>(this, "new moment");
+                await Main(() => saved?.Remove());
+            }
         }
 
         [Fact]

@@ -23,6 +23,7 @@ using VesselViewMobile.UI.Features.Checklists;
 using VesselViewMobile.UI.Features.Engine;
 using VesselViewMobile.UI.Features.Faults;
 using VesselViewMobile.UI.Features.Fuel;
+using VesselViewMobile.UI.Features.Module;
 using VesselViewMobile.UI.Features.History.EventDetails;
 using VesselViewMobile.UI.Features.Profile;
 using VesselViewMobile.Shared.BLE;
@@ -186,10 +187,22 @@ namespace VesselViewMobile.Tests
             var vm = (CheckListDetailViewModel)page.BindingContext;
             // A touch on a row ticks it.
             await Main(() => vm.CheckTapCommand.Execute(vm.CheckListItems[0]));
+            // Another page over it and back: the list is shown again.
+            await Main(() => { page.SendDisappearing(); page.SendAppearing(); });
 
             await Tap(page, "Clear");
 
             await Main(() => Assert.DoesNotContain(new CheckListDetailViewModel(master, day).CheckListItems, i => i.Checked));
+        }
+
+        [Fact]
+        public async Task TheBoatListIsShownAgainAfterAnotherPage()
+        {
+            var page = await Open(() => new ConnectedModulesListPage());
+
+            await Main(() => { page.SendDisappearing(); page.SendAppearing(); });
+
+            await Main(() => Assert.Single(All(page).OfType<ListView>()));
         }
 
         [Fact]
