@@ -110,7 +110,6 @@ namespace VesselViewMobile.Core.Engine
             _channelDataItems = null;
             _channels = null;
             _config = null;
-            CleanupDataHelpers();
         }
 
         private async Task GetBLEConfigurations()
