@@ -80,8 +80,9 @@ namespace VesselViewMobile.Tests
             return (MainNavigationPageViewModel)((NavigationPage)app.MainPage).RootPage.BindingContext;
         });
 
+        // A touch on a view fires each of its tap recognizers.
         static Task Tap(View view) =>
-            Device.InvokeOnMainThreadAsync(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(view));
+            Device.InvokeOnMainThreadAsync(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(tap => tap.SendTapped(view)));
 
         /// <summary>
         /// The user opens the map tab, taps the map menu's toggles showing these images, looks, and
@@ -226,8 +227,7 @@ namespace VesselViewMobile.Tests
                 var form = await Main(() => Top);
                 await Main(() => { form.SendAppearing(); form.SendDisappearing(); form.SendAppearing(); });
                 var save = await Main(() => All(form).OfType<ContentViewButton>().Single(b => b == form.FindByName<ContentViewButton>("SaveButton")));
-                // A touch on it fires each of its tap recognizers.
-                await Main(() => save.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(tap => tap.SendTapped(save)));
+                await Tap(save);
                 await Until(() => saved != null);
                 Assert.Equal("0", ((ISpeedMoment)saved).PeakSpeed);
             }
