@@ -154,6 +154,16 @@ namespace VesselViewMobile.Tests
             Assert.True(Stored().IsDeleted);
             var onServer = await Cloud.SyncPreferredDealers(new List<IPreferredDealer>());
             Assert.True(onServer.Single(d => d.DealerId == "D1001").IsDeleted);
+
+            // Pinned anew once the map has moved away and back, the removed dealer is not preferred.
+            await OnMap(async map =>
+            {
+                await Main(() => map.MapRegion = MapSpan.FromCenterAndRadius(new Position(25.0865, -80.4473), Distance.FromMiles(2)));
+                await Until(() => map.Pins.OfType<DealerPin>().Any() && !map.Pins.OfType<DealerPin>().Any(p => p.DealerId == "D1001"));
+                await Main(() => map.MapRegion = MapSpan.FromCenterAndRadius(Chicago, Distance.FromMiles(2)));
+                await Until(() => map.Pins.OfType<DealerPin>().Any(p => p.DealerId == "D1001"));
+                Assert.False(map.Pins.OfType<DealerPin>().Single(p => p.DealerId == "D1001").IsPreferredDealer);
+            }, "locator_closed_White.png");
         }
 
         [Fact]

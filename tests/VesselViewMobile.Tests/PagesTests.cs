@@ -24,6 +24,7 @@ using VesselViewMobile.UI.Features.Engine;
 using VesselViewMobile.UI.Features.Faults;
 using VesselViewMobile.UI.Features.Fuel;
 using VesselViewMobile.UI.Features.Module;
+using VesselViewMobile.UI.Features.Performance;
 using VesselViewMobile.UI.Features.History.EventDetails;
 using VesselViewMobile.UI.Features.Profile;
 using VesselViewMobile.Shared.BLE;
@@ -380,6 +381,28 @@ namespace VesselViewMobile.Tests
         }
 
         [Fact]
+        public async Task ThePerformanceGraphShowsNoDataOnceTheModuleDisconnects()
+        {
+            await Main(() => TheApp());
+            var ble = DependencyService.Get<IBLEService>();
+            await Connect(NewCurrentBoat("Graph", 2, FormsFixture.ModuleAddress));
+            try
+            {
+                var page = await Open(() => new RunHistPage(new RunHistoryViewModel()));
+                var chart = await Main(() => All(page).OfType<BarChartRenderer>().Single());
+                // The live RPM's band is drawn as a bar.
+                await Until(() => All(chart).OfType<BoxView>().Any());
+                await ble.Disconnect(false);
+                await Until(() => Texts(chart).Any(t => t.StartsWith(AppResources.NoPerformanceDataForSeries)));
+            }
+            finally
+            {
+                await ble.Disconnect(false);
+                await Until(() => !ble.IsModuleConnected);
+            }
+        }
+
+        [Fact]
         public async Task FuelAdjustSavesARightAmountAtOnceAfterARefusal()
         {
             var boat = NewCurrentBoat("Fuel Adjust");
@@ -394,6 +417,10 @@ namespace VesselViewMobile.Tests
             {
                 // The amounts are typed in the user's unit: 20 L would make 110 L, 5 L makes 95 L.
                 await Main(() => vm.FuelAdd = FuelUnitConverters.ConvertLitersToDisplayDouble(20, 1).ToString());
+                await Main(() => vm.SaveFuelAdjustCommand.Execute(null));
+                await Answer(AppResources.OK);
+                // An amount that is no number is refused too, and the popup stays open.
+                await Main(() => vm.FuelAdd = "1.2.3");
                 await Main(() => vm.SaveFuelAdjustCommand.Execute(null));
                 await Answer(AppResources.OK);
                 await Main(() => vm.FuelAdd = FuelUnitConverters.ConvertLitersToDisplayDouble(5, 1).ToString());

@@ -1065,7 +1065,7 @@ namespace VesselViewMobile.Core.Cloud
                         cloudUrl = $"{MERCURY_CLOUD_URL}/PreferredDealerService/v1/PreferredDealers/SyncCheck";
                         break;
                     case eSyncType.USER_PROFILE:
-                        cloudUrl = $"{MERCURY_CLOUD_URL}/BlockedFaultService/v1/BlockedFaults/SyncCheck";
+                        cloudUrl = $"{MERCURY_CLOUD_URL}/UserProfileService/v1/UserProfiles/SyncCheck";
                         break;
                 }
 

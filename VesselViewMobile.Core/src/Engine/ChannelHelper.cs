@@ -177,10 +177,10 @@ namespace VesselViewMobile.Core.Engine
             var channel = _channels.Where(c => c.ID == 10000).FirstOrDefault();
             var config = _configs.Where(cc => cc.UniversalId == 10000).FirstOrDefault();
             // The channel data is replaced with zero-config bytes built from the config with
-            // UniversalId 10000.
-            var data = ChannelConfigBuilder.BuildZeroConfigBytes(config, 4);
+            // UniversalId 10000; without that channel nothing is written.
             if (channel != null)
             {
+                var data = ChannelConfigBuilder.BuildZeroConfigBytes(config, 4);
                 channel.Data = data;
                 _BLE.WriteCharacteristic(channel);
             }

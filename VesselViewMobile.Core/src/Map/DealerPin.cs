@@ -52,9 +52,8 @@ namespace VesselViewMobile.Core.Map
             DealerId = dealerId;
             PreferredDealerCommand = new Command(async () => await OnPreferredDealerTap());
             _preferredDealer = DependencyService.Get<IRepositoryHelper>().GetByKey<IPreferredDealer>(DealerId);
-            // Unlike RefreshPreferredDealerStatus, a record marked deleted still counts as
-            // preferred here.
-            IsPreferredDealer = _preferredDealer != null;
+            // As in RefreshPreferredDealerStatus, a record marked deleted is not preferred.
+            IsPreferredDealer = _preferredDealer != null && !_preferredDealer.IsDeleted;
         }
 
         public void HeyLookAtMe()

@@ -221,6 +221,7 @@ namespace VesselViewMobile.UI.Features.Fuel
                         await PopupNavigation.Instance.PopAsync(true);
                     }
 
+                    this.ReleaseTapLock();
                     return;
                 }
 
@@ -300,11 +301,15 @@ namespace VesselViewMobile.UI.Features.Fuel
                     await DependencyService.Get<ISyncService>().SyncBoatProfiles(false, true);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                // A failed save says so and leaves the popup open.
+                SystemLog.Instance.Error("FuelAdjustmentViewModel.OnSaveFuelAdjustCommandExecute: errorMSG:" + ex.Message);
+                await PopupNavigation.Instance.PushAsync(new ModalAlertPage(AppResources.Fuel, AppResources.AnErrorOccurred, AppResources.OK), true);
+                this.ReleaseTapLock();
+                return;
             }
-            // Reached after a save or after a swallowed failure.
+            // Reached after a save.
             if (PopupNavigation.Instance.PopupStack.Any())
             {
                 await PopupNavigation.Instance.PopAsync(true);

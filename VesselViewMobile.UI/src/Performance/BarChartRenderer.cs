@@ -135,19 +135,21 @@ namespace VesselViewMobile.UI.Features.Performance
         {
             var items = newValue as PropertyWatchingObservableCollection<PerformanceData>;
             // A handler is attached to every collection assigned and is never detached from the
-            // old one, so an earlier collection can still trigger redraws.
-            items.CollectionChanged +=  (object sender, NotifyCollectionChangedEventArgs args) =>
+            // old one, so an earlier collection can still trigger redraws. Collection events can
+            // arrive from other threads, so the bars are read and patched on the UI thread.
+            items.CollectionChanged +=  (object sender, NotifyCollectionChangedEventArgs args) => Device.BeginInvokeOnMainThread (() =>
             {
                 var chart = bindable as BarChartRenderer;                
 
-                if (chart == null || !chart.Data.Any ())
+                if (chart == null)
                 {
                     return;
                 }
                 
                 // Adds, removes, resets and multi-item replaces all change the set of columns, so
-                // only a single-item replace can be patched in place.
-                if (args.Action != NotifyCollectionChangedAction.Replace || args.NewItems.Count > 1)
+                // only a single-item replace can be patched in place. An emptied collection
+                // redraws too, which shows the no-data message.
+                if (args.Action != NotifyCollectionChangedAction.Replace || args.NewItems.Count > 1 || !chart.Data.Any ())
                 {
                     chart.Redraw();
                     return;
@@ -247,7 +249,7 @@ namespace VesselViewMobile.UI.Features.Performance
                         label2.Margin = new Thickness (-32, 0, 0, 0);
                     }
                 }                
-            };
+            });
             var chart = bindable as BarChartRenderer;
             chart.Redraw ();
         }
@@ -288,11 +290,8 @@ namespace VesselViewMobile.UI.Features.Performance
             // Reads of Data and _selectedChart happen when the queued code runs, not when Redraw
             // is called.
             Device.BeginInvokeOnMainThread (() => {
-                // An empty collection leaves _maxValue unchanged, so a previous maximum can
-                // persist.
-                if (Data.Count > 0) {
-                    _maxValue = Data.ToList ().Max (BuildSelectorExpression<PerformanceData> (_selectedChart).Compile ());
-                }
+                // An empty collection has no maximum.
+                _maxValue = Data.Count > 0 ? Data.ToList ().Max (BuildSelectorExpression<PerformanceData> (_selectedChart).Compile ()) : 0;
 
                 // An all-zero (or empty first-time) series shows a message instead of bars.
                 if (_maxValue == 0) {
